@@ -1,0 +1,19 @@
+using System.Reflection;
+using System.Xml.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+
+
+namespace QuaviZo.sources
+{
+	/// <summary>
+	/// Serialized under the root element VALUE3, with the same fields and defaults as TVTValue0.
+	/// </summary>
+	[Obfuscation(Exclude = true)]
+	[XmlRoot("VALUE3")]
+	public class TVTValue3
+	{
+		public int TYPE;
+		public string NAME = "";
+		public string DOWNLOAD = "FALSE";
+	}
+}
