@@ -27,7 +27,7 @@ using System.Security.Principal;
 using System.Security.AccessControl;
 namespace everyWhereDatabase
 {
-    public partial class BraraLinEveryWhereDatabase
+    public partial class TVToolsEveryWhereDatabase
     {
         #region EVERYWhERE - stats MDB - subMDB - stopSQL
         /// <summary>

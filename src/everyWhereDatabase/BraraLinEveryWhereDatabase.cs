@@ -17,9 +17,9 @@ using QuaviZo.sources;
 
 namespace everyWhereDatabase
 {
-#region BraraLinEveryWhereDatabase
+#region TVToolsEveryWhereDatabase
 
-    public partial class BraraLinEveryWhereDatabase
+    public partial class TVToolsEveryWhereDatabase
     {
         // FindDeviceSQL
         public string findDeviceSQL(int type, string name, string machineCode, string mac, string ipLocal, string freeSpace, ref string scheduleLevel, int myCompanyID, string ipC, ref bool mustSetIP, ref int level, string vars0, string vars1, string vars2, ref string errorT)
@@ -351,7 +351,7 @@ namespace everyWhereDatabase
         
 
         // findPlayerPCSQL
-        public string findPlayerPCSQL(int id, string machineCode, ref BraraLinResponseComputersEVW t, ref string errorT)
+        public string findPlayerPCSQL(int id, string machineCode, ref TVToolsResponseComputersEVW t, ref string errorT)
         {
             string name = "";
             SqlConnection myConnection = null;
@@ -376,7 +376,7 @@ namespace everyWhereDatabase
                     SqlDataReader reader = myCommand.ExecuteReader(CommandBehavior.CloseConnection);
                     if (reader.Read())
                     {
-                        t = new BraraLinResponseComputersEVW();
+                        t = new TVToolsResponseComputersEVW();
                         // Columns are read by position 0 to 16. Reordering or adding columns in
                         // Computers shifts every field. A NULL leaves the field at its default.
                         if (!reader.IsDBNull(0)) t.counterID = reader.GetInt32(0);
@@ -426,9 +426,9 @@ namespace everyWhereDatabase
         
 
         // getDevice
-        public BraraLinResponseComputersEVW getDeviceSQL(int id, ref string errorT)
+        public TVToolsResponseComputersEVW getDeviceSQL(int id, ref string errorT)
         {
-            BraraLinResponseComputersEVW t = null;
+            TVToolsResponseComputersEVW t = null;
             SqlConnection myConnection = null;
            
             try
@@ -444,7 +444,7 @@ namespace everyWhereDatabase
                     SqlDataReader reader = myCommand.ExecuteReader(CommandBehavior.CloseConnection);
                     if (reader.Read())
                     {
-                        t = new BraraLinResponseComputersEVW();
+                        t = new TVToolsResponseComputersEVW();
                         if (!reader.IsDBNull(0)) t.counterID = reader.GetInt32(0);
                         if (!reader.IsDBNull(1)) { t.PCName = reader.GetString(1); }
                         if (!reader.IsDBNull(2)) t.machineCode = reader.GetString(2);
@@ -550,10 +550,10 @@ namespace everyWhereDatabase
 
 
         // getCompaniesListEVWSQL
-        public BraraLinResponseGetCompaniesEVW getCompaniesListEVWSQL(int companyID, ref string errorT)
+        public TVToolsResponseGetCompaniesEVW getCompaniesListEVWSQL(int companyID, ref string errorT)
         {
             SqlConnection myConnection = null;           
-            BraraLinResponseGetCompaniesEVW tGet = new BraraLinResponseGetCompaniesEVW();
+            TVToolsResponseGetCompaniesEVW tGet = new TVToolsResponseGetCompaniesEVW();
             List<int> id = new List<int>();
             List<int> master = new List<int>();
             List<string> name = new List<string>();

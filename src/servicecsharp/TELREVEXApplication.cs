@@ -10,7 +10,7 @@ namespace servicecsharp
 	/// Runtime state keyed by int id; synchroPullModeDate starts at construction time.
 	/// </summary>
 	[System.Reflection.Obfuscation(Exclude=true)]
-	public class TELREVEXApplication
+	public class TVTApplication
 	{
 		public Dictionary<int, PPCState> s_PPCState = new Dictionary<int, PPCState>();
 		public Dictionary<int, ClientState> services = new Dictionary<int, ClientState>();

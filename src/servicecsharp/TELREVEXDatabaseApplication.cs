@@ -12,17 +12,17 @@ using System.Web.Security;
 
 namespace servicecsharp
 {
-	public sealed class TELREVEXDatabaseApplication
+	public sealed class TVTDatabaseApplication
 	{
 		public static int count=0;
 		public static object _syncLock = new object();
-		private static TELREVEXDatabaseApplication _Instance = null;
+		private static TVTDatabaseApplication _Instance = null;
 		
 		/// <summary>
 		/// Lazily creates and initializes the single instance; the second test under the lock keeps
 		/// Init from running twice.
 		/// </summary>
-		internal static TELREVEXDatabaseApplication Instance
+		internal static TVTDatabaseApplication Instance
 		{
 			get {
 				
@@ -37,7 +37,7 @@ namespace servicecsharp
 					lock (_syncLock) {
 						if (_Instance == null)
 						{
-							_Instance = new TELREVEXDatabaseApplication();
+							_Instance = new TVTDatabaseApplication();
 							_Instance.Init();
 						}
 					}
@@ -49,12 +49,12 @@ namespace servicecsharp
 
 		public int debugM = 0;
 
-		public QuaviZo.sources.TELREVEXOptions myTELREVEXOptions;
+		public QuaviZo.sources.TVTOptions myTVTOptions;
 
-		public QuaviZo.sources.masterTELREVEXClass TELREVEX;
+		public QuaviZo.sources.masterTVTClass TVT;
 
-		public string BraraLinPath = "";
-		public string braralinDir = "";
+		public string TVToolsPath = "";
+		public string tvtoolsDir = "";
 		public string videosDir = "";
 
 		/// <summary>
@@ -79,7 +79,7 @@ namespace servicecsharp
 			loaded = false;
 
 			logfile = ConfigurationManager.AppSettings["logfile"];
-			BraraLinPath = ConfigurationManager.AppSettings["BraraLinPath"];
+			TVToolsPath = ConfigurationManager.AppSettings["TVToolsPath"];
 
 			debugM = 0;
 
@@ -112,16 +112,16 @@ namespace servicecsharp
 			}
 			
 			
-			string filename = BraraLinPath + "\\prive\\QuaviZoOptions.xml";
+			string filename = TVToolsPath + "\\prive\\QuaviZoOptions.xml";
 			try {
 				if (System.IO.File.Exists(filename) == true) {
-					myTELREVEXOptions = new QuaviZo.sources.TELREVEXOptions();
+					myTVTOptions = new QuaviZo.sources.TVTOptions();
 					
-					myTELREVEXOptions = (QuaviZo.sources.TELREVEXOptions)DeserializeObject(filename, myTELREVEXOptions);
-					if (myTELREVEXOptions != null) {
-						if (myTELREVEXOptions != null) {
+					myTVTOptions = (QuaviZo.sources.TVTOptions)DeserializeObject(filename, myTVTOptions);
+					if (myTVTOptions != null) {
+						if (myTVTOptions != null) {
 							// Any unknown typeBase falls back to the local mdb file.
-							switch (myTELREVEXOptions.typeBase) {
+							switch (myTVTOptions.typeBase) {
 								case 0: // access mdb
 								default:
 									typeDB = 0;
@@ -138,12 +138,12 @@ namespace servicecsharp
 							}
 							// For SQL the stored name is RSA-encrypted and is used as-is once
 							// decrypted; local types build a path under prive.
-							if (myTELREVEXOptions.typeBase == 2) {
-								databasePath = decryptString(myTELREVEXOptions.sqlName);
+							if (myTVTOptions.typeBase == 2) {
+								databasePath = decryptString(myTVTOptions.sqlName);
 								typeDB = 2;
 								AjouteDebug(0, "Init SQL detected " + databasePath);
 							} else {
-								databasePath = BraraLinPath + "\\prive\\QuaviZo." + extDB;
+								databasePath = TVToolsPath + "\\prive\\QuaviZo." + extDB;
 								AjouteDebug(0, "Init sdf/mdf detected " + databasePath);
 							}
 						}
@@ -152,34 +152,34 @@ namespace servicecsharp
 				}
 				// A missing or unreadable options file yields default options, so the steps below
 				// still run.
-				if (myTELREVEXOptions == null) {
+				if (myTVTOptions == null) {
 					AjouteDebug(0, "Init: cannot load filename");
-					myTELREVEXOptions = new QuaviZo.sources.TELREVEXOptions();
+					myTVTOptions = new QuaviZo.sources.TVTOptions();
 				}
 				
-				TELREVEX = new QuaviZo.sources.masterTELREVEXClass(BraraLinPath, 0, false);
-				TELREVEX.debugM = debugM;
-				TELREVEX.typeDB = typeDB;
-				TELREVEX.extDB = extDB;
+				TVT = new QuaviZo.sources.masterTVTClass(TVToolsPath, 0, false);
+				TVT.debugM = debugM;
+				TVT.typeDB = typeDB;
+				TVT.extDB = extDB;
 
-				TELREVEX.sqlOptions = decryptString(myTELREVEXOptions.sqlOptions);
-				TELREVEX.sqlPrefix = myTELREVEXOptions.sqlPrefix;
+				TVT.sqlOptions = decryptString(myTVTOptions.sqlOptions);
+				TVT.sqlPrefix = myTVTOptions.sqlPrefix;
 				
-				TELREVEX.telrevexEVW = new QuaviZo.sources.BraraLinLocalDatabase(TELREVEX, databasePath, "NVS");
-				if (TELREVEX.telrevexEVW == null) {
-					AjouteDebug(0, "big problem telrevexEVW is null!!");
+				TVT.tvtEVW = new QuaviZo.sources.TVToolsLocalDatabase(TVT, databasePath, "NVS");
+				if (TVT.tvtEVW == null) {
+					AjouteDebug(0, "big problem tvtEVW is null!!");
 				}
 				else {
 
 					// Tries the schema upgrade up to 10 times, 5 s apart, for about 50 s at most;
 					// ok is set to 1 only when it returns null or "".
 					for (int i=0; i<10; i++) {
-						string ret = TELREVEX.telrevexEVW.updateDatabaseDefinition();
+						string ret = TVT.tvtEVW.updateDatabaseDefinition();
 						if ((ret != null) && (ret != "")) {
 							AjouteDebug(0, " Init(" + i + ") error=" + ret);
 						}
 						else {
-							TELREVEX.telrevexEVW.ok = 1;
+							TVT.tvtEVW.ok = 1;
 							break;
 						}
 						Thread.Sleep(5000);
@@ -192,7 +192,7 @@ namespace servicecsharp
 
 			} catch (Exception e1) {
 				AjouteDebug(0, " Init catch error: " + e1.Message.ToString());
-				myTELREVEXOptions = new QuaviZo.sources.TELREVEXOptions();
+				myTVTOptions = new QuaviZo.sources.TVTOptions();
 				
 			}
 		

@@ -10,7 +10,7 @@ using QuaviZo.sources;
 
 namespace QuaviZo.sources
 {
-    public partial class BraraLinLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
         /// <summary>
         /// Loads the Site rows for one booking element (mode 0) or the single Site whose compteur
@@ -810,7 +810,7 @@ namespace QuaviZo.sources
         /// one insert happened, so a call with updates only returns false. Resources and rooms are
         /// not saved here.
         /// </summary>
-        public Boolean BatimentUpdateAllSQL(TELREVEXBookingElt b)
+        public Boolean BatimentUpdateAllSQL(TVTBookingElt b)
         {
 
 
@@ -1079,7 +1079,7 @@ namespace QuaviZo.sources
         }
 
         // pour le moment on en gere pas les options
-        public void BatimentAddAllSQL(SqlConnection myConnection, TELREVEXBookingElt b)
+        public void BatimentAddAllSQL(SqlConnection myConnection, TVTBookingElt b)
         {
             try
             {

@@ -20,7 +20,7 @@ using ICSharpCode.SharpZipLib.Tar;
 using System.Data;
 
 namespace QuaviZo.sources {
-    public partial class BraraLinLocalDatabase {
+    public partial class TVToolsLocalDatabase {
 
         /****************************************   TVTUserProfilePersonalise   ***************************************************/
 

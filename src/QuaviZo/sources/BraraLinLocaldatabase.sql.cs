@@ -6,13 +6,13 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public partial class BraraLinLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
 
         //--------------------------------------------------
-        public List<TELREVEXBookingElt> getTELREVEXRoomBookingEltsSQL(int company_ID,int id)
+        public List<TVTBookingElt> getTVTRoomBookingEltsSQL(int company_ID,int id)
         {
-            List<TELREVEXBookingElt> lb = new List<TELREVEXBookingElt>();
+            List<TVTBookingElt> lb = new List<TVTBookingElt>();
             SqlConnection myConnection = null;
             try
             {
@@ -39,7 +39,7 @@ namespace QuaviZo.sources
 
                     while (sqlReader1.Read())
                     {
-                        TELREVEXBookingElt ldl = new TELREVEXBookingElt();
+                        TVTBookingElt ldl = new TVTBookingElt();
 
                         // Columns are read by position from SELECT *, so this mapping depends on
                         // the physical column order of bookingElt: 0 is the id and 1 is the
@@ -86,10 +86,10 @@ namespace QuaviZo.sources
                             ldl.calendarNum = sqlReader1.GetInt32(13);
                         
                         if (!sqlReader1.IsDBNull(14))
-                            ldl.TELREVEXKeyID = sqlReader1.GetString(14);
+                            ldl.TVTKeyID = sqlReader1.GetString(14);
 
                         if (!sqlReader1.IsDBNull(15))
-                            ldl.TELREVEXKeyRoomListG = sqlReader1.GetString(15);
+                            ldl.TVTKeyRoomListG = sqlReader1.GetString(15);
 
                         if (!sqlReader1.IsDBNull(16))
                             ldl.Flags1 = sqlReader1.GetInt32(16);
@@ -152,7 +152,7 @@ namespace QuaviZo.sources
         }
 	
         //--------------------------------------------------
-        public void TELREVEXBookingDeleteSQL(int bookingElt)
+        public void TVTBookingDeleteSQL(int bookingElt)
         {
             SqlConnection myConnection = null;
             try
@@ -213,7 +213,7 @@ namespace QuaviZo.sources
             {
                 error = n.Message;
                 //Add to log
-                AjouteDebugSQL("TELREVEXBookingUpdateSQL: error:"+error);
+                AjouteDebugSQL("TVTBookingUpdateSQL: error:"+error);
             }
             finally
             {
@@ -229,12 +229,12 @@ namespace QuaviZo.sources
         }
 
         //--------------------------------------------------
-        public void TELREVEXBookingUpdateSQL(TELREVEXBookingElt user,int company_ID)
+        public void TVTBookingUpdateSQL(TVTBookingElt user,int company_ID)
         {
             SqlConnection myConnection = null;
             // user.filename is read before the try block, so a null user throws to the caller
             // instead of being logged.
-            AjouteDebugSQL("TELREVEXBookingUpdateSQL: "+user.filename);
+            AjouteDebugSQL("TVTBookingUpdateSQL: "+user.filename);
 
             try
             {
@@ -251,7 +251,7 @@ namespace QuaviZo.sources
                         // This call catches and logs its own errors, so when the insert fails
                         // idBElt stays zero and the buildings are still passed to
                         // BatimentAddAllSQL with that zero id.
-                        TELREVEXBookingEltAddSQL(myConnection, user,company_ID);
+                        TVTBookingEltAddSQL(myConnection, user,company_ID);
                         user.modifs = false;
 
                         if (user.Batiments != null && user.Batiments.Count > 0)
@@ -264,7 +264,7 @@ namespace QuaviZo.sources
 
                         if (user.modifs)
                         {
-                            TELREVEXBookingEltUpdateSQL(myConnection, user);
+                            TVTBookingEltUpdateSQL(myConnection, user);
                             user.modifs = false;
                         }
 
@@ -275,7 +275,7 @@ namespace QuaviZo.sources
                             {
                                 Batiment b = user.Batiments[i];
 
-                                AjouteDebugSQL("TELREVEXBookingUpdateSQL bat: id=" + b.id + " name=" + b.name + " modifs=" + b.modifs+" param1="+b.Param1);
+                                AjouteDebugSQL("TVTBookingUpdateSQL bat: id=" + b.id + " name=" + b.name + " modifs=" + b.modifs+" param1="+b.Param1);
                                 // on cree 
                                 if (b.id == 0)
                                 {
@@ -458,7 +458,7 @@ namespace QuaviZo.sources
             {
                 error = n.Message;
                 //Add to log
-                AjouteDebugSQL("TELREVEXBookingUpdateSQL: error:" + error);
+                AjouteDebugSQL("TVTBookingUpdateSQL: error:" + error);
             }
             finally
             {
@@ -474,7 +474,7 @@ namespace QuaviZo.sources
         }
 
         //--------------------------------------------------
-        public void TELREVEXBookingUpdateSQL(TELREVEXBookingElt user)
+        public void TVTBookingUpdateSQL(TVTBookingElt user)
         {
             SqlConnection myConnection = null;
             
@@ -488,14 +488,14 @@ namespace QuaviZo.sources
                 if (myConnection != null)
                 {
                     myConnection.Open();
-                    TELREVEXBookingEltUpdateSQL(myConnection, user);
+                    TVTBookingEltUpdateSQL(myConnection, user);
                 }
             }
             catch (Exception n)
             {
                 res = n.Message;
                 //Add to log
-                AjouteDebugSQL("TELREVEXBookingUpdateSQL: error:" + res);
+                AjouteDebugSQL("TVTBookingUpdateSQL: error:" + res);
             }
             finally
             {
@@ -512,16 +512,16 @@ namespace QuaviZo.sources
         }
 
         //--------------------------------------------------
-        public void TELREVEXBookingEltUpdateSQL(SqlConnection myConnection, TELREVEXBookingElt user)
+        public void TVTBookingEltUpdateSQL(SqlConnection myConnection, TVTBookingElt user)
         {
             // This runs on a connection the caller has already opened, and it swallows its own
             // errors, so a failed update still lets the caller go on and clear the modifs flag.
             try
             {
-                String selectSQL = "UPDATE bookingElt SET bookingElt.[filename]=@filename,bookingElt.[mode]=@mode,bookingElt.[mode1]=@mode1,bookingElt.[Description]=@Description,bookingElt.[nbreJours]=@nbreJours,bookingElt.[nbreJours1]=@nbreJours1,bookingElt.[url]=@url,bookingElt.[user]=@user,bookingElt.[password]=@password,bookingElt.[logoID]=@logoID,bookingElt.[logo]=@logo,bookingElt.[calendarNum]=@calendarNum,bookingElt.[TELREVEXKeyID]=@TELREVEXKeyID,bookingElt.[TELREVEXKeyRoomListG]=@TELREVEXKeyRoomListG,bookingElt.[Flags1]=@Flags1,bookingElt.[Flags2]=@Flags2,bookingElt.[Param1]=@Param1,bookingElt.[Param2]=@Param2,bookingElt.[Param3]=@Param3,bookingElt.[Param4]=@Param4,bookingElt.[Param5]=@Param5,bookingElt.[Param6]=@Param6 WHERE ((bookingElt.Compteur)=@idBElt);";
+                String selectSQL = "UPDATE bookingElt SET bookingElt.[filename]=@filename,bookingElt.[mode]=@mode,bookingElt.[mode1]=@mode1,bookingElt.[Description]=@Description,bookingElt.[nbreJours]=@nbreJours,bookingElt.[nbreJours1]=@nbreJours1,bookingElt.[url]=@url,bookingElt.[user]=@user,bookingElt.[password]=@password,bookingElt.[logoID]=@logoID,bookingElt.[logo]=@logo,bookingElt.[calendarNum]=@calendarNum,bookingElt.[TVTKeyID]=@TVTKeyID,bookingElt.[TVTKeyRoomListG]=@TVTKeyRoomListG,bookingElt.[Flags1]=@Flags1,bookingElt.[Flags2]=@Flags2,bookingElt.[Param1]=@Param1,bookingElt.[Param2]=@Param2,bookingElt.[Param3]=@Param3,bookingElt.[Param4]=@Param4,bookingElt.[Param5]=@Param5,bookingElt.[Param6]=@Param6 WHERE ((bookingElt.Compteur)=@idBElt);";
 
                 // The SQL text is logged, but the parameter values are not.
-                AjouteDebugSQL("TELREVEXBookingEltUpdate:" + selectSQL);
+                AjouteDebugSQL("TVTBookingEltUpdate:" + selectSQL);
                 SqlCommand myCommand1 = new SqlCommand(selectSQL);
 
                 // Null strings are stored as empty strings, so a value saved as null comes back
@@ -543,8 +543,8 @@ namespace QuaviZo.sources
                 myCommand1.Parameters.Add("@logo", SqlDbType.NVarChar, 255).Value = user.logo ?? "";
                 myCommand1.Parameters.Add("@calendarNum", SqlDbType.Int).Value = user.calendarNum;
 
-                myCommand1.Parameters.Add("@TELREVEXKeyID", SqlDbType.NVarChar, 255).Value = user.TELREVEXKeyID ?? "";
-                myCommand1.Parameters.Add("@TELREVEXKeyRoomListG", SqlDbType.NVarChar, 255).Value = user.TELREVEXKeyRoomListG ?? "";
+                myCommand1.Parameters.Add("@TVTKeyID", SqlDbType.NVarChar, 255).Value = user.TVTKeyID ?? "";
+                myCommand1.Parameters.Add("@TVTKeyRoomListG", SqlDbType.NVarChar, 255).Value = user.TVTKeyRoomListG ?? "";
                 myCommand1.Parameters.Add("@Flags1", SqlDbType.Int).Value = user.Flags1;
                 myCommand1.Parameters.Add("@Flags2", SqlDbType.Int).Value = user.Flags2;
 
@@ -571,23 +571,23 @@ namespace QuaviZo.sources
             {
                 error = n.Message;
                 //Add to log
-                AjouteDebugSQL("TELREVEXBookingEltUpdate: error:" + error);
+                AjouteDebugSQL("TVTBookingEltUpdate: error:" + error);
             }
 
         }
 
 
         //--------------------------------------------------
-        public void TELREVEXBookingEltDelete1SQL(ref SqlConnection myConnection,int id, int dirType)
+        public void TVTBookingEltDelete1SQL(ref SqlConnection myConnection,int id, int dirType)
         {
         }
 
         //--------------------------------------------------
-        public void TELREVEXBookingEltAddSQL(SqlConnection myConnection,TELREVEXBookingElt user,int company_ID)
+        public void TVTBookingEltAddSQL(SqlConnection myConnection,TVTBookingElt user,int company_ID)
         {
             try
             {
-                String selectSQL = "INSERT INTO bookingElt([company_ID],[filename],[mode],[mode1],[Description],[nbreJours],[nbreJours1],[url],[user],[password],[logoID],[logo],[calendarNum],[TELREVEXKeyID],[TELREVEXKeyRoomListG],[Flags1],[Flags2],[Param1],[Param2],[Param3],[Param4],[Param5],[Param6]) VALUES (@company_ID,@filename,@mode,@mode1,@Description,@nbreJours,@nbreJours1,@url,@user,@password,@logoID,@logo,@calendarNum,@TELREVEXKeyID,@TELREVEXKeyRoomListG,@Flags1,@Flags2,@Param1,@Param2,@Param3,@Param4,@Param5,@Param6);";
+                String selectSQL = "INSERT INTO bookingElt([company_ID],[filename],[mode],[mode1],[Description],[nbreJours],[nbreJours1],[url],[user],[password],[logoID],[logo],[calendarNum],[TVTKeyID],[TVTKeyRoomListG],[Flags1],[Flags2],[Param1],[Param2],[Param3],[Param4],[Param5],[Param6]) VALUES (@company_ID,@filename,@mode,@mode1,@Description,@nbreJours,@nbreJours1,@url,@user,@password,@logoID,@logo,@calendarNum,@TVTKeyID,@TVTKeyRoomListG,@Flags1,@Flags2,@Param1,@Param2,@Param3,@Param4,@Param5,@Param6);";
 
                 SqlCommand myCommand1 = new SqlCommand(selectSQL);
 
@@ -609,8 +609,8 @@ namespace QuaviZo.sources
                 myCommand1.Parameters.Add("@logo", SqlDbType.NVarChar, 255).Value = user.logo ?? "";
                 myCommand1.Parameters.Add("@calendarNum", SqlDbType.Int).Value = user.calendarNum;
 
-                myCommand1.Parameters.Add("@TELREVEXKeyID", SqlDbType.NVarChar, 255).Value = user.TELREVEXKeyID ?? "";
-                myCommand1.Parameters.Add("@TELREVEXKeyRoomListG", SqlDbType.NVarChar, 255).Value = user.TELREVEXKeyRoomListG ?? "";
+                myCommand1.Parameters.Add("@TVTKeyID", SqlDbType.NVarChar, 255).Value = user.TVTKeyID ?? "";
+                myCommand1.Parameters.Add("@TVTKeyRoomListG", SqlDbType.NVarChar, 255).Value = user.TVTKeyRoomListG ?? "";
                 myCommand1.Parameters.Add("@Flags1", SqlDbType.Int).Value = user.Flags1;
                 myCommand1.Parameters.Add("@Flags2", SqlDbType.Int).Value = user.Flags2;
 
@@ -638,15 +638,15 @@ namespace QuaviZo.sources
             catch (Exception n)
             {
                 error = n.Message;
-                AjouteDebugSQL("TELREVEXBookingEltAddSQL error: " + n.Message);
+                AjouteDebugSQL("TVTBookingEltAddSQL error: " + n.Message);
 
             }
         }
 
         //--------------------------------------------------
-        public  List<TELREVEXDashboardItem> getTELREVEXDashboardItemListSQL(int dashboard)
+        public  List<TVTDashboardItem> getTVTDashboardItemListSQL(int dashboard)
         {
-            List<TELREVEXDashboardItem> lb = new List<TELREVEXDashboardItem>();
+            List<TVTDashboardItem> lb = new List<TVTDashboardItem>();
             SqlConnection myConnection = null;
             try
             {
@@ -666,7 +666,7 @@ namespace QuaviZo.sources
 
                         while (sqlReader1.Read())
                         {
-                            TELREVEXDashboardItem ldl = new TELREVEXDashboardItem();
+                            TVTDashboardItem ldl = new TVTDashboardItem();
 
                                 // Positional read from SELECT *: the columns are assumed to be
                                 // compteur, dashboard, type, mid, order, name, then Param1 to
@@ -719,7 +719,7 @@ namespace QuaviZo.sources
             {
                 error = n.Message;
                 //Add to log
-                AjouteDebugSQL("getTELREVEXDashboardList: error=" + error);
+                AjouteDebugSQL("getTVTDashboardList: error=" + error);
 
             }
             finally
@@ -737,7 +737,7 @@ namespace QuaviZo.sources
         }
 
         //--------------------------------------------------
-        public void TELREVEXDashboardItemsUpdateSQL(TELREVEXDashboardItem user)
+        public void TVTDashboardItemsUpdateSQL(TVTDashboardItem user)
         {
             SqlConnection myConnection = null;
             try
@@ -750,7 +750,7 @@ namespace QuaviZo.sources
                     // item to another dashboard.
                     string selectSQL = "UPDATE ApplicationItems SET ApplicationItems.[name]=@name,ApplicationItems.[type1]=@type1,ApplicationItems.[mid]=@mid,ApplicationItems.[order1]=@order1,ApplicationItems.[Param1]=@Param1,ApplicationItems.[Param2]=@Param2,ApplicationItems.[Param3]=@Param3,ApplicationItems.[Param4]=@Param4,ApplicationItems.[Param5]=@Param5 WHERE ((ApplicationItems.Compteur)=@compteur);";
 
-                    AjouteDebugSQL("TELREVEXDashboardItemUpdate:" + selectSQL);
+                    AjouteDebugSQL("TVTDashboardItemUpdate:" + selectSQL);
                     SqlCommand myCommand1 = new SqlCommand(selectSQL);
 
                     myCommand1.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = user.name ?? "";
@@ -778,7 +778,7 @@ namespace QuaviZo.sources
             {
                 error = n.Message;
                 //Add to log
-                AjouteDebugSQL("TELREVEXDashboardUpdate error:" + error);
+                AjouteDebugSQL("TVTDashboardUpdate error:" + error);
 
             }
             finally
@@ -795,7 +795,7 @@ namespace QuaviZo.sources
         }
 
         //--------------------------------------------------
-        public bool TELREVEXDashboardItemsUpdateAllSQL(TELREVEXDashboard dashboard)
+        public bool TVTDashboardItemsUpdateAllSQL(TVTDashboard dashboard)
         {
             // All inserts, updates and deletes share one connection with no transaction, so an
             // error midway leaves the earlier statements committed and skips the rest.
@@ -814,7 +814,7 @@ namespace QuaviZo.sources
                     {
                         for (int i=0; i < dashboard.ldi.Count; i++)
                         {
-                            TELREVEXDashboardItem ldi = dashboard.ldi[i];
+                            TVTDashboardItem ldi = dashboard.ldi[i];
                             string selectSQL;
                             SqlCommand myCommand1;
                             // insert
@@ -861,7 +861,7 @@ namespace QuaviZo.sources
                             {
                                 selectSQL = "UPDATE ApplicationItems SET ApplicationItems.[name]=@name,ApplicationItems.[type1]=@type1,ApplicationItems.[mid]=@mid,ApplicationItems.[order1]=@order1,ApplicationItems.[Param1]=@Param1,ApplicationItems.[Param2]=@Param2,ApplicationItems.[Param3]=@Param3,ApplicationItems.[Param4]=@Param4,ApplicationItems.[Param5]=@Param5 WHERE ((ApplicationItems.Compteur)=@compteur);";
 
-                                AjouteDebugSQL("TELREVEXDashboardItemUpdate:" + selectSQL);
+                                AjouteDebugSQL("TVTDashboardItemUpdate:" + selectSQL);
                                 myCommand1 = new SqlCommand(selectSQL);
 
                                 myCommand1.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = ldi.name ?? "";
@@ -891,7 +891,7 @@ namespace QuaviZo.sources
                     {
                         for (int i = 0; i < dashboard.ldiD.Count; i++)
                         {
-                            TELREVEXDashboardItem user = dashboard.ldiD[i];
+                            TVTDashboardItem user = dashboard.ldiD[i];
 
                             string selectSQL = "DELETE FROM ApplicationItems WHERE (((ApplicationItems.compteur)=@compteur));";
                             SqlCommand myCommand1 = new SqlCommand(selectSQL);
@@ -910,7 +910,7 @@ namespace QuaviZo.sources
             {
                 error = n.Message;
                 //Add to log
-                AjouteDebugSQL("TELREVEXDashboardItemsUpdateAllCE error:" + error);
+                AjouteDebugSQL("TVTDashboardItemsUpdateAllCE error:" + error);
             }
             finally
             {

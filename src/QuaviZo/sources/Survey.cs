@@ -88,8 +88,8 @@ namespace QuaviZo.sources
             {
                 for (int i = 0; i < this.issues.Count; i++)
                 {
-                    this.issues[i].stats = new List<TELREVEXStats>();
-                    this.issues[i].total = new TELREVEXStatsTotal();
+                    this.issues[i].stats = new List<TVTStats>();
+                    this.issues[i].total = new TVTStatsTotal();
                 }
             }        
         }
@@ -198,7 +198,7 @@ namespace QuaviZo.sources
             int i1 = ligne.IndexOf(',');
             if (i1 != -1)
             {
-                String telrevex = ligne.Substring(0, i1);
+                String tvt = ligne.Substring(0, i1);
                 ligne = ligne.Substring(i1 + 1);
                 i1 = ligne.IndexOf(',');
                 if (i1 != -1)
@@ -240,13 +240,13 @@ namespace QuaviZo.sources
                             {
                                 if (this.issues[i].id == i_issue)
                                 {
-                                    int i_telrevex = 0;
+                                    int i_tvt = 0;
                                     try
                                     {
                                         // A non-numeric terminal becomes 0. It is still counted
                                         // when deviceID is 0, and it never matches any other
                                         // filter value.
-                                        i_telrevex = int.Parse(telrevex);
+                                        i_tvt = int.Parse(tvt);
                                     }
                                     catch
                                     {
@@ -304,16 +304,16 @@ namespace QuaviZo.sources
                                             // This filter runs only after the date test. deviceID
                                             // here is the parameter, which the callers in this
                                             // class always set equal to this.deviceID.
-                                            if (deviceID != 0 && i_telrevex != deviceID)
+                                            if (deviceID != 0 && i_tvt != deviceID)
                                             {
                                                 keepIt = false;
                                             }
                                         }
                                         if (keepIt)
                                         {
-                                            TELREVEXStats n = new TELREVEXStats();
+                                            TVTStats n = new TVTStats();
                                             n.original = ligne1;
-                                            n.deviceID = i_telrevex;
+                                            n.deviceID = i_tvt;
                                             n.dt = i_date;
                                             n.answer = answer;
                                             // Flags 0 to 9 map to val1 to val10 and total. Any

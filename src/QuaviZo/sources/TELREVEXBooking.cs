@@ -8,9 +8,9 @@ using System.Reflection;
 
 namespace QuaviZo.sources
 {
-    [XmlRoot("TELREVEXBooking")]
+    [XmlRoot("TVTBooking")]
     [Obfuscation(Exclude = true)]
-    public class TELREVEXBooking
+    public class TVTBooking
     {
         public DateTime startDate;
         public DateTime endDate;
@@ -27,15 +27,15 @@ namespace QuaviZo.sources
         public string timeZoneIANA = "";
         public int timeZone2 = 0;
         public List<RoomLU> rlu = null;
-        public List<TELREVEXRoomInfo> TELREVEXRoomInfos = new List<TELREVEXRoomInfo>();
-        public List<TELREVEXRoomEvent> TELREVEXRoomEvents = new List<TELREVEXRoomEvent>();
-        public List<TELREVEXFloor> floors = null;
+        public List<TVTRoomInfo> TVTRoomInfos = new List<TVTRoomInfo>();
+        public List<TVTRoomEvent> TVTRoomEvents = new List<TVTRoomEvent>();
+        public List<TVTFloor> floors = null;
 
         /// <summary>
         /// timeZone holds the local UTC offset in minutes, for example 120 for UTC+2. If the lookup
         /// throws, the initialiser value of 120 stays.
         /// </summary>
-        public TELREVEXBooking()
+        public TVTBooking()
         {
             try
             {
@@ -112,26 +112,26 @@ namespace QuaviZo.sources
         /// Parses a booking from XML text and returns null if parsing fails. Errors are only
         /// written to the console.
         /// </summary>
-        public TELREVEXBooking loadFromString(string s)
+        public TVTBooking loadFromString(string s)
         {
-            TELREVEXBooking returnValue = null;
+            TVTBooking returnValue = null;
             try
             {
                 // If the XSI namespace is not declared, it is added to the root tag so that xsi
-                // attributes inside the document resolve. Only a bare "<TELREVEXBooking>" tag with
+                // attributes inside the document resolve. Only a bare "<TVTBooking>" tag with
                 // no attributes gets the namespace added.
                 int i = s.IndexOf(@"xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""", System.StringComparison.OrdinalIgnoreCase);
                 if (i == -1)
                 {
-                    s = s.Replace("<TELREVEXBooking>", "<TELREVEXBooking xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">");
+                    s = s.Replace("<TVTBooking>", "<TVTBooking xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">");
                 }
                 // The XmlSerializer runs the parameterless constructor and then overwrites fields
                 // with values from the XML. Fields missing from the XML keep their constructor or
                 // initialiser values, including timeZone.
-                returnValue = new TELREVEXBooking();
+                returnValue = new TVTBooking();
                 XmlSerializer xs = new XmlSerializer(this.GetType());
                 MemoryStream memoryStream = new MemoryStream(StringToUTF8ByteArray(s));
-                returnValue = (TELREVEXBooking)xs.Deserialize(memoryStream);
+                returnValue = (TVTBooking)xs.Deserialize(memoryStream);
             }
             catch (Exception e)
             {
@@ -144,9 +144,9 @@ namespace QuaviZo.sources
         /// Same as loadFromString but reads the whole file first. It returns null if the file is
         /// missing or the XML is invalid.
         /// </summary>
-        public TELREVEXBooking load(string fname)
+        public TVTBooking load(string fname)
         {
-            TELREVEXBooking returnValue = null;
+            TVTBooking returnValue = null;
             try
             {
                 StreamReader sr = new StreamReader(fname);
@@ -156,12 +156,12 @@ namespace QuaviZo.sources
                 int i = s.IndexOf(@"xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""", System.StringComparison.OrdinalIgnoreCase);
                 if (i == -1)
                 {
-                    s = s.Replace("<TELREVEXBooking>", "<TELREVEXBooking xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">");
+                    s = s.Replace("<TVTBooking>", "<TVTBooking xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">");
                 }
-                returnValue = new TELREVEXBooking();
+                returnValue = new TVTBooking();
                 XmlSerializer xs = new XmlSerializer(this.GetType());
                 MemoryStream memoryStream = new MemoryStream(StringToUTF8ByteArray(s));
-                returnValue = (TELREVEXBooking)xs.Deserialize(memoryStream);
+                returnValue = (TVTBooking)xs.Deserialize(memoryStream);
             }
             catch (Exception e)
             {
@@ -186,35 +186,35 @@ namespace QuaviZo.sources
         /// different order count as different. On the first mismatch it appends a reason to debug
         /// and returns false. An exception also gives false.
         /// </summary>
-        public bool compare(TELREVEXBooking b, ref string debug)
+        public bool compare(TVTBooking b, ref string debug)
         {
             try
             {
-                if (TELREVEXRoomInfos.Count != b.TELREVEXRoomInfos.Count)
+                if (TVTRoomInfos.Count != b.TVTRoomInfos.Count)
                 {
-                    debug += "TELREVEXRoomInfos.Count != b.TELREVEXRoomInfos.Count";
+                    debug += "TVTRoomInfos.Count != b.TVTRoomInfos.Count";
                     return (false);
                 }
-                if (TELREVEXRoomEvents.Count != b.TELREVEXRoomEvents.Count)
+                if (TVTRoomEvents.Count != b.TVTRoomEvents.Count)
                 {
-                    debug += "TELREVEXRoomEvents.Count(" + TELREVEXRoomEvents.Count + ") != b.TELREVEXRoomEvents.Count(" + b.TELREVEXRoomEvents.Count + ")";
+                    debug += "TVTRoomEvents.Count(" + TVTRoomEvents.Count + ") != b.TVTRoomEvents.Count(" + b.TVTRoomEvents.Count + ")";
                     return (false);
                 }
-                for (int i = 0; i < TELREVEXRoomInfos.Count; i++)
-                    if (!TELREVEXRoomInfos[i].compare(b.TELREVEXRoomInfos[i], ref debug))
+                for (int i = 0; i < TVTRoomInfos.Count; i++)
+                    if (!TVTRoomInfos[i].compare(b.TVTRoomInfos[i], ref debug))
                     {
-                        debug += "TELREVEXRoomInfos[" + i + "].compare(b.TELREVEXRoomInfos[" + i + "]";
+                        debug += "TVTRoomInfos[" + i + "].compare(b.TVTRoomInfos[" + i + "]";
                         return (false);
                     }
-                if (b.TELREVEXRoomEvents.Count != TELREVEXRoomEvents.Count)
+                if (b.TVTRoomEvents.Count != TVTRoomEvents.Count)
                 {
-                    debug += @"TELREVEXRoomEvents.Count != b.TELREVEXRoomEvents.Count";
+                    debug += @"TVTRoomEvents.Count != b.TVTRoomEvents.Count";
                     return (false);
                 }
-                for (int i = 0; i < TELREVEXRoomEvents.Count; i++)
-                    if (!TELREVEXRoomEvents[i].compare(b.TELREVEXRoomEvents[i], ref debug))
+                for (int i = 0; i < TVTRoomEvents.Count; i++)
+                    if (!TVTRoomEvents[i].compare(b.TVTRoomEvents[i], ref debug))
                     {
-                        debug += "TELREVEXRoomEvents[" + i + "].compare(b.TELREVEXRoomEvents[" + i + "]";
+                        debug += "TVTRoomEvents[" + i + "].compare(b.TVTRoomEvents[" + i + "]";
 
                         return (false);
                     }
@@ -309,7 +309,7 @@ namespace QuaviZo.sources
     /// are rebuilt from Param1 by metArgument and packed back by faitArgument.
     /// </summary>
     [Obfuscation(Exclude = true)]
-    public class TELREVEXBookingElt
+    public class TVTBookingElt
     {
         public int idBElt { get; set; }
         public string filename { get; set; }
@@ -328,8 +328,8 @@ namespace QuaviZo.sources
         public string logo { get; set; }
         public int flags { get; set; }
         public int calendarNum { get; set; }
-        public string TELREVEXKeyID { get; set; }
-        public string TELREVEXKeyRoomListG { get; set; }
+        public string TVTKeyID { get; set; }
+        public string TVTKeyRoomListG { get; set; }
         public bool modeBatiment { get; set; }
         public int company_ID { get; set; }
         public int mode1 { get; set; }
@@ -390,7 +390,7 @@ namespace QuaviZo.sources
         /// Runtime link to the loaded booking snapshot; it is never serialised.
         /// </summary>
         [XmlIgnore]
-        public TELREVEXBooking b = null;
+        public TVTBooking b = null;
         [XmlIgnore]
         public string tokenIssuer = "";
         [XmlIgnore]
@@ -415,7 +415,7 @@ namespace QuaviZo.sources
         public bool modifs { get; set; }
         [XmlIgnore]
         public int btimezoneId = 0;
-        public TELREVEXBookingElt()
+        public TVTBookingElt()
         {
             idBElt = 0;
             filename = "";
@@ -434,8 +434,8 @@ namespace QuaviZo.sources
             logo = "";
             flags = 0;
             calendarNum = 0;
-            TELREVEXKeyID = "";
-            TELREVEXKeyRoomListG = "";
+            TVTKeyID = "";
+            TVTKeyRoomListG = "";
             modeBatiment = false;
             company_ID = 0;
             mode1 = 0;
@@ -848,52 +848,52 @@ namespace QuaviZo.sources
         /// Builds a new element from the stored fields. modifs is set to false, and the Rooms and
         /// Batiments lists start empty rather than shared with the source.
         /// </summary>
-        public TELREVEXBookingElt copie()
+        public TVTBookingElt copie()
         {
-            TELREVEXBookingElt telrevex = new TELREVEXBookingElt();
+            TVTBookingElt tvt = new TVTBookingElt();
             try
             {
-                telrevex.filename = filename;
-                telrevex.mode = mode;
-                telrevex.googleKey = googleKey;
-                telrevex.nbreJours = nbreJours;
-                telrevex.nbreJours1 = nbreJours1;
-                telrevex.exchange2007URL = exchange2007URL;
-                telrevex.exchange2010URL = exchange2010URL;
-                telrevex.grrURL = grrURL;
-                telrevex.user = user;;
-                telrevex.password = password;
-                telrevex.cryptedPassword = cryptedPassword;
-                telrevex.logo = logo;
-                telrevex.logoID = logoID;
-                telrevex.flags = flags;
-                telrevex.calendarNum = calendarNum;
-                telrevex.TELREVEXKeyID = TELREVEXKeyID;
-                telrevex.TELREVEXKeyRoomListG = TELREVEXKeyRoomListG;
-                telrevex.modeBatiment = modeBatiment;
-                telrevex.company_ID = company_ID;
-                telrevex.mode1 = mode1;
-                telrevex.Description = Description;
-                telrevex.url = url;
-                telrevex.Param1 = Param1;
-                telrevex.Param2 = Param2;
-                telrevex.Param3 = Param3;
-                telrevex.Param4 = Param4;
-                telrevex.Param5 = Param5;
-                telrevex.Param6 = Param6;
-                telrevex.Flags1 = Flags1;
-                telrevex.Flags2 = Flags2;
-                telrevex.modifs = false;
+                tvt.filename = filename;
+                tvt.mode = mode;
+                tvt.googleKey = googleKey;
+                tvt.nbreJours = nbreJours;
+                tvt.nbreJours1 = nbreJours1;
+                tvt.exchange2007URL = exchange2007URL;
+                tvt.exchange2010URL = exchange2010URL;
+                tvt.grrURL = grrURL;
+                tvt.user = user;;
+                tvt.password = password;
+                tvt.cryptedPassword = cryptedPassword;
+                tvt.logo = logo;
+                tvt.logoID = logoID;
+                tvt.flags = flags;
+                tvt.calendarNum = calendarNum;
+                tvt.TVTKeyID = TVTKeyID;
+                tvt.TVTKeyRoomListG = TVTKeyRoomListG;
+                tvt.modeBatiment = modeBatiment;
+                tvt.company_ID = company_ID;
+                tvt.mode1 = mode1;
+                tvt.Description = Description;
+                tvt.url = url;
+                tvt.Param1 = Param1;
+                tvt.Param2 = Param2;
+                tvt.Param3 = Param3;
+                tvt.Param4 = Param4;
+                tvt.Param5 = Param5;
+                tvt.Param6 = Param6;
+                tvt.Flags1 = Flags1;
+                tvt.Flags2 = Flags2;
+                tvt.modifs = false;
             }
             catch { }
-            return (telrevex);
+            return (tvt);
         }
         /// <summary>
         /// Field-by-field equality of the stored settings. idBElt, company_ID, Param6 and the
         /// building and room lists are not compared, so elements that differ only there count as
         /// equal.
         /// </summary>
-        public Boolean compare(TELREVEXBookingElt b)
+        public Boolean compare(TVTBookingElt b)
         {
             if (filename != b.filename)
                 return (false);
@@ -927,9 +927,9 @@ namespace QuaviZo.sources
                 return (false);
             if (calendarNum != b.calendarNum)
                 return (false);
-            if (TELREVEXKeyID != b.TELREVEXKeyID)
+            if (TVTKeyID != b.TVTKeyID)
                 return (false);
-            if (TELREVEXKeyRoomListG != b.TELREVEXKeyRoomListG)
+            if (TVTKeyRoomListG != b.TVTKeyRoomListG)
                 return (false);
             if (modeBatiment != b.modeBatiment)
                 return (false);

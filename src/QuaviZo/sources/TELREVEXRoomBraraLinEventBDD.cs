@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace QuaviZo.sources
 {
     [System.Reflection.Obfuscation(Exclude = true)]
-    public class TELREVEXRoomBraraLinEventBDD : basicParametersClass, IComparable
+    public class TVTRoomTVToolsEventBDD : basicParametersClass, IComparable
     {
         public int compteur;
         public string eventId = "";
@@ -376,9 +376,9 @@ namespace QuaviZo.sources
         /// copied; they come back only through Param1 and putArgument. weeklyDays is copied by
         /// assignment, so if it is a reference type, both objects share it.
         /// </summary>
-        public TELREVEXRoomBraraLinEventBDD copie()
+        public TVTRoomTVToolsEventBDD copie()
         {
-            TELREVEXRoomBraraLinEventBDD r = new TELREVEXRoomBraraLinEventBDD();
+            TVTRoomTVToolsEventBDD r = new TVTRoomTVToolsEventBDD();
             r.compteur = this.compteur;
             r.roomId = this.roomId;
             r.eventId = this.eventId;
@@ -459,7 +459,7 @@ namespace QuaviZo.sources
         /// </summary>
         int IComparable.CompareTo(Object obj)
         {
-            TELREVEXRoomBraraLinEventBDD p = (TELREVEXRoomBraraLinEventBDD)obj;
+            TVTRoomTVToolsEventBDD p = (TVTRoomTVToolsEventBDD)obj;
             return (DateTime.Compare(this.StartDate, p.StartDate));
         }
     }
@@ -468,7 +468,7 @@ namespace QuaviZo.sources
     /// One dated occurrence of a booking, linked to the booking by eventId.
     /// </summary>
     [System.Reflection.Obfuscation(Exclude = true)]
-    public class TELREVEXRoomBraraLinEventRecurBDD
+    public class TVTRoomTVToolsEventRecurBDD
     {
         public int compteur;
         public int solId;
@@ -484,7 +484,7 @@ namespace QuaviZo.sources
     /// inside Param1 through faitArgument and putArgument.
     /// </summary>
     [System.Reflection.Obfuscation(Exclude = true)]
-    public class TELREVEXRoomEventBDD : basicParametersClass, IComparable
+    public class TVTRoomEventBDD : basicParametersClass, IComparable
     {
         public int compteur;
         [System.Xml.Serialization.XmlIgnore]
@@ -800,7 +800,7 @@ namespace QuaviZo.sources
         /// </summary>
         int IComparable.CompareTo(Object obj)
         {
-            TELREVEXRoomEventBDD p = (TELREVEXRoomEventBDD)obj;
+            TVTRoomEventBDD p = (TVTRoomEventBDD)obj;
             return (DateTime.Compare(this.StartDate, p.StartDate));
         }
     }

@@ -107,7 +107,7 @@ namespace QuaviZo.sources
 
 
     [System.Reflection.Obfuscation(Exclude = true)]
-    public class TELREVEXMediasDatabase
+    public class TVTMediasDatabase
     {
         public int compteur = 0;
         public int mediaId = 0;
@@ -248,7 +248,7 @@ namespace QuaviZo.sources
     }
 
     [System.Reflection.Obfuscation(Exclude = true)]
-    public class BraraLinDemandeExtra
+    public class TVToolsDemandeExtra
     {
         public int compteur { get; set; }
         public int truc { get; set; }

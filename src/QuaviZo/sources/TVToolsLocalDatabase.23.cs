@@ -500,62 +500,62 @@ namespace QuaviZo.sources
                     createFieldSQL(ref myConnection, "Floors", "planID3", "INT");
                     createFieldSQL(ref myConnection, "Floors", "lastModified", "DATETIME");
 
-                    // The four TORRILORUniteNotables tables share the same six columns. Only the
+                    // The four CCFUniteNotables tables share the same six columns. Only the
                     // third and fourth also get myorder.
-                    createTableSQL(ref myConnection, "TORRILORUniteNotables", "compteur");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables", "Name", "NVARCHAR(255)");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables", "dt", "DATETIME");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables", "unite", "NVARCHAR(255)");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables", "Objet", "NVARCHAR(4000)");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables", "Color", "INT");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables", "styleText", "INT");
+                    createTableSQL(ref myConnection, "CCFUniteNotables", "compteur");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables", "Name", "NVARCHAR(255)");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables", "dt", "DATETIME");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables", "unite", "NVARCHAR(255)");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables", "Objet", "NVARCHAR(4000)");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables", "Color", "INT");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables", "styleText", "INT");
 
-                    createTableSQL(ref myConnection, "TORRILORUniteNotables2", "compteur");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables2", "Name", "NVARCHAR(255)");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables2", "dt", "DATETIME");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables2", "unite", "NVARCHAR(255)");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables2", "Objet", "NVARCHAR(4000)");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables2", "Color", "INT");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables2", "styleText", "INT");
+                    createTableSQL(ref myConnection, "CCFUniteNotables2", "compteur");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables2", "Name", "NVARCHAR(255)");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables2", "dt", "DATETIME");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables2", "unite", "NVARCHAR(255)");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables2", "Objet", "NVARCHAR(4000)");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables2", "Color", "INT");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables2", "styleText", "INT");
 
-                    createTableSQL(ref myConnection, "TORRILORUniteNotables3", "compteur");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables3", "Name", "NVARCHAR(255)");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables3", "dt", "DATETIME");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables3", "unite", "NVARCHAR(255)");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables3", "Objet", "NVARCHAR(4000)");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables3", "Color", "INT");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables3", "styleText", "INT");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables3", "myorder", "INT");
+                    createTableSQL(ref myConnection, "CCFUniteNotables3", "compteur");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables3", "Name", "NVARCHAR(255)");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables3", "dt", "DATETIME");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables3", "unite", "NVARCHAR(255)");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables3", "Objet", "NVARCHAR(4000)");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables3", "Color", "INT");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables3", "styleText", "INT");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables3", "myorder", "INT");
 
-                    createTableSQL(ref myConnection, "TORRILORUniteNotables4", "compteur");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables4", "Name", "NVARCHAR(255)");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables4", "dt", "DATETIME");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables4", "unite", "NVARCHAR(255)");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables4", "Objet", "NVARCHAR(4000)");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables4", "Color", "INT");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables4", "styleText", "INT");
-                    createFieldSQL(ref myConnection, "TORRILORUniteNotables4", "myorder", "INT");
+                    createTableSQL(ref myConnection, "CCFUniteNotables4", "compteur");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables4", "Name", "NVARCHAR(255)");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables4", "dt", "DATETIME");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables4", "unite", "NVARCHAR(255)");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables4", "Objet", "NVARCHAR(4000)");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables4", "Color", "INT");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables4", "styleText", "INT");
+                    createFieldSQL(ref myConnection, "CCFUniteNotables4", "myorder", "INT");
 
-                    // TORRILOR gets only a dt column on top of whatever createTableSQL creates.
-                    createTableSQL(ref myConnection, "TORRILOR", "compteur");
-                    createFieldSQL(ref myConnection, "TORRILOR", "dt", "DATETIME");
+                    // CCF gets only a dt column on top of whatever createTableSQL creates.
+                    createTableSQL(ref myConnection, "CCF", "compteur");
+                    createFieldSQL(ref myConnection, "CCF", "dt", "DATETIME");
 
-                    createTableSQL(ref myConnection, "TORRIDORSites", "compteur");
-                    createFieldSQL(ref myConnection, "TORRIDORSites", "Name", "NVARCHAR(255)");
-                    createFieldSQL(ref myConnection, "TORRIDORSites", "Centre", "NVARCHAR(255)");
-                    createFieldSQL(ref myConnection, "TORRIDORSites", "Designation", "NVARCHAR(255)");
-                    createFieldSQL(ref myConnection, "TORRIDORSites", "Centre1", "NVARCHAR(255)");
-                    createFieldSQL(ref myConnection, "TORRIDORSites", "fermetures", "NVARCHAR(4000)");
-                    createFieldSQL(ref myConnection, "TORRIDORSites", "jour", "NVARCHAR(255)");
-                    createFieldSQL(ref myConnection, "TORRIDORSites", "specialite", "NVARCHAR(255)");
-                    createFieldSQL(ref myConnection, "TORRIDORSites", "horaire", "NVARCHAR(4000)");
-                    createFieldSQL(ref myConnection, "TORRIDORSites", "telephone", "NVARCHAR(255)");
+                    createTableSQL(ref myConnection, "GCMSites", "compteur");
+                    createFieldSQL(ref myConnection, "GCMSites", "Name", "NVARCHAR(255)");
+                    createFieldSQL(ref myConnection, "GCMSites", "Centre", "NVARCHAR(255)");
+                    createFieldSQL(ref myConnection, "GCMSites", "Designation", "NVARCHAR(255)");
+                    createFieldSQL(ref myConnection, "GCMSites", "Centre1", "NVARCHAR(255)");
+                    createFieldSQL(ref myConnection, "GCMSites", "fermetures", "NVARCHAR(4000)");
+                    createFieldSQL(ref myConnection, "GCMSites", "jour", "NVARCHAR(255)");
+                    createFieldSQL(ref myConnection, "GCMSites", "specialite", "NVARCHAR(255)");
+                    createFieldSQL(ref myConnection, "GCMSites", "horaire", "NVARCHAR(4000)");
+                    createFieldSQL(ref myConnection, "GCMSites", "telephone", "NVARCHAR(255)");
 
                     // Only two INT columns, with no unique index added, so the same idSite and
                     // idUser pair can be stored more than once.
-                    createTableSQL(ref myConnection, "TORRIDORSiteUsers", "compteur");
-                    createFieldSQL(ref myConnection, "TORRIDORSiteUsers", "idSite", "INT");
-                    createFieldSQL(ref myConnection, "TORRIDORSiteUsers", "idUser", "INT");
+                    createTableSQL(ref myConnection, "GCMSiteUsers", "compteur");
+                    createFieldSQL(ref myConnection, "GCMSiteUsers", "idSite", "INT");
+                    createFieldSQL(ref myConnection, "GCMSiteUsers", "idUser", "INT");
 
                     //ressources
                     createTableSQL(ref myConnection, "ressourcesTVT", "compteur");

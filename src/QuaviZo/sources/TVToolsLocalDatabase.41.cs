@@ -18,13 +18,8 @@ using ICSharpCode.SharpZipLib.Zip.Compression;
 
 namespace QuaviZo.sources
 {
-    public class TVToolsLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
-        public string myConnectionString;
-        public string myConnectionStringRead;
-        public string info;
-        masterTVTClass TVT; //parent
-        public string error;
 
 
         /// <summary>

@@ -21,13 +21,9 @@ namespace QuaviZo.sources
     /// manage the server sql data base
     /// en mode CE
     /// </summary>
-    public class TVToolsLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
         #region variables
-        public string myConnectionString;
-        public string myConnectionStringRead;
-        masterTVTClass TVT;
-        public string error;
         #endregion
         #region Scheduled Jobs
         public List<ScheduledJobs> getScheduledJobsListCE(int company_ID)

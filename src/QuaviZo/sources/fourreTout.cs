@@ -40,12 +40,12 @@ namespace QuaviZo.sources
     /// <summary>
     /// Holds a level and a count. Both start at 0.
     /// </summary>
-    public class TELREVEXServiceLicence
+    public class TVTServiceLicence
     {
         public int level { get; set; }
         public int nbre { get; set; }
 
-        public TELREVEXServiceLicence()
+        public TVTServiceLicence()
         {
             this.level = 0;
             this.nbre = 0;
