@@ -110,8 +110,12 @@ namespace System.Data.Sqlite.StandIn
             });
         }
 
+        /// <summary>T-SQL only constructs (stubs/SqlServer adds them in SqlTranslator.TSql.cs).</summary>
+        static partial void TSql(ref string code);
+
         static string Code(string code)
         {
+            TSql(ref code);
             code = Regex.Replace(code, @"\b(INT|INTEGER)\s+IDENTITY\s*(\(\s*\d+\s*,\s*\d+\s*\))?\s*(NOT\s+NULL\s+)?PRIMARY\s+KEY", "INTEGER PRIMARY KEY AUTOINCREMENT", I);
             code = Regex.Replace(code, @"\b(INT|INTEGER)\s+IDENTITY\s*(\(\s*\d+\s*,\s*\d+\s*\))?", "INTEGER PRIMARY KEY AUTOINCREMENT", I);
             code = Regex.Replace(code, @"\bALTER\s+TABLE\s+(\[[^\]]+\]|\w+)\s+ADD\s+(?!COLUMN\b|CONSTRAINT\b)", "ALTER TABLE $1 ADD COLUMN ", I);
