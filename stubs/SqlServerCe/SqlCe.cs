@@ -7,6 +7,8 @@ using System.Data.Common;
 using System.Data.Sqlite.StandIn;
 using Mono.Data.Sqlite;
 
+[assembly: System.Reflection.AssemblyVersion("4.0.0.0")]
+
 namespace System.Data.SqlServerCe
 {
     public class SqlCeException : DbException
@@ -56,6 +58,9 @@ namespace System.Data.SqlServerCe
 
         public override DataTable GetSchema(string collectionName, string[] restrictionValues)
         {
+            if (inner == null) throw new InvalidOperationException("The connection is not open.");
+            if (!string.Equals(collectionName, "Tables", StringComparison.OrdinalIgnoreCase))
+                throw new ArgumentException("The requested collection (" + collectionName + ") is not defined.");
             return SqliteFiles.Tables(inner, restrictionValues);
         }
 
@@ -153,7 +158,13 @@ namespace System.Data.SqlServerCe
                 throw new InvalidOperationException("ExecuteReader requires an open and available Connection. The connection's current state is Closed.");
             var list = new List<SqlTranslator.Param>();
             foreach (SqlCeParameter p in parameters)
-                list.Add(new SqlTranslator.Param(p.ParameterName, p.Value, SqlTranslator.KindOf(p.SqlDbType)));
+            {
+                object v = p.Value;
+                // An input value longer than the parameter's size is cut to that size.
+                if (v is string && p.Size > 0 && ((string)v).Length > p.Size && SqlTranslator.KindOf(p.SqlDbType) == SqlTranslator.Kind.Text)
+                    v = ((string)v).Substring(0, p.Size);
+                list.Add(new SqlTranslator.Param(p.ParameterName, v, SqlTranslator.KindOf(p.SqlDbType)));
+            }
             return SqliteFiles.Command(Connection.inner, CommandText, list);
         }
 
@@ -175,7 +186,7 @@ namespace System.Data.SqlServerCe
         public new SqlCeDataReader ExecuteReader(CommandBehavior behavior)
         {
             var owner = Connection;
-            return Run(c => new SqlCeDataReader(c.ExecuteReader(), (behavior & CommandBehavior.CloseConnection) != 0 ? owner : null));
+            return Run(c => new SqlCeDataReader(c.ExecuteReader(), (behavior & CommandBehavior.CloseConnection) != 0 ? owner : null, CommandText));
         }
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) { return ExecuteReader(behavior); }
     }
@@ -183,7 +194,13 @@ namespace System.Data.SqlServerCe
     public sealed class SqlCeDataReader : TypedReader
     {
         readonly SqlCeConnection closeWith;
-        internal SqlCeDataReader(DbDataReader inner, SqlCeConnection closeWith) : base(inner) { this.closeWith = closeWith; }
+        readonly string commandText;
+        internal SqlCeDataReader(DbDataReader inner, SqlCeConnection closeWith, string commandText) : base(inner) { this.closeWith = closeWith; this.commandText = commandText; }
+        public override bool Read()
+        {
+            try { return base.Read(); }
+            catch (SqliteException e) { throw new SqlCeException(e.Message + " [" + commandText + "]", e); }
+        }
         public override void Close()
         {
             base.Close();
@@ -195,14 +212,52 @@ namespace System.Data.SqlServerCe
     {
         readonly SqlCeCommand select;
         public SqlCeDataAdapter(string selectCommandText, SqlCeConnection connection) { select = new SqlCeCommand(selectCommandText, connection); }
+        /// <summary>Adds the columns of the result (even when it has no rows) and its rows; opens and
+        /// closes the connection itself when it is closed.</summary>
         public int Fill(DataTable table)
         {
-            using (var r = select.ExecuteReader())
+            bool open = select.Connection.State != ConnectionState.Open;
+            if (open) select.Connection.Open();
+            try
             {
-                table.Load(r);
-                return table.Rows.Count;
+                using (var r = select.ExecuteReader())
+                {
+                    var ordinals = new int[r.FieldCount];
+                    for (int i = 0; i < r.FieldCount; i++)
+                    {
+                        string name = r.GetName(i);
+                        if (name.Length == 0) name = "Column" + (i + 1);
+                        int k = table.Columns.IndexOf(name);
+                        if (k < 0) k = table.Columns.Add(name, r.GetFieldType(i)).Ordinal;
+                        ordinals[i] = k;
+                    }
+                    int n = 0;
+                    table.BeginLoadData();
+                    while (r.Read())
+                    {
+                        DataRow row = table.NewRow();
+                        for (int i = 0; i < r.FieldCount; i++) row[ordinals[i]] = r.GetValue(i);
+                        table.Rows.Add(row);
+                        n++;
+                    }
+                    table.EndLoadData();
+                    return n;
+                }
+            }
+            finally
+            {
+                if (open) select.Connection.Close();
             }
         }
+    }
+
+    /// <summary>The provider registered as "System.Data.SqlServerCe.4.0" (DbProviderFactories).</summary>
+    public sealed class SqlCeProviderFactory : DbProviderFactory
+    {
+        public static readonly SqlCeProviderFactory Instance = new SqlCeProviderFactory();
+        public override DbConnection CreateConnection() { return new SqlCeConnection(); }
+        public override DbCommand CreateCommand() { return new SqlCeCommand(); }
+        public override DbParameter CreateParameter() { return new SqlCeParameter(); }
     }
 
     public sealed class SqlCeEngine : IDisposable
@@ -212,10 +267,21 @@ namespace System.Data.SqlServerCe
         public string LocalConnectionString { get; set; }
         string Path { get { return SqliteFiles.DataSourceOf(LocalConnectionString); } }
 
+        SqliteConnection OpenFile()
+        {
+            if (!System.IO.File.Exists(Path))
+                throw new SqlCeException("The database file cannot be found. Check the path to the database. [ Data Source = " + Path + " ]", null);
+            return SqliteFiles.Open(Path);
+        }
+
         void Run(string sql)
         {
-            using (var c = SqliteFiles.Open(Path))
-            using (var cmd = new SqliteCommand(sql, c)) cmd.ExecuteNonQuery();
+            try
+            {
+                using (var c = OpenFile())
+                using (var cmd = new SqliteCommand(sql, c)) cmd.ExecuteNonQuery();
+            }
+            catch (SqliteException e) { throw new SqlCeException(e.Message, e); }
         }
 
         public void CreateDatabase()
@@ -223,15 +289,26 @@ namespace System.Data.SqlServerCe
             if (System.IO.File.Exists(Path)) throw new SqlCeException("File already exists. Try using a different database name. [ File name = " + Path + " ]", null);
             using (SqliteFiles.Open(Path)) { }
         }
-        public void Compact(string connectionString) { Run("VACUUM"); }
-        public void Shrink() { Run("VACUUM"); }
+        /// <summary>Rewrites the file without its free pages (into the file named by connectionString when one
+        /// is given), folding the write-ahead log into it so that a copy of the file alone is complete.</summary>
+        public void Compact(string connectionString)
+        {
+            string dest = string.IsNullOrEmpty(connectionString) ? null : SqliteFiles.DataSourceOf(connectionString);
+            if (dest == null || dest == Path) Run("VACUUM; PRAGMA wal_checkpoint(TRUNCATE);");
+            else Run("VACUUM INTO '" + dest.Replace("'", "''") + "'");
+        }
+        public void Shrink() { Run("VACUUM; PRAGMA wal_checkpoint(TRUNCATE);"); }
         public bool Verify()
         {
-            using (var c = SqliteFiles.Open(Path))
-            using (var cmd = new SqliteCommand("PRAGMA integrity_check", c))
-                return "ok".Equals(Convert.ToString(cmd.ExecuteScalar()));
+            try
+            {
+                using (var c = OpenFile())
+                using (var cmd = new SqliteCommand("PRAGMA integrity_check", c))
+                    return "ok".Equals(Convert.ToString(cmd.ExecuteScalar()));
+            }
+            catch (SqliteException) { return false; }
         }
-        public void Repair(string connectionString, RepairOption options) { Run("REINDEX"); Run("VACUUM"); }
+        public void Repair(string connectionString, RepairOption options) { Run("REINDEX; VACUUM; PRAGMA wal_checkpoint(TRUNCATE);"); }
         public void Dispose() { }
     }
 }
