@@ -3,6 +3,7 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Security.Authentication;
 using System.Web.Security;
+using QuaviZo.sources;
 
 namespace servicecsharp
 {

@@ -9,6 +9,7 @@ using System.Security.Authentication;
 using System.Text;
 using System.Data;
 using System.Web.Security;
+using QuaviZo.sources;
 
 namespace servicecsharp
 {

@@ -860,6 +860,7 @@ namespace QuaviZo.sources
                 tvt.nbreJours1 = nbreJours1;
                 tvt.exchange2007URL = exchange2007URL;
                 tvt.exchange2010URL = exchange2010URL;
+                tvt.requeaURL = requeaURL;
                 tvt.grrURL = grrURL;
                 tvt.user = user;;
                 tvt.password = password;
