@@ -20,7 +20,7 @@ namespace TVTools.Tests
             Dir = Path.Combine(Path.GetTempPath(), "tvt-ce-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(Dir, "prive"));
             string sdf = Dir + "\\prive\\QuaviZo.sdf";
-            ApplySchema("Data Source=" + sdf + ";");
+            ApplySchema("Data Source=" + sdf + ";", SchemaFile);
             TVT = new masterTVTClass(Dir, 0, false) { typeDB = 1, extDB = "sdf" };
             Db = new TVToolsLocalDatabase(TVT, sdf, "NVS");
             TVT.tvtEVW = Db;
@@ -38,13 +38,14 @@ namespace TVTools.Tests
             }
         }
 
-        static void ApplySchema(string connectionString)
+        internal static void ApplySchema(string connectionString, string file)
         {
-            File.WriteAllBytes(connectionString.Substring(12).TrimEnd(';').Replace('\\', '/'), new byte[0]);
+            string path = connectionString.Substring(12).TrimEnd(';').Replace('\\', '/');
+            if (!File.Exists(path)) File.WriteAllBytes(path, new byte[0]);
             using (var c = new SqlCeConnection(connectionString))
             {
                 c.Open();
-                foreach (string statement in File.ReadAllText(SchemaFile).Split(new[] { ";\n", ";\r\n" }, StringSplitOptions.RemoveEmptyEntries))
+                foreach (string statement in File.ReadAllText(file).Split(new[] { ";\n", ";\r\n" }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     string s = string.Join("\n", Array.FindAll(statement.Split('\n'), l => !l.TrimStart().StartsWith("--"))).Trim();
                     if (s.Length > 0) new SqlCeCommand(s, c).ExecuteNonQuery();

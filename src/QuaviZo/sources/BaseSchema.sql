@@ -14,7 +14,7 @@ CREATE TABLE Companies (
     password NVARCHAR(255),
     master_companyID INT DEFAULT 0,
     passwordforRegister NVARCHAR(255),
-    [key] NTEXT
+    [key] NTEXT DEFAULT '0'
 );
 
 -- One row per company; read by name: bufSX1..50 / bufVX1..50 (optionsNumber = 50), bufMemo1, bufMemo2.
@@ -526,26 +526,5 @@ CREATE TABLE IPTVChannels (
     logo NVARCHAR(255)
 );
 
--- Not applied: the player-PC table of src/everyWhereDatabase (TVToolsEveryWhereDatabase, read by ordinal 0-16).
--- It shares its name with the computer-fleet table that the local SQL upgrade creates (key compteur, another
--- column order; its compteurEVW column points at this table's counterID), so it belongs to the EveryWhere
--- database only. For that database, run this statement as well:
--- CREATE TABLE Computers (
---     counterID INTEGER IDENTITY(1,1) PRIMARY KEY,
---     PCName NVARCHAR(255),
---     machineCode NVARCHAR(255),
---     type INT,
---     company_ID INT,
---     Description NVARCHAR(4000),
---     MaintenanceType INT,
---     MaintenanceLogin NVARCHAR(4000),
---     MaintenancePassword NVARCHAR(4000),
---     MaintenanceName NVARCHAR(4000),
---     S1 NVARCHAR(4000),
---     S2 NVARCHAR(4000),
---     S3 NVARCHAR(4000),
---     S4 NVARCHAR(4000),
---     S5 NVARCHAR(4000),
---     S6 NVARCHAR(4000),
---     Level INT
--- );
+-- The player-PC table Computers of src/everyWhereDatabase (another column order than the local one of that name)
+-- belongs to the EveryWhere database only: see src/everyWhereDatabase/BaseSchemaEveryWhere.sql.
