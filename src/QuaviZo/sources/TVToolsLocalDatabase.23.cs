@@ -696,9 +696,9 @@ namespace QuaviZo.sources
                     createFieldSQL(ref myConnection, "MediasDatabases2", "dataBaseId", "INT");
                     createFieldSQL(ref myConnection, "MediasDatabases2", "recordId", "INT");
 
-                    createTableSQL(ref myConnection, "uniqueIDs", "compteur");
-                    createFieldSQL(ref myConnection, "uniqueIDs", "uniqueId", "INT");
-                    createFieldSQL(ref myConnection, "uniqueIDs", "userId", "INT");
+                    createTableSQL(ref myConnection, "UniqueIDs", "compteur");
+                    createFieldSQL(ref myConnection, "UniqueIDs", "uniqueId", "INT");
+                    createFieldSQL(ref myConnection, "UniqueIDs", "userId", "INT");
 
                     createTableSQL(ref myConnection, "RoomEvents", "compteur");
                     createFieldSQL(ref myConnection, "RoomEvents", "roomId", "INT");
