@@ -767,7 +767,7 @@ namespace QuaviZo.sources
 
                 foreach (string file in fileList)
                 {
-                    String name = file.Substring(file.LastIndexOf('\\') + 1);
+                    String name = file.Substring(file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                     int pos = name.LastIndexOf('.');
                     // Only the last extension is removed, so "a.b.xml" becomes "a.b".
                     if (pos != -1) name = name.Substring(0, pos);
@@ -800,7 +800,7 @@ namespace QuaviZo.sources
                 directoryList = Directory.GetDirectories(dir);
                 foreach (string d in directoryList)
                 {
-                    String name = d.Substring(d.LastIndexOf('\\') + 1);
+                    String name = d.Substring(d.LastIndexOfAny(new[] { '\\', '/' }) + 1);
 
                     //Ignore le repertoire temp
                     if (!name.Equals("temp", StringComparison.InvariantCultureIgnoreCase))
@@ -823,7 +823,7 @@ namespace QuaviZo.sources
 
                 foreach (string file in fileList)
                 {
-                    String name = file.Substring(file.LastIndexOf('\\') + 1);
+                    String name = file.Substring(file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                     int pos = name.LastIndexOf('.');
                     if (pos != -1) name = name.Substring(0, pos);
 

@@ -21,11 +21,11 @@ namespace QuaviZo.sources
         //-------------------------------------------------------
 
 
-        [System.Runtime.InteropServices.DllImport("kernel32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
-        public static extern int GetShortPathName(
+        // Windows' kernel32 GetShortPathName, which Mono does not have: no 8.3 names here, so the short path is the path.
+        public static int GetShortPathName(
         [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPTStr)] string path,
         [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPTStr)] System.Text.StringBuilder shortPath,
-        int shortPathLength);
+        int shortPathLength) { shortPath.Append(path); return path.Length; }
 
         public string error = null;
         //-------------------------------------------------------
