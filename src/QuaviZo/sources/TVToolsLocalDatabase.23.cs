@@ -884,6 +884,7 @@ namespace QuaviZo.sources
                     createFieldSQL(ref myConnection, "RecordSetCache", "FeaturedOrder", "INT");
                     createFieldSQL(ref myConnection, "RecordSetCache", "FeaturedDate", "DATETIME2");
                     createFieldSQL(ref myConnection, "RecordSetCache", "FeaturedByUserId", "INT");
+                    createFieldSQL(ref myConnection, "RecordSetCache", "DownloadDate", "DATETIME2");
 
                     // Ajouter les valeurs par défaut
                     AddDefaultConstraintSQL(ref myConnection, "RecordSetCache", "RefCount", "0");
