@@ -244,6 +244,10 @@ namespace QuaviZo.sources
                 {
                     myConnection.Open();
                     string query = "DELETE FROM EmergencyTimes;";
+                    SqlCommand cmd0 = new SqlCommand(query);
+                    cmd0.Connection = myConnection;
+                    cmd0.ExecuteNonQuery();
+                    cmd0.Dispose();
                     // Each table is cleared by its own command on the same open connection.
                     query = "DELETE FROM MediaItems;";
                     SqlCommand cmd1 = new SqlCommand(query);
