@@ -63,11 +63,11 @@ namespace QuaviZo.sources
                         // Modes 3 and 4 run the same query and bind the same parameters, so
                         // callers get the same rows from either.
                         case 3:
-                            myQuery = "SELECT * FROM RoomTVToolsEvents WHERE RoomTVToolsEvents.bookingId=@id;";
+                            myQuery = "SELECT * FROM RoomTVToolsEvents WHERE RoomTVToolsEvents.solId=@id;";
                             modePreciseEvent = 1;
                             break;
                         case 4:
-                            myQuery = "SELECT * FROM RoomTVToolsEvents WHERE RoomTVToolsEvents.bookingId=@id;";
+                            myQuery = "SELECT * FROM RoomTVToolsEvents WHERE RoomTVToolsEvents.solId=@id;";
                             modePreciseEvent = 1;
                             break;
                         // Matches every booking that overlaps the half-open window from @maDate to
@@ -483,7 +483,7 @@ namespace QuaviZo.sources
                     switch(mode)
                     {
                         case 1:
-                            mycmd = "DELETE FROM RoomTVToolsEvents WHERE (((RoomTVToolsEvents.bookingId)=@id));";
+                            mycmd = "DELETE FROM RoomTVToolsEvents WHERE (((RoomTVToolsEvents.solId)=@id));";
                             break;
                         case 2:
                             mycmd = "DELETE FROM RoomTVToolsEvents WHERE (RoomTVToolsEvents.eventId=@eventId);";
