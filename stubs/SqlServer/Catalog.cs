@@ -27,6 +27,7 @@ namespace SqlServerStandIn
             SqliteFunction.RegisterFunction(typeof(XmlReplace));
             SqliteFunction.RegisterFunction(typeof(XmlValue));
             SqliteFunction.RegisterFunction(typeof(XmlExist));
+            SqliteFunction.RegisterFunction(typeof(ToInt));
         }
 
         /// <summary>The connection to a database's file, made with the base schema if it is new.</summary>
@@ -104,6 +105,12 @@ namespace SqlServerStandIn
                     return a.Count >= 1 ? "(SELECT so.object_id FROM sys_objects so WHERE so.name = " + BareName(a[0]) + ")" : null;
                 case "COL_NAME":
                     return a.Count == 2 ? "(SELECT sc.name FROM sys_columns sc WHERE sc.object_id = " + a[0] + " AND sc.column_id = " + a[1] + ")" : null;
+                case "CAST":
+                    {
+                        // to an integer type: a text that is no whole number is an error, as on SQL Server
+                        Match m = a.Count == 1 ? Regex.Match(a[0], @"^(?<x>.*)\s+AS\s+(INT|BIGINT|SMALLINT|TINYINT)\s*$", I) : Match.Empty;
+                        return m.Success ? "tsql_int(" + m.Groups["x"].Value + ")" : null;
+                    }
                 case "COL_LENGTH":
                     return a.Count == 2 ? "(SELECT CASE WHEN sc.name IS NULL THEN NULL ELSE 16 END FROM sys_columns sc WHERE sc.object_id = lower(" + BareName(a[0]) + ") AND sc.name = " + a[1] + ")" : null;
             }
@@ -282,6 +289,21 @@ namespace SqlServerStandIn
             if ((type.StartsWith("float") || type.StartsWith("real") || type.StartsWith("decimal") || type.StartsWith("numeric")) && double.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d)) return d;
             if (type.Contains("int") || type.StartsWith("float") || type.StartsWith("real") || type.StartsWith("decimal") || type.StartsWith("numeric")) return DBNull.Value;
             return text;
+        }
+    }
+
+    [SqliteFunction(Name = "tsql_int", Arguments = 1, FuncType = FunctionType.Scalar)]
+    public sealed class ToInt : SqliteFunction
+    {
+        public override object Invoke(object[] args)
+        {
+            object v = args[0];
+            long l;
+            if (v == null || v is DBNull || v is long) return v;
+            if (v is double) return (long)(double)v;
+            string t = Convert.ToString(v, CultureInfo.InvariantCulture);
+            if (long.TryParse(t.Trim(), NumberStyles.AllowLeadingSign | NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite, CultureInfo.InvariantCulture, out l)) return l;
+            throw new SqlError(245, "Conversion failed when converting the nvarchar value '" + t + "' to data type int.");
         }
     }
 
