@@ -284,12 +284,51 @@ CREATE TABLE users (
     AIApiKey NVARCHAR(255)
 );
 
--- Read by ordinal 0-3; never written by the code.
+-- Read by ordinal 0-3, then the rights 1-39 by ordinal 4-42 (GetBoolean); never written by the code.
 CREATE TABLE usersgroups (
     Compteur INTEGER IDENTITY(1,1) PRIMARY KEY,
     Name NVARCHAR(255),
     description NVARCHAR(255),
-    [log] INT
+    [log] INT,
+    right1 BIT,
+    right2 BIT,
+    right3 BIT,
+    right4 BIT,
+    right5 BIT,
+    right6 BIT,
+    right7 BIT,
+    right8 BIT,
+    right9 BIT,
+    right10 BIT,
+    right11 BIT,
+    right12 BIT,
+    right13 BIT,
+    right14 BIT,
+    right15 BIT,
+    right16 BIT,
+    right17 BIT,
+    right18 BIT,
+    right19 BIT,
+    right20 BIT,
+    right21 BIT,
+    right22 BIT,
+    right23 BIT,
+    right24 BIT,
+    right25 BIT,
+    right26 BIT,
+    right27 BIT,
+    right28 BIT,
+    right29 BIT,
+    right30 BIT,
+    right31 BIT,
+    right32 BIT,
+    right33 BIT,
+    right34 BIT,
+    right35 BIT,
+    right36 BIT,
+    right37 BIT,
+    right38 BIT,
+    right39 BIT
 );
 
 -- Only emptied by resetDatabase*; no column is read or written.

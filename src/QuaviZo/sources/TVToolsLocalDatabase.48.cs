@@ -25,7 +25,7 @@ namespace QuaviZo.sources
 					String myCompany = "";
 					String myProblem = "";
 					Boolean doit = false;
-					String myCommand = "SELECT * FROM Serveurs WHERE ((Serveurs.Name)=?);";
+					String myCommand = "SELECT * FROM Serveurs;";
 
 					if (url != "")
 					{
