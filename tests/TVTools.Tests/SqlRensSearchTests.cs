@@ -196,6 +196,22 @@ namespace TVTools.Tests
             }
         }
 
+        [Fact]
+        public void L41_reset_database_on_sql_empties_media_emergency_times_and_other_companies()
+        {
+            using (var s = new SqlDatabase())
+            {
+                TVToolsLocalDatabase d = s.Db;
+                int own = Company(d, "Own");
+                int other = Company(d, "Other");
+                d.TVTEmergencyTimesUpdateSQL(new EmergencyTimes { databaseID = 1, recordID = 2 });
+                d.resetDatabase(own);
+                Assert.Equal(new[] { own }, d.getCompaniesLevelsList(0).Select(c => c.compteur));
+                foreach (string t in new[] { "EmergencyTimes", "MediaItems", "RensString", "users" })
+                    Assert.Equal(t + " 0", t + " " + SqlFleetCountersTests.Scalar(s, "SELECT COUNT(*) FROM " + t));
+            }
+        }
+
         // A company with options, a user, a media item, a record value, a job and side-table rows.
         static int Company(TVToolsLocalDatabase d, string name)
         {
