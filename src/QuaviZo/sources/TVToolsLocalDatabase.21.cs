@@ -595,7 +595,7 @@ namespace QuaviZo.sources
                     string sKey;
                     string sProblem;
                     bool doit = false;
-                    myQuery = "SELECT * FROM Serveurs WHERE ((Serveurs.Name)=@company);";
+                    myQuery = "SELECT * FROM Serveurs;";
                     SqlCommand myCommand;
                     SqlDataReader reader;
                     // When url is not empty, the stored Company is matched with "_" and url added.

@@ -671,6 +671,7 @@ namespace QuaviZo.sources
                     createFieldSQL(ref myConnection, "logsStats", "compteur4", "INT");
                     createFieldSQL(ref myConnection, "logsStats", "Param1", "NVARCHAR(512)");
                     createFieldSQL(ref myConnection, "logsStats", "Param2", "NVARCHAR(512)");
+                    createFieldSQL(ref myConnection, "logsStats", "type", "INT");
 
                     createTableSQL(ref myConnection, "ComputersProblems", "compteur");
                     createFieldSQL(ref myConnection, "ComputersProblems", "compteurEVW", "INT");

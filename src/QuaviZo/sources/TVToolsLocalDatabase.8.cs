@@ -302,7 +302,7 @@ namespace QuaviZo.sources
                         lhSelect = "SELECT * FROM logs WHERE logs.idUser=@id ORDER BY logs.dt DESC;";
                         break;
                     case 1:
-                        lhSelect = "SELECT * FROM logs WHERE (((logs.id)=@id) AND ((logs.type)=@type));";
+                        lhSelect = "SELECT * FROM logs WHERE (((logs.compteur)=@id) AND ((logs.type)=@type));";
                         break;
                     case 2: //all
                         lhSelect = "SELECT * FROM logs WHERE (logs.idUser<>0);";
@@ -327,7 +327,7 @@ namespace QuaviZo.sources
                         lhSelect = "SELECT * FROM logs WHERE (((logs.idUser)=@id) AND ((logs.dt)>=@maDate));";
                         break;
                     case 11:
-                        lhSelect = "SELECT * FROM logs WHERE (((logs.id)=@id)  AND ((logs.dt)>=@maDate) AND ((logs.type)=@type));";
+                        lhSelect = "SELECT * FROM logs WHERE (((logs.compteur)=@id)  AND ((logs.dt)>=@maDate) AND ((logs.type)=@type));";
                         break;
                     case 12:
                         lhSelect = "SELECT * FROM logs WHERE (logs.idUser<>0  AND ((logs.dt)>=@maDate));";
@@ -530,7 +530,7 @@ namespace QuaviZo.sources
                         lhSelect = "DELETE FROM logs WHERE (((logs.idUser)=@id));";
                         break;
                     case 1: //logs
-                        lhSelect = "DELETE FROM logs WHERE (((logs.id)=@id) AND ((logs.type)=@type));";
+                        lhSelect = "DELETE FROM logs WHERE (((logs.compteur)=@id) AND ((logs.type)=@type));";
                         break;
                     case 2: //tous...
                         // No WHERE clause: every row in logs is removed whatever id and type hold.
@@ -906,7 +906,7 @@ namespace QuaviZo.sources
                         lhSelect = "DELETE FROM logsStats WHERE (((logsStats.idUser)=@id));";
                         break;
                     case 1: //logsStats
-                        lhSelect = "DELETE FROM logsStats WHERE (((logsStats.id)=@id) AND ((logsStats.type)=@type));";
+                        lhSelect = "DELETE FROM logsStats WHERE (((logsStats.compteur)=@id) AND ((logsStats.type)=@type));";
                         break;
                     case 2: //tous...
                         // No WHERE clause, so every statistic is deleted whatever id and type
