@@ -28,16 +28,9 @@ namespace TVTools.Tests
 
         public ServiceApp()
         {
-            // MONO_IOMAP maps the code's backslashes in absolute paths only: App.config's folder and log
-            // are placed under a fresh temporary folder, set on the configuration Mono keeps in memory (it
-            // does not reload the file on RefreshSection).
-            string top = Path.Combine(Path.GetTempPath(), "tvt-service-" + Guid.NewGuid().ToString("N"));
-            const System.Reflection.BindingFlags hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance;
-            object system = typeof(ConfigurationManager).GetField("configSystem", hidden).GetValue(null);
-            var cfg = (Configuration)system.GetType().GetProperty("Configuration", hidden).GetValue(system);
-            KeyValueConfigurationCollection settings = cfg.AppSettings.Settings;
-            settings["TVToolsPath"].Value = Dir = Path.Combine(top, settings["TVToolsPath"].Value);
-            settings["logfile"].Value = Path.Combine(top, settings["logfile"].Value);
+            // App.config's TVToolsPath is absolute: MONO_IOMAP maps the code's backslashes in absolute paths only.
+            Dir = ConfigurationManager.AppSettings["TVToolsPath"];
+            if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
             Directory.CreateDirectory(Path.Combine(Dir, "prive"));
             using (var w = new StreamWriter(Path.Combine(Dir, "prive", "QuaviZoOptions.xml")))
                 new XmlSerializer(typeof(TVTOptions)).Serialize(w, new TVTOptions { typeBase = 1 });
@@ -50,7 +43,7 @@ namespace TVTools.Tests
 
         public void Dispose()
         {
-            try { Directory.Delete(Path.GetDirectoryName(Dir), true); } catch (IOException) { }
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
 
         /// <summary>genericInt as ASP.NET calls it: a new service object per request.</summary>
