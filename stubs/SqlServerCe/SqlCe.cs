@@ -284,11 +284,6 @@ namespace System.Data.SqlServerCe
             catch (SqliteException e) { throw new SqlCeException(e.Message, e); }
         }
 
-        public void CreateDatabase()
-        {
-            if (System.IO.File.Exists(Path)) throw new SqlCeException("File already exists. Try using a different database name. [ File name = " + Path + " ]", null);
-            using (SqliteFiles.Open(Path)) { }
-        }
         /// <summary>Rewrites the file without its free pages (into the file named by connectionString when one
         /// is given), folding the write-ahead log into it so that a copy of the file alone is complete.</summary>
         public void Compact(string connectionString)
