@@ -9,18 +9,9 @@ namespace TVTools.Tests
     /// <summary>L18 companies, L19 users, L20 user groups on CE (typeDB 1).</summary>
     public class CeCompaniesUsersTests
     {
-        static object Scalar(CeDatabase ce, string sql)
-        {
-            using (var c = new SqlCeConnection("Data Source=" + ce.Dir + "\\prive\\QuaviZo.sdf;"))
-            {
-                c.Open();
-                return new SqlCeCommand(sql, c).ExecuteScalar();
-            }
-        }
-
         static int Count(CeDatabase ce, string table, int company)
         {
-            return Convert.ToInt32(Scalar(ce, "SELECT COUNT(*) FROM " + table + " WHERE company_ID=" + company));
+            return Convert.ToInt32(ce.Scalar("SELECT COUNT(*) FROM " + table + " WHERE company_ID=" + company));
         }
 
         static CompaniesLevels Company(TVToolsLocalDatabase db, string name)
@@ -50,8 +41,8 @@ namespace TVTools.Tests
                 Assert.Equal(new[] { "Acme2", "Acme2-East" }, db.getCompaniesLevelsList(0).Select(c => c.name));
 
                 db.matru(acme.compteur, "LICENCE-KEY");
-                Assert.Equal("LICENCE-KEY", Scalar(ce, "SELECT [key] FROM Companies WHERE companyID=" + acme.compteur));
-                Assert.Equal(0, Convert.ToInt32(Scalar(ce, "SELECT key1 FROM Companies WHERE companyID=" + acme.compteur)));
+                Assert.Equal("LICENCE-KEY", ce.Scalar("SELECT [key] FROM Companies WHERE companyID=" + acme.compteur));
+                Assert.Equal(0, Convert.ToInt32(ce.Scalar("SELECT key1 FROM Companies WHERE companyID=" + acme.compteur)));
                 Assert.Null(db.error);
             }
         }

@@ -8,24 +8,6 @@ namespace TVTools.Tests
     /// <summary>L3 login (ConnectCE), L4 schema upgrade and its table/field helpers, L5 backups and the CE engine.</summary>
     public class CeConnectTests
     {
-        static object Scalar(CeDatabase ce, string sql)
-        {
-            using (var c = new SqlCeConnection("Data Source=" + ce.Dir + "\\prive\\QuaviZo.sdf;"))
-            {
-                c.Open();
-                return new SqlCeCommand(sql, c).ExecuteScalar();
-            }
-        }
-
-        static void Run(CeDatabase ce, string sql)
-        {
-            using (var c = new SqlCeConnection("Data Source=" + ce.Dir + "\\prive\\QuaviZo.sdf;"))
-            {
-                c.Open();
-                new SqlCeCommand(sql, c).ExecuteNonQuery();
-            }
-        }
-
         [Fact]
         public void L3_connect_checks_name_and_password_and_opens_a_journal_row()
         {
@@ -41,8 +23,8 @@ namespace TVTools.Tests
                 Assert.Equal("server-code", code);
                 Assert.Equal(0, prot);
                 Assert.True(bddid > 0);
-                Assert.Equal("alice", Scalar(ce, "SELECT [user] FROM Journal WHERE IDMachine=" + bddid));
-                var when = (DateTime)Scalar(ce, "SELECT connexionDate FROM Journal WHERE IDMachine=" + bddid);
+                Assert.Equal("alice", ce.Scalar("SELECT [user] FROM Journal WHERE IDMachine=" + bddid));
+                var when = (DateTime)ce.Scalar("SELECT connexionDate FROM Journal WHERE IDMachine=" + bddid);
                 Assert.True(Math.Abs((DateTime.Now - when).TotalMinutes) < 2);
             }
         }
@@ -60,7 +42,7 @@ namespace TVTools.Tests
                 string code = "";
                 Assert.Equal("0", ce.Db.ConnectCE(password, company, ref bddid, "bob", ref code, ref prot));
                 Assert.Equal(0, bddid);
-                Assert.Equal(0, Convert.ToInt32(Scalar(ce, "SELECT COUNT(*) FROM Journal")));
+                Assert.Equal(0, Convert.ToInt32(ce.Scalar("SELECT COUNT(*) FROM Journal")));
             }
         }
 
@@ -69,14 +51,14 @@ namespace TVTools.Tests
         {
             using (var ce = new CeDatabase())
             {
-                Run(ce, "DROP TABLE scheduledJobs");
-                Run(ce, "UPDATE databaseVersion SET [version]=100");
-                Run(ce, "INSERT INTO mainOptions(company_ID, bufMemo1) VALUES (1, 'old memo')");
+                ce.Exec("DROP TABLE scheduledJobs");
+                ce.Exec("UPDATE databaseVersion SET [version]=100");
+                ce.Exec("INSERT INTO mainOptions(company_ID, bufMemo1) VALUES (1, 'old memo')");
                 int bddid = 0, prot = 0;
                 string code = "";
                 ce.Db.ConnectCE("x", "y", ref bddid, "u", ref code, ref prot);
                 Assert.Null(ce.Db.error);
-                Assert.Equal(110, Convert.ToInt32(Scalar(ce, "SELECT [version] FROM databaseVersion")));
+                Assert.Equal(110, Convert.ToInt32(ce.Scalar("SELECT [version] FROM databaseVersion")));
                 using (var c = new SqlCeConnection("Data Source=" + ce.Dir + "\\prive\\QuaviZo.sdf;"))
                 {
                     c.Open();
@@ -94,12 +76,12 @@ namespace TVTools.Tests
         {
             using (var ce = new CeDatabase())
             {
-                Assert.Equal(1, Convert.ToInt32(Scalar(ce, "SELECT COUNT(*) FROM databaseVersion")));
-                Run(ce, "DROP TABLE Licences");
-                Run(ce, "INSERT INTO mainOptions(company_ID, bufMemo1) VALUES (1, 'kept')");
+                Assert.Equal(1, Convert.ToInt32(ce.Scalar("SELECT COUNT(*) FROM databaseVersion")));
+                ce.Exec("DROP TABLE Licences");
+                ce.Exec("INSERT INTO mainOptions(company_ID, bufMemo1) VALUES (1, 'kept')");
                 Assert.Null(ce.Db.updateDatabaseDefinition());
                 Assert.Equal("kept", ce.Db.chargeOptionsCE(1).bufMemo1);
-                Assert.Null(Scalar(ce, "SELECT name FROM sqlite_master WHERE name='Licences'"));
+                Assert.Null(ce.Scalar("SELECT name FROM sqlite_master WHERE name='Licences'"));
             }
         }
 
@@ -179,7 +161,7 @@ namespace TVTools.Tests
             {
                 ce.Db.CompaniesAddNewCompany("Acme", "secret");
                 Assert.Equal("repairDatabaseCE: Database is OK", ce.Db.repairDatabaseCE(true));
-                Assert.Equal("Acme", Scalar(ce, "SELECT Name FROM Companies"));
+                Assert.Equal("Acme", ce.Scalar("SELECT Name FROM Companies"));
                 File.Delete(Path.Combine(ce.Dir, "prive", "QuaviZo.sdf"));
                 Assert.StartsWith("\r\nrepairDatabaseCE exception error2:The database file cannot be found", ce.Db.repairDatabaseCE(false));
             }

@@ -53,6 +53,25 @@ namespace TVTools.Tests
             }
         }
 
+        /// <summary>Plain SQL on the database, for setting up and checking rows.</summary>
+        public object Scalar(string sql)
+        {
+            using (var c = new SqlCeConnection(Db.myConnectionString))
+            {
+                c.Open();
+                return new SqlCeCommand(sql, c).ExecuteScalar();
+            }
+        }
+
+        public void Exec(string sql)
+        {
+            using (var c = new SqlCeConnection(Db.myConnectionString))
+            {
+                c.Open();
+                new SqlCeCommand(sql, c).ExecuteNonQuery();
+            }
+        }
+
         public void Dispose()
         {
             try { Directory.Delete(Dir, true); } catch (IOException) { }

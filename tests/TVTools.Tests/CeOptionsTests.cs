@@ -106,7 +106,7 @@ namespace TVTools.Tests
 
         static int Count(CeDatabase ce, string sql)
         {
-            using (var c = Open(ce)) return Convert.ToInt32(new SqlCeCommand(sql, c).ExecuteScalar());
+            return Convert.ToInt32(ce.Scalar(sql));
         }
     }
 }

@@ -13,15 +13,6 @@ namespace TVTools.Tests
         readonly CeDatabase ce;
         public CeRensTests(CeDatabase ce) { this.ce = ce; }
 
-        internal static void Exec(CeDatabase ce, string sql)
-        {
-            using (var c = new SqlCeConnection("Data Source=" + ce.Dir + "\\prive\\QuaviZo.sdf;"))
-            {
-                c.Open();
-                new SqlCeCommand(sql, c).ExecuteNonQuery();
-            }
-        }
-
         internal static valiseAModifIDLigne Line(int commande, int typeChamp, int numID, int champ, int place,
             string s = "", int n = 0, DateTime d = default(DateTime), int item = 0)
         {
@@ -33,9 +24,9 @@ namespace TVTools.Tests
         public void L39_categories_saved_in_list_order_come_back_renamed_and_reordered()
         {
             // the code only reads and updates categories; their rows come from the base data
-            Exec(ce, "INSERT INTO RensCategory (catNum, catName, catOrder, catColor, bufVX0) VALUES (1, 'one', 0, 0, 0)");
-            Exec(ce, "INSERT INTO RensCategory (catNum, catName, catOrder, catColor, bufVX0) VALUES (2, 'two', 0, 0, 0)");
-            Exec(ce, "INSERT INTO RensCategory (catNum, catName, catOrder, catColor, bufVX0) VALUES (3, 'three', 0, 0, 0)");
+            ce.Exec("INSERT INTO RensCategory (catNum, catName, catOrder, catColor, bufVX0) VALUES (1, 'one', 0, 0, 0)");
+            ce.Exec("INSERT INTO RensCategory (catNum, catName, catOrder, catColor, bufVX0) VALUES (2, 'two', 0, 0, 0)");
+            ce.Exec("INSERT INTO RensCategory (catNum, catName, catOrder, catColor, bufVX0) VALUES (3, 'three', 0, 0, 0)");
 
             List<rensCategory> l = ce.Db.chercheCategory(0);
             Assert.Equal(-1, l[0]._compteur);          // the built-in category 0 heads the list

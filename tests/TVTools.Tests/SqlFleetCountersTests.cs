@@ -17,15 +17,6 @@ namespace TVTools.Tests
         readonly TVToolsLocalDatabase db;
         public SqlFleetCountersTests(SqlDatabase sql) { this.sql = sql; db = sql.Db; }
 
-        internal static object Scalar(SqlDatabase sql, string q)
-        {
-            using (var c = new SqlConnection(sql.ConnectionString))
-            {
-                c.Open();
-                return new SqlCommand(q, c).ExecuteScalar();
-            }
-        }
-
         static readonly DateTime T0 = new DateTime(2024, 3, 5, 10, 0, 0);
 
         [Fact]
@@ -133,7 +124,7 @@ namespace TVTools.Tests
             int id = e.compteur;
             Assert.True(id > 0);
             db.TVTEmergencyTimesUpdateSQL(new EmergencyTimes { databaseID = 20, recordID = 2, dtStart = T0, dtEnd = T0 });
-            Scalar(sql, "INSERT INTO EmergencyTimes (databaseID, recordID, dtStart, dtEnd) VALUES (20, 1, '2020-01-01', '2020-01-01')");
+            SqlRun.Scalar(sql, "INSERT INTO EmergencyTimes (databaseID, recordID, dtStart, dtEnd) VALUES (20, 1, '2020-01-01', '2020-01-01')");
 
             var again = new EmergencyTimes { databaseID = 20, recordID = 1, dtStart = T0.AddDays(1), dtEnd = T0.AddDays(2), Param2 = "drill" };
             db.TVTEmergencyTimesUpdateSQL(again);
@@ -196,7 +187,7 @@ namespace TVTools.Tests
             Assert.Equal(50, db.GetNextSequenceValue("Orders"));
             Assert.True(db.SetSequenceValue("Invoices", 7));          // set creates a missing one
             Assert.Equal(7, db.GetCurrentSequenceValue("Invoices"));
-            Assert.Equal(1, Convert.ToInt32(Scalar(sql, "SELECT COUNT(*) FROM Sequences WHERE SequenceName='Orders'")));
+            Assert.Equal(1, Convert.ToInt32(SqlRun.Scalar(sql, "SELECT COUNT(*) FROM Sequences WHERE SequenceName='Orders'")));
         }
 
         [Fact]

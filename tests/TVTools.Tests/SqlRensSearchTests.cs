@@ -40,7 +40,7 @@ namespace TVTools.Tests
         public void L39_categories_read_in_list_order_and_saved()
         {
             foreach (int n in new[] { 1, 2 })
-                SqlFleetCountersTests.Scalar(sql, "INSERT INTO RensCategory (catNum, catName, catOrder, catColor, bufVX0) VALUES (" + n + ", 'c" + n + "', 0, 0, 0)");
+                SqlRun.Scalar(sql, "INSERT INTO RensCategory (catNum, catName, catOrder, catColor, bufVX0) VALUES (" + n + ", 'c" + n + "', 0, 0, 0)");
             List<rensCategory> l = db.chercheCategory(0);
             Assert.Equal(-1, l[0]._compteur);
             Assert.Equal(new[] { "c1", "c2" }, l.Skip(1).Select(c => c._catName));
@@ -190,9 +190,9 @@ namespace TVTools.Tests
                 Assert.True(d.deleteDatabase(own));
                 Assert.Equal(new[] { own }, d.getCompaniesLevelsList(0).Select(c => c.compteur));
                 Assert.Equal("kept", d.chargeOptions(own, false).bufSX[4]);
-                Assert.Equal(0, Convert.ToInt32(SqlFleetCountersTests.Scalar(s, "SELECT COUNT(*) FROM mainOptions WHERE company_ID=" + other)));
+                Assert.Equal(0, Convert.ToInt32(SqlRun.Scalar(s, "SELECT COUNT(*) FROM mainOptions WHERE company_ID=" + other)));
                 foreach (string t in new[] { "users", "MediaItems", "RensString", "jobs", "Computers", "ComputersProblems", "masterDBKeywords", "databaseValidation", "MediasDatabases" })
-                    Assert.Equal(t + " 0", t + " " + SqlFleetCountersTests.Scalar(s, "SELECT COUNT(*) FROM " + t));
+                    Assert.Equal(t + " 0", t + " " + SqlRun.Scalar(s, "SELECT COUNT(*) FROM " + t));
             }
         }
 
@@ -208,7 +208,7 @@ namespace TVTools.Tests
                 d.resetDatabase(own);
                 Assert.Equal(new[] { own }, d.getCompaniesLevelsList(0).Select(c => c.compteur));
                 foreach (string t in new[] { "EmergencyTimes", "MediaItems", "RensString", "users" })
-                    Assert.Equal(t + " 0", t + " " + SqlFleetCountersTests.Scalar(s, "SELECT COUNT(*) FROM " + t));
+                    Assert.Equal(t + " 0", t + " " + SqlRun.Scalar(s, "SELECT COUNT(*) FROM " + t));
             }
         }
 

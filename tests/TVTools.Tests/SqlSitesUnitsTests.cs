@@ -92,7 +92,7 @@ namespace TVTools.Tests
             System.Threading.Thread.Sleep(50);
             db.CCFsetModifiedTimeSQL();
             Assert.True(db.CCFgetModifiedTimeSQL() > first);
-            Assert.Equal(1, Convert.ToInt32(SqlFleetCountersTests.Scalar(sql, "SELECT COUNT(*) FROM CCF")));
+            Assert.Equal(1, Convert.ToInt32(SqlRun.Scalar(sql, "SELECT COUNT(*) FROM CCF")));
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace TVTools.Tests
 
         void NoError() { Assert.True(string.IsNullOrEmpty(db.error), db.error); }
 
-        object Scalar(string q) { return SqlFleetCountersTests.Scalar(sql, q); }
+        object Scalar(string q) { return SqlRun.Scalar(sql, q); }
 
         CompaniesLevels Company(string name) { return db.getCompaniesLevelsList(0).Single(c => c.name == name); }
 
