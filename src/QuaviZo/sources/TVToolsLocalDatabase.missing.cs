@@ -90,6 +90,43 @@ namespace QuaviZo.sources
             return tvt;
         }
 
+        /// <summary>
+        /// The company options of the mainOptions row the reader stands on (as chargeOptionsCE
+        /// reads them): an empty bufSX12 (the videos directory) becomes bufSX11 + "/videos".
+        /// </summary>
+        TVTOptionsEVW optionsFromRow(IDataRecord myReader)
+        {
+            TVTOptionsEVW tvt = new TVTOptionsEVW();
+            if (myReader["tvtoolsLocalDir"] != null) { tvt.tvtoolsLocalDir = myReader["tvtoolsLocalDir"].ToString(); } else { tvt.tvtoolsLocalDir = null; }
+            for (int i = 0; i < tvt.optionsNumber; i++)
+            {
+                string field = "bufSX" + (i + 1);
+                if (myReader[field] != null)
+                    tvt.bufSX[i] = myReader[field].ToString();
+                else
+                    tvt.bufSX[i] = null;
+                field = "bufVX" + (i + 1);
+                if (myReader[field] != null)
+                    tvt.bufVX[i] = myIntParse(myReader[field].ToString());
+                else
+                    tvt.bufVX[i] = 0;
+            }
+            if ((tvt.bufSX[11] == null) || (tvt.bufSX[11] == ""))
+            {
+                if ((tvt.bufSX[10] != null) && (tvt.bufSX[10] != ""))
+                {
+                    tvt.bufSX[11] = tvt.bufSX[10] + "/videos";
+                }
+            }
+            try
+            {
+                if (myReader["bufMemo1"] != null) tvt.bufMemo1 = myReader["bufMemo1"].ToString(); else tvt.bufMemo1 = null;
+                if (myReader["bufMemo2"] != null) tvt.bufMemo2 = myReader["bufMemo2"].ToString(); else tvt.bufMemo2 = null;
+            }
+            catch { }
+            return tvt;
+        }
+
         public TVTOptionsEVW chargeOptionsOLE(int company_ID)
         {
             TVTOptionsEVW tvt = null;
@@ -112,34 +149,7 @@ namespace QuaviZo.sources
 
                     if (myReader.Read())
                     {
-                        tvt = new TVTOptionsEVW();
-                        if (myReader["tvtoolsLocalDir"] != null) { tvt.tvtoolsLocalDir = myReader["tvtoolsLocalDir"].ToString(); } else { tvt.tvtoolsLocalDir = null; }
-                        for (int i = 0; i < tvt.optionsNumber; i++)
-                        {
-                            string field = "bufSX" + (i + 1);
-                            if (myReader[field] != null)
-                                tvt.bufSX[i] = myReader[field].ToString();
-                            else
-                                tvt.bufSX[i] = null;
-                            field = "bufVX" + (i + 1);
-                            if (myReader[field] != null)
-                                tvt.bufVX[i] = myIntParse(myReader[field].ToString());
-                            else
-                                tvt.bufVX[i] = 0;
-                        }
-                        if ((tvt.bufSX[11] == null) || (tvt.bufSX[11] == ""))
-                        {
-                            if ((tvt.bufSX[10] != null) && (tvt.bufSX[10] != ""))
-                            {
-                                tvt.bufSX[11] = tvt.bufSX[10] + "/videos";
-                            }
-                        }
-                        try
-                        {
-                            if (myReader["bufMemo1"] != null) tvt.bufMemo1 = myReader["bufMemo1"].ToString(); else tvt.bufMemo1 = null;
-                            if (myReader["bufMemo2"] != null) tvt.bufMemo2 = myReader["bufMemo2"].ToString(); else tvt.bufMemo2 = null;
-                        }
-                        catch { }
+                        tvt = optionsFromRow(myReader);
                         ok = 1;
                     }
                     myReader.Close();
@@ -194,34 +204,7 @@ namespace QuaviZo.sources
 
                     if (myReader.Read())
                     {
-                        tvt = new TVTOptionsEVW();
-                        if (myReader["tvtoolsLocalDir"] != null) { tvt.tvtoolsLocalDir = myReader["tvtoolsLocalDir"].ToString(); } else { tvt.tvtoolsLocalDir = null; }
-                        for (int i = 0; i < tvt.optionsNumber; i++)
-                        {
-                            string field = "bufSX" + (i + 1);
-                            if (myReader[field] != null)
-                                tvt.bufSX[i] = myReader[field].ToString();
-                            else
-                                tvt.bufSX[i] = null;
-                            field = "bufVX" + (i + 1);
-                            if (myReader[field] != null)
-                                tvt.bufVX[i] = myIntParse(myReader[field].ToString());
-                            else
-                                tvt.bufVX[i] = 0;
-                        }
-                        if ((tvt.bufSX[11] == null) || (tvt.bufSX[11] == ""))
-                        {
-                            if ((tvt.bufSX[10] != null) && (tvt.bufSX[10] != ""))
-                            {
-                                tvt.bufSX[11] = tvt.bufSX[10] + "/videos";
-                            }
-                        }
-                        try
-                        {
-                            if (myReader["bufMemo1"] != null) tvt.bufMemo1 = myReader["bufMemo1"].ToString(); else tvt.bufMemo1 = null;
-                            if (myReader["bufMemo2"] != null) tvt.bufMemo2 = myReader["bufMemo2"].ToString(); else tvt.bufMemo2 = null;
-                        }
-                        catch { }
+                        tvt = optionsFromRow(myReader);
                         ok = 1;
                     }
                     myReader.Close();
