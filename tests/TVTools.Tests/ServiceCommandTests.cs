@@ -142,7 +142,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void W10_W11_media_items_list_zipped_and_gzipped_and_one_item()
+        public void W11_media_items_list_zipped_and_gzipped_and_one_item()
         {
             MediaItems root = db.createRootDirectory("videos", "racine W11", 11);
             MediaItems mi = db.createMediaItems(root.compteur, 1, 0, 11, "clip W11", "clip.mp4", 12, 0);
@@ -152,7 +152,23 @@ namespace TVTools.Tests
             Assert.Equal("clip W11", one.title);
             Assert.Equal(12, one.duration);
             Assert.Equal(root.compteur, one.level);
-            Assert.Null(Call(15, 0).res); // resetThumbnails: an empty body in the code
+        }
+
+        [Fact]
+        public void W10_reset_thumbnails_removes_each_kind_and_keeps_media_and_status_files()
+        {
+            string videos = app.App.videosDir.Replace('\\', '/'), tools = app.App.TVT.TVToolsDir.Replace('\\', '/');
+            string[] kept = { videos + "/sub/clip.mp4", videos + "/sub/temp/notes.txt", videos + "/temp/serviceStatus.txt",
+                videos + "/temp/encodingStatus.txt", videos + "/IDs/x.mp4", tools + "/designs/d.xml", tools + "/templates/t.xml" };
+            string[] thumbs = { videos + "/sub/temp/clip_mp4.jpg", videos + "/temp/sansext.jpg", tools + "/designs/temp/d_vign/temp/1.png",
+                tools + "/templates/temp/t.png" };
+            foreach (string f in kept) { Directory.CreateDirectory(Path.GetDirectoryName(f)); File.WriteAllText(f, "x"); }
+            File.WriteAllText(videos + "/sansext", "x");
+            foreach (string f in thumbs) { Directory.CreateDirectory(Path.GetDirectoryName(f)); File.WriteAllText(f, "x"); }
+            Assert.Null(Call(15, 0).res);
+            Assert.All(kept, f => Assert.True(File.Exists(f), f));
+            Assert.All(thumbs, f => Assert.False(File.Exists(f), f));
+            Assert.False(Directory.Exists(tools + "/designs/temp/d_vign"));
         }
 
         [Fact]

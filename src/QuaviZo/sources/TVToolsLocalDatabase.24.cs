@@ -1150,8 +1150,60 @@ namespace QuaviZo.sources
 			
 			
 		}
+		/// <summary>
+		/// Deletes the thumbnails that the service's getFullName names, so that they are made again:
+		/// temp\<name>_<ext>.jpg (or <name>.jpg) of each media in VideosDir and its folders, the
+		/// designs\temp\<name>_vign folders and the templates\temp\<name>.png files. The media, the
+		/// IDs folders and the other files of the temp folders stay.
+		/// </summary>
 		public void resetThumbnails(string TVToolsDir, string VideosDir)
 		{
+			try
+			{
+				List<string> dirs = new List<string>();
+				if (System.IO.Directory.Exists(VideosDir))
+				{
+					dirs.Add(VideosDir);
+					dirs.AddRange(System.IO.Directory.GetDirectories(VideosDir, "*", System.IO.SearchOption.AllDirectories));
+				}
+				foreach (string dir in dirs)
+				{
+					foreach (string file in System.IO.Directory.GetFiles(dir))
+					{
+						string name = file.Substring(file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+						int pos = name.LastIndexOf('.');
+						string vign = dir + "\\temp\\" + (pos != -1 ? name.Substring(0, pos) + "_" + name.Substring(pos + 1) : name) + ".jpg";
+						if (this.TVT.isFileExist(vign))
+						{
+							System.IO.File.Delete(vign);
+						}
+					}
+				}
+				foreach (string sub in new[] { "designs", "templates" })
+				{
+					string dir = TVToolsDir + "\\" + sub;
+					if (!System.IO.Directory.Exists(dir)) continue;
+					foreach (string file in System.IO.Directory.GetFiles(dir))
+					{
+						string name = file.Substring(file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+						int pos = name.LastIndexOf('.');
+						if (pos == -1) continue;
+						string vign = dir + "\\temp\\" + name.Substring(0, pos);
+						if (sub == "designs")
+						{
+							this.TVT.deleteDirectory(vign + "_vign", true);
+						}
+						else if (this.TVT.isFileExist(vign + ".png"))
+						{
+							System.IO.File.Delete(vign + ".png");
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				this.TVT.AjouteDebug("resetThumbnails error: " + ex.Message);
+			}
 		}
 		
 		/// <summary>
