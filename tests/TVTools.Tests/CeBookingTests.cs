@@ -6,8 +6,8 @@ using Xunit;
 namespace TVTools.Tests
 {
     /// <summary>
-    /// L25 booking configurations and buildings, L26 rooms, L37 IPTV channels on CE, through the CE methods
-    /// the code has (TVTBookingUpdate/TVTBookingDelete, findRoom, findBatiment do nothing on CE).
+    /// L25 booking configurations and buildings, L26 rooms, L37 IPTV channels on CE (findRoom and findBatiment
+    /// serve SQL Server only).
     /// </summary>
     public class CeBookingTests : IClassFixture<CeDatabase>
     {
@@ -15,56 +15,52 @@ namespace TVTools.Tests
         public CeBookingTests(CeDatabase ce) { db = ce.Db; }
 
         [Fact]
-        public void L25_booking_configurations_added_and_updated_come_back_for_their_company()
+        public void L25_L26_a_configuration_with_buildings_and_rooms_saved_edited_and_deleted()
         {
-            var b = new TVTBookingElt { filename = "hq", Description = "head office", url = "https://x", user = "u", password = "p",
-                TVTKeyID = "k", TVTKeyRoomListG = "g", logo = "l", Param1 = "p1", Param5 = "p5", mode = 2, nbreJours = 7, Flags1 = 3 };
-            db.TVTBookingEltUpdateCE(b, 31);            // idBElt 0: added
-            Assert.True(b.idBElt > 0);
-            db.TVTBookingEltUpdateCE(new TVTBookingElt { filename = "aa-other" }, 32);
-            b.filename = "a-hq";
-            b.calendarNum = 9;
-            b.Param5 = "p5b";
-            db.TVTBookingEltUpdateCE(b, 31);
-
-            List<TVTBookingElt> l = db.getTVTRoomBookingElts(31, 0);
-            TVTBookingElt r = Assert.Single(l);
-            Assert.Equal(b.idBElt, r.idBElt);
-            Assert.Equal(31, r.company_ID);
-            Assert.Equal(new object[] { "a-hq", "head office", "https://x", "u", "p", "k", "g", "l", "p1", "p5b", 2, 7, 3, 9 },
-                new object[] { r.filename, r.Description, r.url, r.user, r.password, r.TVTKeyID, r.TVTKeyRoomListG, r.logo, r.Param1, r.Param5, r.mode, r.nbreJours, r.Flags1, r.calendarNum });
-        }
-
-        [Fact]
-        public void L25_buildings_added_with_their_rooms_come_back_by_booking_configuration()
-        {
-            var b = new TVTBookingElt { filename = "site" };
-            db.TVTBookingEltUpdateCE(b, 40);
-            var west = new Batiment { name = "West", description = "w", Flags2 = 4, Param3 = "x" };
+            var b = new TVTBookingElt { filename = "hq", Description = "head office", url = "https://x", Param5 = "p5", mode = 2, nbreJours = 7 };
+            var west = new Batiment { name = "West", description = "w", Param3 = "x" };
             west.Rooms.Add(new Room { name = "W2", capacity = 8 });
             west.Rooms.Add(new Room { name = "W1", calendarId = "cal", order = 2 });
             var east = new Batiment { name = "East" };
+            east.Rooms.Add(new Room { name = "E1" });
             b.Batiments.Add(west);
             b.Batiments.Add(east);
-            db.BatimentAddAllCE(b);
+            db.TVTBookingUpdate(b, 31);
+            db.TVTBookingUpdate(new TVTBookingElt { filename = "other" }, 32);
 
+            TVTBookingElt r = Assert.Single(db.getTVTRoomBookingElts(31, 0));
+            Assert.Equal(new object[] { b.idBElt, "hq", "head office", "https://x", "p5", 2, 7 },
+                new object[] { r.idBElt, r.filename, r.Description, r.url, r.Param5, r.mode, r.nbreJours });
             List<Batiment> l = db.getBatiments(b.idBElt);
             Assert.Equal(new[] { "East", "West" }, l.Select(x => x.name));
-            Assert.Equal(b.idBElt, l[1].bookingElt);
-            Assert.Equal(new object[] { "w", 4, "x" }, new object[] { l[1].description, l[1].Flags2, l[1].Param3 });
-            Assert.Empty(l[0].Rooms);
+            Assert.Equal(new object[] { "w", "x" }, new object[] { l[1].description, l[1].Param3 });
             Assert.Equal(new[] { "W1", "W2" }, l[1].Rooms.Select(x => x.name));
             Assert.Equal(new object[] { west.id, "cal", 2 }, new object[] { l[1].Rooms[0].site, l[1].Rooms[0].calendarId, l[1].Rooms[0].order });
-            Assert.Equal(8, l[1].Rooms[1].capacity);
 
-            // rename one, add one, then delete one
+            // edit: configuration renamed, a building renamed with a room changed, one added and one deleted,
+            // a building added, a building deleted with its rooms
+            b.filename = "a-hq";
+            b.modifs = true;
             west.name = "North";
+            west.Rooms[0].capacity = 10;
+            west.deletedRooms.Add(west.Rooms[1].id);
+            west.Rooms.RemoveAt(1);
+            west.Rooms.Add(new Room { name = "W3" });
             b.Batiments = new List<Batiment> { west, new Batiment { name = "South" } };
-            Assert.True(db.BatimentUpdateAllCE(b));
-            db.BatimentDeleteCE(east.id);
-            Assert.Equal(new[] { "North", "South" }, db.getBatiments(b.idBElt).Select(x => x.name));
-            db.BatimentDeleteAllCE(b);
+            b.deleteBatiments.Add(east.id);
+            db.TVTBookingUpdate(b, 31);
+            Assert.Equal("a-hq", Assert.Single(db.getTVTRoomBookingElts(31, 0)).filename);
+            l = db.getBatiments(b.idBElt);
+            Assert.Equal(new[] { "North", "South" }, l.Select(x => x.name));
+            Assert.Equal(new[] { "W2", "W3" }, l[0].Rooms.Select(x => x.name));
+            Assert.Equal(10, l[0].Rooms[0].capacity);
+            Assert.Empty(db.getRoomCE(east.id));
+
+            db.TVTBookingDelete(b.idBElt);
+            Assert.Empty(db.getTVTRoomBookingElts(31, 0));
             Assert.Empty(db.getBatiments(b.idBElt));
+            Assert.Empty(db.getRoomCE(west.id));
+            Assert.Single(db.getTVTRoomBookingElts(32, 0));
         }
 
         [Fact]

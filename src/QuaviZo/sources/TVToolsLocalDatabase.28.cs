@@ -573,6 +573,43 @@ namespace QuaviZo.sources
             switch (TVT.typeDB)
             {
                 case 1:
+                    // as TVTBookingUpdateSQL: a new configuration is added with its buildings and their rooms
+                    if (user.idBElt == 0)
+                    {
+                        TVTBookingEltUpdateCE(user, company_ID);
+                        user.modifs = false;
+                        if (user.Batiments != null && user.Batiments.Count > 0)
+                        {
+                            BatimentAddAllCE(user);
+                        }
+                        return;
+                    }
+                    if (user.modifs)
+                    {
+                        TVTBookingEltUpdateCE(user, company_ID);
+                        user.modifs = false;
+                    }
+                    BatimentUpdateAllCE(user);
+                    if (user.Batiments != null)
+                    {
+                        foreach (Batiment b in user.Batiments)
+                        {
+                            RoomUpdateAllCE(b);
+                            foreach (int id in b.deletedRooms)
+                            {
+                                RoomDeleteCE(id);
+                            }
+                            b.deletedRooms = new List<int>();
+                        }
+                    }
+                    if (user.deleteBatiments != null)
+                    {
+                        foreach (int id in user.deleteBatiments)
+                        {
+                            RoomDeleteAllCE(new Batiment { id = id });
+                            BatimentDeleteCE(id);
+                        }
+                    }
                     return;
                 case 2:
                     TVTBookingUpdateSQL(user, company_ID);
@@ -605,6 +642,7 @@ namespace QuaviZo.sources
             switch (TVT.typeDB)
             {
                 case 1:
+                    TVTBookingEltDeleteCE(bookingElt, 0);
                     return;
                 case 2:
                     TVTBookingDeleteSQL(bookingElt);

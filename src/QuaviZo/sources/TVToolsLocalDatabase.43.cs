@@ -584,8 +584,19 @@ if (TVT.traceDuration)
 
 
 
+/// <summary>
+/// As TVTBookingDeleteSQL, on the caller's connection: the bookingElt row, then its buildings and their rooms.
+/// </summary>
 public void TVTBookingEltDelete1CE(ref SqlCeConnection myConnection, int id, int dirType)
 {
+SqlCeCommand myCommand = new SqlCeCommand("DELETE FROM bookingElt WHERE (((bookingElt.Compteur)=@id));", myConnection);
+myCommand.Parameters.Add("@id", SqlDbType.Int).Value = id;
+myCommand.ExecuteNonQuery();
+myCommand.CommandText = "DELETE FROM Room WHERE Room.site IN (SELECT Site.compteur FROM Site WHERE Site.bookingElt=@id);";
+myCommand.ExecuteNonQuery();
+myCommand.CommandText = "DELETE FROM Site WHERE (((Site.bookingElt)=@id));";
+myCommand.ExecuteNonQuery();
+myCommand.Dispose();
 }
 
 public void TVTBookingEltDeleteCE(int id, int dirType)
