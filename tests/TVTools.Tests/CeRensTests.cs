@@ -23,18 +23,17 @@ namespace TVTools.Tests
         [Fact]
         public void L39_categories_saved_in_list_order_come_back_renamed_and_reordered()
         {
-            // the code only reads and updates categories; their rows come from the base data
-            ce.Exec("INSERT INTO RensCategory (catNum, catName, catOrder, catColor, bufVX0) VALUES (1, 'one', 0, 0, 0)");
-            ce.Exec("INSERT INTO RensCategory (catNum, catName, catOrder, catColor, bufVX0) VALUES (2, 'two', 0, 0, 0)");
-            ce.Exec("INSERT INTO RensCategory (catNum, catName, catOrder, catColor, bufVX0) VALUES (3, 'three', 0, 0, 0)");
-
             List<rensCategory> l = ce.Db.chercheCategory(0);
             Assert.Equal(-1, l[0]._compteur);          // the built-in category 0 heads the list
-            Assert.Equal(new[] { "one", "two", "three" }, l.Skip(1).Select(c => c._catName));
+            Assert.Equal(Enumerable.Range(1, 46), l.Skip(1).Select(c => c._catNum));   // the base schema's rows, unnamed
+            Assert.All(l.Skip(1), c => Assert.Equal("", c._catName));
 
-            List<rensCategory> mine = l.Skip(1).Reverse().ToList();
-            mine[0]._catName = "THREE";
+            List<rensCategory> mine = l.Skip(1).ToList();
+            mine[0]._catName = "one";
+            mine[1]._catName = "two";
+            mine[2]._catName = "THREE";
             mine[1]._catColor = 255;
+            mine.Reverse(0, 3);
             ce.Db.error = null;
             ce.Db.saveModifRensCategory(mine);
             Assert.Null(ce.Db.error);
@@ -42,9 +41,9 @@ namespace TVTools.Tests
             List<rensCategory> back = ce.Db.chercheCategory(2);  // maxC caps the rows read
             Assert.Equal(new[] { "two", "one" }, back.Skip(1).Select(c => c._catName));
             back = ce.Db.chercheCategory(0);
-            Assert.Equal(new[] { "THREE", "two", "one" }, back.Skip(1).Select(c => c._catName));
+            Assert.Equal(new[] { "THREE", "two", "one", "" }, back.Skip(1).Take(4).Select(c => c._catName));
             Assert.Equal(255, back[2]._catColor);
-            Assert.Equal(new[] { 1, 2, 3 }, back.Skip(1).Select(c => c._bufVX[0]));
+            Assert.Equal(Enumerable.Range(1, 46), back.Skip(1).Select(c => c._bufVX[0]));
         }
 
         [Fact]

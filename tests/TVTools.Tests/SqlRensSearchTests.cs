@@ -39,20 +39,20 @@ namespace TVTools.Tests
         [Fact]
         public void L39_categories_read_in_list_order_and_saved()
         {
-            foreach (int n in new[] { 1, 2 })
-                SqlRun.Scalar(sql, "INSERT INTO RensCategory (catNum, catName, catOrder, catColor, bufVX0) VALUES (" + n + ", 'c" + n + "', 0, 0, 0)");
             List<rensCategory> l = db.chercheCategory(0);
             Assert.Equal(-1, l[0]._compteur);
-            Assert.Equal(new[] { "c1", "c2" }, l.Skip(1).Select(c => c._catName));
+            Assert.Equal(Enumerable.Range(1, 46), l.Skip(1).Select(c => c._catNum));   // the base schema's rows, unnamed
+            Assert.All(l.Skip(1), c => Assert.Equal("", c._catName));
 
-            List<rensCategory> mine = l.Skip(1).Reverse().ToList();
+            List<rensCategory> mine = l.Skip(1).Take(2).Reverse().ToList();
             mine[0]._catName = "C2";
+            mine[1]._catName = "c1";
             mine[1]._catColor = 255;
             db.error = null;
             db.saveModifRensCategory(mine);
             Assert.Null(db.error);
             List<rensCategory> back = db.chercheCategory(0);
-            Assert.Equal(new[] { "C2", "c1" }, back.Skip(1).Select(c => c._catName));
+            Assert.Equal(new[] { "C2", "c1", "" }, back.Skip(1).Take(3).Select(c => c._catName));
             Assert.Equal(255, back[2]._catColor);
         }
 

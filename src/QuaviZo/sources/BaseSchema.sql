@@ -495,6 +495,14 @@ CREATE TABLE RensCategory (
     bufVS8 NVARCHAR(255),
     bufVS9 NVARCHAR(255)
 );
+-- The categories, catNum 1 to 46 (the readers' cap), unnamed: the code only names and orders them
+-- (saveModifRensCategory updates rows by compteur).
+INSERT INTO RensCategory (catNum, catName) VALUES
+    (1, ''), (2, ''), (3, ''), (4, ''), (5, ''), (6, ''), (7, ''), (8, ''), (9, ''), (10, ''),
+    (11, ''), (12, ''), (13, ''), (14, ''), (15, ''), (16, ''), (17, ''), (18, ''), (19, ''), (20, ''),
+    (21, ''), (22, ''), (23, ''), (24, ''), (25, ''), (26, ''), (27, ''), (28, ''), (29, ''), (30, ''),
+    (31, ''), (32, ''), (33, ''), (34, ''), (35, ''), (36, ''), (37, ''), (38, ''), (39, ''), (40, ''),
+    (41, ''), (42, ''), (43, ''), (44, ''), (45, ''), (46, '');
 
 -- Field definitions, read by ordinal 0-9.
 CREATE TABLE RensFields (
