@@ -106,10 +106,11 @@ namespace TVTools.Tests
             pl.duration = 30;
             db.updateModifsScheduleGroups(pl, 1);
 
-            // on SQL Server the items of group N carry SEID N
+            // the items of group N carry SEID -N; SEID N is schedule element N's, which must not be read
             var v = new valiseAModif();
-            v.sei.Add(new SEItem { SEID = pl.compteur, MediaItemID = 8, order = 2 });
-            v.sei.Add(new SEItem { SEID = pl.compteur, MediaItemID = 9, order = 1, _paramSEI = "x" });
+            v.sei.Add(new SEItem { SEID = -pl.compteur, MediaItemID = 8, order = 2 });
+            v.sei.Add(new SEItem { SEID = -pl.compteur, MediaItemID = 9, order = 1, _paramSEI = "x" });
+            v.sei.Add(new SEItem { SEID = pl.compteur, MediaItemID = 2107 });
             db.effectueModifs(v, 1);
 
             ScheduleGroups back = db.getScheduleGroups(pl.compteur);
@@ -119,6 +120,7 @@ namespace TVTools.Tests
             List<SEItem> items = db.readAllSEItemOfScheduleGroup(pl.compteur);
             Assert.Equal(new[] { 9, 8 }, items.Select(i => i.MediaItemID));
             Assert.Equal("x", items[0]._paramSEI);
+            SqlRun.Exec(sql, "DELETE FROM ScheduleElementItems WHERE MediaItemID = 2107");   // element N belongs to other tests
             Assert.Null(db.readAllSEItemOfScheduleGroup(0));
 
             // the SQL-only readers: root id, one group of a company, the children of a folder
@@ -141,8 +143,9 @@ namespace TVTools.Tests
             ScheduleGroups folder = db.ScheduleGroupsAddSubLevel(company, root, 1, "F");
             ScheduleGroups pl = db.ScheduleGroupsAddSubLevel(company, folder.compteur, 2, "P");
             var v = new valiseAModif();
-            v.sei.Add(new SEItem { SEID = pl.compteur, MediaItemID = 3 });
-            v.sei.Add(new SEItem { SEID = folder.compteur, MediaItemID = 4 });
+            v.sei.Add(new SEItem { SEID = -pl.compteur, MediaItemID = 3 });
+            v.sei.Add(new SEItem { SEID = -folder.compteur, MediaItemID = 4 });
+            v.sei.Add(new SEItem { SEID = folder.compteur, MediaItemID = 2105 });   // schedule element N's item stays
             db.effectueModifs(v, 1);
 
             db.ScheduleGroupsDelete(folder.compteur, dirType);
@@ -152,6 +155,8 @@ namespace TVTools.Tests
             Assert.Equal(childrenLeft, db.getScheduleGroupsList(company).Count(g => g.compteur == pl.compteur));
             Assert.Equal(childrenLeft, db.readAllSEItemOfScheduleGroup(pl.compteur).Count);
             Assert.Contains(db.getScheduleGroupsList(company), g => g.compteur == root);
+            Assert.Contains(db.readAllSEItemOfSElement(folder.compteur), i => i.MediaItemID == 2105);
+            SqlRun.Exec(sql, "DELETE FROM ScheduleElementItems WHERE MediaItemID = 2105");
         }
 
         [Fact]

@@ -27,7 +27,8 @@ namespace QuaviZo.sources
                     String mySql = "SELECT ScheduleElementItems.* FROM ScheduleElementItems WHERE (((ScheduleElementItems.SEID)=@ID)) ORDER BY ScheduleElementItems.order1;";
                     SqlCommand myCommand = new SqlCommand(mySql);
                     myCommand.Connection = myConnection;
-                    myCommand.Parameters.Add("@id", System.Data.SqlDbType.Int).Value = compteur;
+                    // items of group N have SEID = -N
+                    myCommand.Parameters.Add("@id", System.Data.SqlDbType.Int).Value = -compteur;
                     //
                     SqlDataReader myReader = myCommand.ExecuteReader();
                     while (myReader.Read())

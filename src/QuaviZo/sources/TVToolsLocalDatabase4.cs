@@ -676,12 +676,12 @@ namespace QuaviZo.sources
                 }
 
             }          
-            // Item rows keyed by this id are removed before the folder row itself. Each DELETE
-            // commits on its own, because no transaction is opened.
+            // Item rows keyed by -id (items of group N have SEID = -N) are removed before the folder
+            // row itself. Each DELETE commits on its own, because no transaction is opened.
             SQL = "DELETE  FROM ScheduleElementItems WHERE ((SEID)=@ID);";
             com = new SqlCommand(SQL);
             com.Connection = myConnection;
-            com.Parameters.Add("@id", System.Data.SqlDbType.Int).Value = id;
+            com.Parameters.Add("@id", System.Data.SqlDbType.Int).Value = -id;
             com.ExecuteNonQuery();
             com.Dispose();
             //delete the group
