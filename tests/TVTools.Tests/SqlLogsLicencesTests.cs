@@ -170,11 +170,12 @@ namespace TVTools.Tests
             Assert.Equal(0, problem);
             SLicense s1 = db.getSLicenseList().Single(s => s.compteur == id);
             Assert.Equal(new object[] { "K2", "device-data" }, new object[] { s1.key1, s1.URL });
-            Assert.NotEqual("", s1.LastConnexion);
+            Assert.NotEqual("", dts);
+            Assert.Equal(dts, s1.LastConnexion);
 
-            string dtsBase = "", name = "";
-            Assert.True(db.findServeur1(id, s1.LastConnexion, ref dtsBase, ref name));
-            Assert.Equal(new[] { "Acme", s1.LastConnexion }, new[] { name, dtsBase });
+            string dtsBase = "", name = "";   // the stamp findServeur hands back is the one findServeur1 checks
+            Assert.True(db.findServeur1(id, dts, ref dtsBase, ref name));
+            Assert.Equal(new[] { "Acme", dts }, new[] { name, dtsBase });
             Assert.False(db.findServeur1(id, "other", ref dtsBase, ref name));
             Assert.False(db.findServeur1(id + 1000, "", ref dtsBase, ref name));
             Assert.Contains("cannot find id=" + (id + 1000), db.error);

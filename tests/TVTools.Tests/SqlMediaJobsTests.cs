@@ -148,6 +148,7 @@ namespace TVTools.Tests
             db.finChangementPourMediaItem(lockId, 1, 1, 10, 2, "alice");
             db.finChangementPourMediaItem(0, 1, 3, 21, 1, "bob");   // no lock row: one is written done; type 1 is never reported
             Assert.Equal("changed", db.verifieChangementPourMediaItem(2, 10, 2, Before));
+            Assert.Equal("", db.verifieChangementPourMediaItem(2, 99, 2, Before));   // other media's finished rows do not count
             Assert.Equal("", db.verifieChangementPourMediaItem(2, 10, 2, DateTime.Now.AddMinutes(2)));
             Assert.True(db.chercheChangementsBool(2, Before));
             Assert.False(db.chercheChangementsBool(2, DateTime.Now.AddMinutes(2)));

@@ -427,7 +427,7 @@ namespace QuaviZo.sources
                 {
                     myConnection.Open();
                     string myQuery = "";
-                    myQuery = "SELECT JournalModif.[user],JournalModif.[done] FROM JournalModif WHERE (((JournalModif.[IDMachine])<>@IDMachine) AND ((JournalModif.[type])=@type) AND ((JournalModif.[numID])=@numID) AND (((JournalModif.[done])=0)) OR (((JournalModif.[unlockDate])>@maDate) AND ((JournalModif.[done])=1) ));";
+                    myQuery = "SELECT JournalModif.[user],JournalModif.[done] FROM JournalModif WHERE (((JournalModif.[IDMachine])<>@IDMachine) AND ((JournalModif.[type])=@type) AND ((JournalModif.[numID])=@numID) AND ((((JournalModif.[done])=0)) OR (((JournalModif.[unlockDate])>@maDate) AND ((JournalModif.[done])=1) )));";
                     SqlCommand myCommand = new SqlCommand(myQuery);
                     myCommand.Connection = myConnection;
                     myCommand.Parameters.Add("@IDMachine", System.Data.SqlDbType.Int).Value = IDMachine;
@@ -580,7 +580,7 @@ namespace QuaviZo.sources
         public int findServeurSQL(string key,string company, string myDatas, string url, ref string dts, ref int problem, ref string message)
         {
             int nout = 0;
-            // dts is only cleared here and is not assigned anywhere else in this method.
+            // dts stays empty unless a server matches; then it holds the stamp stored in Last Connexion.
             dts = "";
             SqlConnection myConnection = null;
             try
@@ -708,7 +708,10 @@ namespace QuaviZo.sources
                         myQuery = "UPDATE Serveurs SET Serveurs.[Last Connexion]=@maDate,Serveurs.[URL]=@URL WHERE ((Serveurs.compteur)=@compteur);";
                         myCommand = new SqlCommand(myQuery);
                         myCommand.Connection = myConnection;
-                        myCommand.Parameters.Add("@maDate", System.Data.SqlDbType.DateTime).Value = DateTime.Now;
+                        // built as findServeurCE does: findServeur1 compares this exact string
+                        DateTime now = DateTime.Now;
+                        dts = now.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("fr-FR")) + " " + now.ToShortTimeString();
+                        myCommand.Parameters.Add("@maDate", System.Data.SqlDbType.NVarChar, 255).Value = dts;
                         myCommand.Parameters.Add("@compteur", System.Data.SqlDbType.Int).Value = nout;
                         // The URL column receives myDatas, not the url parameter used for
                         // matching.
