@@ -58,7 +58,7 @@ namespace TVTools.Tests
         [Fact]
         public void L30_tvtools_event_added_updated_and_read_by_id_room_event_and_booking()
         {
-            var e = new TVTRoomTVToolsEventBDD { roomId = 510, eventId = "77", status = 1, author = "ann", authorMail = "a@x", authorId = 2,
+            var e = new TVTRoomTVToolsEventBDD { roomId = 510, eventId = "AAMk-77", status = 1, author = "ann", authorMail = "a@x", authorId = 2,
                 StartDate = Day.AddHours(9), EndDate = Day.AddHours(10), lastModifiedDate = Day, lastModifiedBy = "bob", lastModifiedId = 3,
                 title = "Review", description = "long", participants = "p", attachment1 = "f1", attachment3 = "f3", colorID = "red", categories = "c",
                 location = "L", alterName = "alt", recurrenceType = 1, recurrence = "R", exception = "X", recurringEventId = 8, placeN = "n", placeT = "t",
@@ -70,7 +70,7 @@ namespace TVTools.Tests
             Ev(511, 521, 9, 10, "78");
 
             TVTRoomTVToolsEventBDD r = db.getTVTRoomTVToolsEventsSQL(e.compteur, "", 0, Day).Single();
-            Assert.Equal(new object[] { 510, "77", 1, "ann", "a@x", 2, Day.AddHours(9), Day.AddHours(10), Day, "bob", 3, "Review", "long", "p", "f1", "", "f3", "red", "c", "L", "alt", 1, "R", "X", 8, "n", "t", 1, 2, 3, 1, 51, 520, 1, 1 },
+            Assert.Equal(new object[] { 510, "AAMk-77", 1, "ann", "a@x", 2, Day.AddHours(9), Day.AddHours(10), Day, "bob", 3, "Review", "long", "p", "f1", "", "f3", "red", "c", "L", "alt", 1, "R", "X", 8, "n", "t", 1, 2, 3, 1, 51, 520, 1, 1 },
                 new object[] { r.roomId, r.eventId, r.status, r.author, r.authorMail, r.authorId, r.StartDate, r.EndDate, r.lastModifiedDate, r.lastModifiedBy, r.lastModifiedId,
                     r.title, r.description, r.participants, r.attachment1, r.attachment2, r.attachment3, r.colorID, r.categories, r.location, r.alterName, r.recurrenceType,
                     r.recurrence, r.exception, r.recurringEventId, r.placeN, r.placeT, r.linked, r.synchro, r.confCode, r.confirmed, r.batId, r.solId, r.doNotShow, r.anonymous });
@@ -87,15 +87,10 @@ namespace TVTools.Tests
             r.roomId = 999;
             r.solId = 521;
             r.EndDate = Day.AddHours(11);
+            r.eventId = "AAMk-79";                                             // calendar ids are text
             db.TVTRoomTVToolsEventUpdateSQL(r);
             TVTRoomTVToolsEventBDD u = db.getTVTRoomTVToolsEventsSQL(e.compteur, "", 0, Day).Single();
-            Assert.Equal(new object[] { "Retro", 510, 521, Day.AddHours(11) }, new object[] { u.title, u.roomId, u.solId, u.EndDate });   // the room is kept
-
-            // an eventId that is not a number is refused (the column is written as an int)
-            db.error = null;
-            var bad = db.TVTRoomTVToolsEventAddSQL(new TVTRoomTVToolsEventBDD { roomId = 510, eventId = "abc" });
-            Assert.Equal(0, bad.compteur);
-            Assert.NotNull(db.error);
+            Assert.Equal(new object[] { "Retro", 510, 521, Day.AddHours(11), "AAMk-79" }, new object[] { u.title, u.roomId, u.solId, u.EndDate, u.eventId });   // the room is kept
         }
 
         [Theory]

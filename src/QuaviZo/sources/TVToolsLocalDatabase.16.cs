@@ -19,7 +19,7 @@ namespace QuaviZo.sources
     {
         /// <summary>
         /// Returns the bookings selected by mode: 0 by compteur, 1 by roomId, 2 by eventId, 3 and 4
-        /// by bookingId, 5 by batId and 6 by roomId, with 5 and 6 limited to the window from dt to
+        /// by solId, 5 by batId and 6 by roomId, with 5 and 6 limited to the window from dt to
         /// dt plus nbreJour days. id is used by every mode except 2, and eventId only by mode 2.
         /// The list is never null: on failure it holds whatever rows were read before the
         /// exception.
@@ -374,7 +374,7 @@ namespace QuaviZo.sources
                     AjouteDebugSQL("TVTRoomEventBDDUpdateSQL:" + strQuerryUpdate);
                     SqlCommand cmdUpdate = new SqlCommand(strQuerryUpdate);
 
-                    cmdUpdate.Parameters.Add("@eventId", SqlDbType.Int).Value = user.eventId;
+                    cmdUpdate.Parameters.Add("@eventId", SqlDbType.NVarChar, -1).Value = (user.eventId ?? "");
                     cmdUpdate.Parameters.Add("@status", SqlDbType.Int).Value = user.status;
                     cmdUpdate.Parameters.Add("@author", SqlDbType.NVarChar, 512).Value = (user.author ?? "");
                     // authorMail is declared with 255 characters here but 512 in the insert, so a
@@ -456,7 +456,7 @@ namespace QuaviZo.sources
         }
 
         /// <summary>
-        /// Deletes bookings by mode: 1 removes every row with bookingId equal to id, 2 removes
+        /// Deletes bookings by mode: 1 removes every row with solId equal to id, 2 removes
         /// every row whose eventId string matches, and any other mode removes the single row whose
         /// compteur equals id. Occurrence rows in RoomTVToolsEventsRecur are not touched here. They
         /// are removed by TVTRoomTVToolsEventRecurDeleteSQL.
@@ -557,7 +557,7 @@ namespace QuaviZo.sources
                     SqlCommand cmdAdd = new SqlCommand(myAddQuery);
 
                     cmdAdd.Parameters.Add("@roomId", SqlDbType.Int).Value = user.roomId;
-                    cmdAdd.Parameters.Add("@eventId", SqlDbType.Int).Value = user.eventId;
+                    cmdAdd.Parameters.Add("@eventId", SqlDbType.NVarChar, -1).Value = (user.eventId ?? "");
                     cmdAdd.Parameters.Add("@status", SqlDbType.Int).Value = user.status;
                     cmdAdd.Parameters.Add("@author", SqlDbType.NVarChar, 512).Value = (user.author ?? "");
                     cmdAdd.Parameters.Add("@authorMail", SqlDbType.NVarChar, 512).Value = (user.authorMail ?? "");
