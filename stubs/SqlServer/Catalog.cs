@@ -1,8 +1,8 @@
 // Stand-in for SQL Server: the databases. Each database name is a SQLite file <data>/<name>.sqlite,
 // created with the base schema when first opened. Also the catalog views (sys.objects, sys.indexes,
-// sys.columns, sys.default_constraints, sys.foreign_keys, INFORMATION_SCHEMA.TABLES/COLUMNS) as
-// temporary SQLite views, DEFAULT constraints added to existing columns, and the xml methods
-// (.modify replace value of, .value, .exist) as SQLite functions.
+// sys.columns, sys.default_constraints, sys.foreign_keys, and INFORMATION_SCHEMA.TABLES, which
+// SqlClient's GetSchema("Tables") reads) as temporary SQLite views, DEFAULT constraints added to
+// existing columns, and the xml methods (.modify replace value of, .value) as SQLite functions.
 using System;
 using System.Collections.Generic;
 using System.Data.Sqlite.StandIn;
@@ -26,7 +26,6 @@ namespace SqlServerStandIn
         {
             SqliteFunction.RegisterFunction(typeof(XmlReplace));
             SqliteFunction.RegisterFunction(typeof(XmlValue));
-            SqliteFunction.RegisterFunction(typeof(XmlExist));
             SqliteFunction.RegisterFunction(typeof(ToInt));
         }
 
@@ -70,29 +69,25 @@ namespace SqlServerStandIn
             string[] views =
             {
                 "sys_objects AS SELECT lower(m.name) AS object_id, m.name COLLATE NOCASE AS name, 1 AS schema_id, NULL AS parent_object_id, CASE m.type WHEN 'table' THEN 'U' ELSE 'V' END AS type, CASE m.type WHEN 'table' THEN 'USER_TABLE' ELSE 'VIEW' END AS type_desc " + Tables,
-                "sys_tables AS SELECT * FROM sys_objects WHERE type = 'U'",
                 "sys_indexes AS SELECT lower(m.name) AS object_id, l.name COLLATE NOCASE AS name, l.seq + 1 AS index_id, 2 AS type, 'NONCLUSTERED' AS type_desc, l.\"unique\" AS is_unique, l.origin = 'pk' AS is_primary_key FROM main.sqlite_master m JOIN pragma_index_list(m.name) l WHERE m.type = 'table'",
                 "sys_columns AS SELECT lower(m.name) AS object_id, p.name COLLATE NOCASE AS name, p.cid + 1 AS column_id, p.type AS type_name, 1 - p.\"notnull\" AS is_nullable " + Cols,
                 "sys_default_constraints AS SELECT 'DF_' || m.name || '_' || p.name AS name, lower('DF_' || m.name || '_' || p.name) AS object_id, lower(m.name) AS parent_object_id, p.cid + 1 AS parent_column_id, '(' || p.dflt_value || ')' AS definition, 'D' AS type " + Cols + " AND p.dflt_value IS NOT NULL",
                 "sys_foreign_keys AS SELECT 'FK_' || m.name || '_' || f.\"table\" || '_' || f.\"from\" AS name, lower(m.name) AS parent_object_id, lower(f.\"table\") AS referenced_object_id FROM main.sqlite_master m JOIN pragma_foreign_key_list(m.name) f WHERE m.type = 'table'",
                 "isc_TABLES AS SELECT '" + db + "' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, CASE m.type WHEN 'table' THEN 'BASE TABLE' ELSE 'VIEW' END AS TABLE_TYPE " + Tables,
-                "isc_COLUMNS AS SELECT '" + db + "' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, p.name COLLATE NOCASE AS COLUMN_NAME, p.cid + 1 AS ORDINAL_POSITION, p.dflt_value AS COLUMN_DEFAULT, CASE WHEN p.\"notnull\" THEN 'NO' ELSE 'YES' END AS IS_NULLABLE, "
-                    + "lower(trim(CASE WHEN instr(p.type, '(') > 0 THEN substr(p.type, 1, instr(p.type, '(') - 1) ELSE p.type END)) AS DATA_TYPE, "
-                    + "CASE WHEN instr(p.type, '(') = 0 THEN NULL WHEN p.type LIKE '%(1073741823)%' THEN -1 ELSE CAST(substr(p.type, instr(p.type, '(') + 1) AS INTEGER) END AS CHARACTER_MAXIMUM_LENGTH " + Cols,
             };
             foreach (string v in views)
                 using (var cmd = new SqliteCommand("CREATE TEMP VIEW IF NOT EXISTS " + v, c)) cmd.ExecuteNonQuery();
         }
 
-        /// <summary>Server-side names and calls: sys.* and INFORMATION_SCHEMA.* views, OBJECT_ID, COL_NAME,
-        /// DB_NAME, the xml methods; then the T-SQL calls of the shared translator.</summary>
+        /// <summary>Server-side names and calls: sys.* and INFORMATION_SCHEMA.TABLES views, OBJECT_ID, COL_NAME,
+        /// the xml methods; then the T-SQL calls of the shared translator.</summary>
         public static string Rewrite(string sql)
         {
             sql = XmlMethods(sql);
             sql = SqlTranslator.OnCode(sql, code =>
             {
-                code = Regex.Replace(code, @"(\[sys\]|\bsys)\s*\.\s*\[?(objects|tables|indexes|columns|default_constraints|foreign_keys)\b\]?", "sys_$2", I);
-                return Regex.Replace(code, @"(\[INFORMATION_SCHEMA\]|\bINFORMATION_SCHEMA)\s*\.\s*\[?(TABLES|COLUMNS)\b\]?", "isc_$2", I);
+                code = Regex.Replace(code, @"(\[sys\]|\bsys)\s*\.\s*\[?(objects|indexes|columns|default_constraints|foreign_keys)\b\]?", "sys_$2", I);
+                return Regex.Replace(code, @"(\[INFORMATION_SCHEMA\]|\bINFORMATION_SCHEMA)\s*\.\s*\[?TABLES\b\]?", "isc_TABLES", I);
             });
             return SqlTranslator.TSqlCalls(sql, Call);
         }
@@ -111,8 +106,6 @@ namespace SqlServerStandIn
                         Match m = a.Count == 1 ? Regex.Match(a[0], @"^(?<x>.*)\s+AS\s+(INT|BIGINT|SMALLINT|TINYINT)\s*$", I) : Match.Empty;
                         return m.Success ? "tsql_int(" + m.Groups["x"].Value + ")" : null;
                     }
-                case "COL_LENGTH":
-                    return a.Count == 2 ? "(SELECT CASE WHEN sc.name IS NULL THEN NULL ELSE 16 END FROM sys_columns sc WHERE sc.object_id = lower(" + BareName(a[0]) + ") AND sc.name = " + a[1] + ")" : null;
             }
             return null;
         }
@@ -124,11 +117,11 @@ namespace SqlServerStandIn
             return "replace(replace(replace(replace(" + x + ", '[', ''), ']', ''), 'dbo.', ''), 'DBO.', '')";
         }
 
-        /// <summary>col.modify('replace value of (path/text())[1] with …'), col.value('(path)[1]', 'type') and
-        /// col.exist('path') as the SQLite functions xml_replace, xml_value and xml_exist.</summary>
+        /// <summary>col.modify('replace value of (path/text())[1] with …') and col.value('(path)[1]', 'type') as
+        /// the SQLite functions xml_replace and xml_value.</summary>
         static string XmlMethods(string sql)
         {
-            if (sql.IndexOf(".modify", StringComparison.OrdinalIgnoreCase) < 0 && sql.IndexOf(".value", StringComparison.OrdinalIgnoreCase) < 0 && sql.IndexOf(".exist", StringComparison.OrdinalIgnoreCase) < 0) return sql;
+            if (sql.IndexOf(".modify", StringComparison.OrdinalIgnoreCase) < 0 && sql.IndexOf(".value", StringComparison.OrdinalIgnoreCase) < 0) return sql;
             var sb = new StringBuilder();
             int i = 0;
             while (i < sql.Length)
@@ -141,7 +134,7 @@ namespace SqlServerStandIn
                     i = j;
                     continue;
                 }
-                Match m = c == '.' ? new Regex(@"\G\.(modify|value|exist)\s*\(", I).Match(sql, i) : Match.Empty;
+                Match m = c == '.' ? new Regex(@"\G\.(modify|value)\s*\(", I).Match(sql, i) : Match.Empty;
                 Match col = m.Success ? Regex.Match(sb.ToString(), @"((\[[^\]]+\]|\w+)\.)*(\[[^\]]+\]|\w+)$") : Match.Empty;
                 int close = m.Success ? SqlTranslator.MatchParen(sql, i + m.Length - 1) : -1;
                 if (col.Success && close > 0)
@@ -164,8 +157,6 @@ namespace SqlServerStandIn
                     }
                     else if (method == "value" && args.Count == 2)
                         rep = "xml_value(" + target + ", '" + XPath(Unstring(args[0])) + "', " + args[1].Trim() + ")";
-                    else if (method == "exist" && args.Count == 1)
-                        rep = "xml_exist(" + target + ", '" + XPath(Unstring(args[0])) + "')";
                     if (rep != null)
                     {
                         sb.Length -= col.Length;
@@ -304,17 +295,6 @@ namespace SqlServerStandIn
             string t = Convert.ToString(v, CultureInfo.InvariantCulture);
             if (long.TryParse(t.Trim(), NumberStyles.AllowLeadingSign | NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite, CultureInfo.InvariantCulture, out l)) return l;
             throw new SqlError(245, "Conversion failed when converting the nvarchar value '" + t + "' to data type int.");
-        }
-    }
-
-    [SqliteFunction(Name = "xml_exist", Arguments = 2, FuncType = FunctionType.Scalar)]
-    public sealed class XmlExist : SqliteFunction
-    {
-        public override object Invoke(object[] args)
-        {
-            XmlDocument doc;
-            if (args[0] == null || args[0] is DBNull) return DBNull.Value;
-            return Catalog.Node(args[0], args[1], out doc) != null ? 1L : 0L;
         }
     }
 }

@@ -55,11 +55,11 @@ namespace TVTools.Tests
             SqlRun.Exec(sql, "INSERT INTO mainOptions(company_ID, bufMemo1) VALUES (2, 'kept')");
             Assert.Null(sql.Db.updateDatabaseDefinition());
             Assert.Equal("kept", sql.Db.chargeOptionsSQL(2).bufMemo1);
-            Assert.Null(SqlRun.Scalar(sql, "SELECT name FROM sys.tables WHERE name='Licences'"));
+            Assert.Null(SqlRun.Scalar(sql, "SELECT name FROM sys.objects WHERE name='Licences'"));
 
             SqlRun.Exec(sql, "DELETE FROM databaseVersion");
             Assert.Null(sql.Db.updateDatabaseDefinition());
-            Assert.Equal("Licences", SqlRun.Scalar(sql, "SELECT name FROM sys.tables WHERE name='Licences'"));
+            Assert.Equal("Licences", SqlRun.Scalar(sql, "SELECT name FROM sys.objects WHERE name='Licences'"));
             Assert.Equal(1, Convert.ToInt32(SqlRun.Scalar(sql, "SELECT COUNT(*) FROM databaseVersion")));
         }
 
