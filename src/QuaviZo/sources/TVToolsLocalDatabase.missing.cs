@@ -91,8 +91,9 @@ namespace QuaviZo.sources
         }
 
         /// <summary>
-        /// The company options of the mainOptions row the reader stands on (as chargeOptionsCE
-        /// reads them): an empty bufSX12 (the videos directory) becomes bufSX11 + "/videos".
+        /// The company options of the mainOptions row the reader stands on, for chargeOptionsCE,
+        /// chargeOptionsSQL and chargeOptionsOLE: an empty bufSX12 (the videos directory) becomes
+        /// bufSX11 + "/videos".
         /// </summary>
         TVTOptionsEVW optionsFromRow(IDataRecord myReader)
         {
