@@ -12,11 +12,9 @@ namespace TVTools.Tests
         readonly CeDatabase ce;
         public CeMediaTests(CeDatabase ce) { this.ce = ce; }
 
-        [Fact]
-        public void L11_media_created_edited_and_moved_come_back()
+        /// <summary>L11 on either backend: media created, edited and moved come back; the edited item.</summary>
+        internal static MediaItems CreatedEditedAndMoved(TVToolsLocalDatabase db)
         {
-            var db = ce.Db;
-            db.error = null;
             MediaItems root = db.createRootDirectory("videos", "Videos", 301);
             MediaItems mi = db.createMediaItems(root.compteur, 2, 0, 301, "Clip", "clip.mp4", 12, 0);
             MediaItems folder = db.createMediaItems(root.compteur, 1, 1, 301, "Sub", "sub", 0, 0);
@@ -44,6 +42,15 @@ namespace TVTools.Tests
             Assert.Equal(new object[] { "clip.mp4", "Clip 2", "desc", "ps", "cs", "real.mp4", 640, 480, 33, 2, folder.compteur },
                 new object[] { b.name, b.title, b.description, b.paramSEI, b.condSEI, b.realName, b.sizex, b.sizey, b.duration, b.encoded, b.level });
             Assert.True(b.lastModified > DateTime.Now.AddMinutes(-5));
+            return mi;
+        }
+
+        [Fact]
+        public void L11_media_created_edited_and_moved_come_back()
+        {
+            var db = ce.Db;
+            db.error = null;
+            MediaItems mi = CreatedEditedAndMoved(db);
             Assert.Equal(1, CeLevelsGroupsTests.Count(db, "SELECT COUNT(*) FROM MediaItems WHERE masterLevel=77 AND compteur=" + mi.compteur));
             Assert.Null(db.getMediaItem(999999));
             Assert.Null(db.error);

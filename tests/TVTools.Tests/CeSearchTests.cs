@@ -16,7 +16,9 @@ namespace TVTools.Tests
         public sealed class Records : IDisposable
         {
             public readonly CeDatabase Ce = new CeDatabase();
-            public Records()
+            public Records() { Fill(Ce.Db); }
+
+            internal static void Fill(TVToolsLocalDatabase db)
             {
                 string[] titles = { "alpha", "beta", "apple", "berry" };
                 int[] counts = { 5, 20, 30, 1 };
@@ -27,7 +29,7 @@ namespace TVTools.Tests
                     v.val.Add(CeRensTests.Line(3, 2, i + 1, 11, 1, n: counts[i]));
                     v.val.Add(CeRensTests.Line(3, 5, i + 1, 12, 2, d: new DateTime(2024, 1, i + 1)));
                 }
-                Ce.Db.effectueModifsID(v);
+                db.effectueModifsID(v);
             }
             public void Dispose() { Ce.Dispose(); }
         }

@@ -19,33 +19,7 @@ namespace TVTools.Tests
         public void L11_media_created_edited_and_moved_come_back()
         {
             var db = sql.Db;
-            MediaItems root = db.createRootDirectory("videos", "Videos", 301);
-            MediaItems mi = db.createMediaItems(root.compteur, 2, 0, 301, "Clip", "clip.mp4", 12, 0);
-            MediaItems folder = db.createMediaItems(root.compteur, 1, 1, 301, "Sub", "sub", 0, 0);
-            db.createMediaItems(0, 2, 0, 302, "Elsewhere", "x.mp4", 1, 0);
-
-            MediaItems r = db.getMediaItem(root.compteur);
-            Assert.Equal(new object[] { 1, 0, 2, "videos", "Videos", 301 }, new object[] { r.type, r.level, r.dirType, r.name, r.title, r.company_ID });
-            Assert.Equal(new[] { root.compteur, mi.compteur, folder.compteur }, db.getMediaItemsList(301, null).Select(m => m.compteur));
-            Assert.Contains(db.getMediaItemsList(0, null), m => m.company_ID == 302);
-
-            mi.title = "Clip 2";
-            mi.description = "desc";
-            mi.paramSEI = "ps";
-            mi.condSEI = "cs";
-            mi.realName = "real.mp4";
-            mi.sizex = 640;
-            mi.sizey = 480;
-            db.updateModifsMediaItems(mi, 1);
-            db.setMediaItemsDuration(mi.compteur, 33);
-            db.updateMediaItemsEncoded(mi.compteur, 2);
-            db.updateLevelMediaItems(mi.compteur, folder.compteur);
-            db.updateMILElt(mi.compteur, 77);
-
-            MediaItems b = db.getMediaItem(mi.compteur);
-            Assert.Equal(new object[] { "clip.mp4", "Clip 2", "desc", "ps", "cs", "real.mp4", 640, 480, 33, 2, folder.compteur },
-                new object[] { b.name, b.title, b.description, b.paramSEI, b.condSEI, b.realName, b.sizex, b.sizey, b.duration, b.encoded, b.level });
-            Assert.True(b.lastModified > DateTime.Now.AddMinutes(-5));
+            CeMediaTests.CreatedEditedAndMoved(db);
             Assert.Null(db.getMediaItem(999999));
             Assert.Null(db.error);
         }

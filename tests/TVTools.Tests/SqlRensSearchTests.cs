@@ -16,19 +16,7 @@ namespace TVTools.Tests
         public sealed class Records : IDisposable
         {
             public readonly SqlDatabase Sql = new SqlDatabase();
-            public Records()
-            {
-                string[] titles = { "alpha", "beta", "apple", "berry" };
-                int[] counts = { 5, 20, 30, 1 };
-                var v = new valiseAModifID();
-                for (int i = 0; i < 4; i++)
-                {
-                    v.val.Add(CeRensTests.Line(3, 1, i + 1, 10, 0, s: titles[i]));
-                    v.val.Add(CeRensTests.Line(3, 2, i + 1, 11, 1, n: counts[i]));
-                    v.val.Add(CeRensTests.Line(3, 5, i + 1, 12, 2, d: new DateTime(2024, 1, i + 1)));
-                }
-                Sql.Db.effectueModifsID(v);
-            }
+            public Records() { CeSearchTests.Records.Fill(Sql.Db); }
             public void Dispose() { Sql.Dispose(); }
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using QuaviZo.sources;
 using Xunit;
+using static TVTools.Tests.CeScheduleTests;
 
 namespace TVTools.Tests
 {
@@ -12,25 +13,6 @@ namespace TVTools.Tests
         // one database for the class: each test works on its own schedule levels
         readonly SqlDatabase sql;
         public SqlScheduleTests(SqlDatabase sql) { this.sql = sql; sql.Db.error = null; }
-
-        static Schedule NewSchedule(string name, DateTime day, int type, int level, params SElement[] elements)
-        {
-            var s = new Schedule { SName = name, SDay = day, SType = type, SLevel = level };
-            s.sel.AddRange(elements);
-            return s;
-        }
-
-        static SElement NewElement(string name, int fromHour, params SEItem[] items)
-        {
-            var se = new SElement { SEName = name, _StartTime = new DateTime(1900, 1, 1, fromHour, 0, 0), _EndTime = new DateTime(1900, 1, 1, fromHour + 1, 30, 0) };
-            se._seil.AddRange(items);
-            return se;
-        }
-
-        static SEItem NewItem(int media, int order, string param = "")
-        {
-            return new SEItem { MediaItemID = media, order = order, typeSEI = 1, _duration = 10 * media, _paramSEI = param, _condSEI = "c" + media };
-        }
 
         Schedule Save(Schedule s)
         {
