@@ -651,7 +651,49 @@ namespace QuaviZo.sources
 
                     if (myReader.Read())
                     {
-                        tvt = optionsFromRow(myReader);
+                        tvt = new TVTOptionsEVW();
+                        if (myReader["tvtoolsLocalDir"] != null) { tvt.tvtoolsLocalDir = myReader["tvtoolsLocalDir"].ToString(); } else { tvt.tvtoolsLocalDir = null; }
+                        {
+                            int i = 0;
+                            for (i = 0; i < tvt.optionsNumber; i++)
+                            {
+                                string field = "bufSX" + (i + 1);
+                                if (myReader[field] != null)
+                                {
+                                    tvt.bufSX[i] = myReader[field].ToString();
+                                }
+                                else
+                                {
+                                    tvt.bufSX[i] = null;
+                                }
+                                field = "bufVX" + (i + 1);
+                                if (myReader[field] != null)
+                                    tvt.bufVX[i] = myIntParse(myReader[field].ToString());
+                                else
+                                    tvt.bufVX[i] = 0;
+                            }
+                            if ((tvt.bufSX[11] == null) || (tvt.bufSX[11] == ""))
+                            {
+                                if ((tvt.bufSX[10] != null) && (tvt.bufSX[10] != ""))
+                                {
+                                    tvt.bufSX[11] = tvt.bufSX[10] + "/videos";
+                                }
+                            }
+                        }
+                        try
+                        {
+                            string field = "bufMemo1";
+                            if (myReader[field] != null)
+                                tvt.bufMemo1 = myReader[field].ToString();
+                            else
+                                tvt.bufMemo1 = null;
+                            field = "bufMemo2";
+                            if (myReader[field] != null)
+                                tvt.bufMemo2 = myReader[field].ToString();
+                            else
+                                tvt.bufMemo2 = null;
+                        }
+                        catch { }
                         ok = 1;
                     }
                     myReader.Close();

@@ -91,9 +91,8 @@ namespace QuaviZo.sources
         }
 
         /// <summary>
-        /// The company options of the mainOptions row the reader stands on, for chargeOptionsCE,
-        /// chargeOptionsSQL and chargeOptionsOLE: an empty bufSX12 (the videos directory) becomes
-        /// bufSX11 + "/videos".
+        /// The company options of the mainOptions row the reader stands on, for chargeOptionsSQL
+        /// and chargeOptionsOLE: an empty bufSX12 (the videos directory) becomes bufSX11 + "/videos".
         /// </summary>
         TVTOptionsEVW optionsFromRow(IDataRecord myReader)
         {
