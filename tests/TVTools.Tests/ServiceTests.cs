@@ -36,7 +36,10 @@ namespace TVTools.Tests
                 new XmlSerializer(typeof(TVTOptions)).Serialize(w, new TVTOptions { typeBase = 1 });
             string sdf = Path.Combine(Dir, "prive", "QuaviZo.sdf");
             CeDatabase.ApplySchema("Data Source=" + sdf + ";", CeDatabase.SchemaFile);
-            App = new TVToolsService1().tvtApp;
+            var service = new TVToolsService1();
+            App = service.tvtApp;
+            // as on the first request: the tools and videos directories are filled in from company 0's options
+            service.verifieEVW();
         }
 
         public TVToolsLocalDatabase Db { get { return App.TVT.tvtEVW; } }
