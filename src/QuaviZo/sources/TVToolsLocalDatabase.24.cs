@@ -1170,7 +1170,7 @@ namespace QuaviZo.sources
 				{
 					foreach (string file in System.IO.Directory.GetFiles(dir))
 					{
-						string name = file.Substring(file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+						string name = System.IO.Path.GetFileName(file);
 						int pos = name.LastIndexOf('.');
 						string vign = dir + "\\temp\\" + (pos != -1 ? name.Substring(0, pos) + "_" + name.Substring(pos + 1) : name) + ".jpg";
 						if (this.TVT.isFileExist(vign))
@@ -1185,7 +1185,7 @@ namespace QuaviZo.sources
 					if (!System.IO.Directory.Exists(dir)) continue;
 					foreach (string file in System.IO.Directory.GetFiles(dir))
 					{
-						string name = file.Substring(file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+						string name = System.IO.Path.GetFileName(file);
 						int pos = name.LastIndexOf('.');
 						if (pos == -1) continue;
 						string vign = dir + "\\temp\\" + name.Substring(0, pos);
