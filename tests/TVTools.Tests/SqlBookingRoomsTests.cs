@@ -96,6 +96,7 @@ namespace TVTools.Tests
             Assert.Equal(k2, l[0].Rooms[0].id);
             Assert.Equal("Ground", l[0].Floors.Single().name);
             Assert.Equal(new[] { "N1" }, l[1].Rooms.Select(x => x.name));    // a new building's rooms are added with it
+            Assert.All(new[] { keep.id, added.id }, id => Assert.Equal(b.idBElt, db.findBatiment(id).Rooms[0].idBElt));   // found by site id, rooms keep the booking's id
             Assert.Null(db.findRoom(210, k1));
             Assert.Null(db.findRoom(210, d1));                             // a deleted building takes its rooms
             Assert.Null(db.findBatiment(drop.id));

@@ -152,9 +152,8 @@ namespace QuaviZo.sources
                     {
                         for (int j = 0; j < myList[i].Rooms.Count; j++)
                         {
-                            // Every room gets the bookingElt argument. In mode 1 this is the
-                            // Site.compteur value, not a booking element id.
-                            myList[i].Rooms[j].idBElt = bookingElt;
+                            // Every room gets the booking element id read from its Site row.
+                            myList[i].Rooms[j].idBElt = myList[i].bookingElt;
                         }
                     }
                     myList[i].Floors = getFloorsSQL(myList[i].id, 0);
