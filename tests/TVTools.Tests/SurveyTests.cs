@@ -104,6 +104,7 @@ namespace TVTools.Tests
             Assert.Contains(Today.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + ";2;1;0;1", r);
             Assert.Equal(2, s.issues[0].total.total);
             Assert.Equal(1, s.issues[1].total.total);
+            Assert.Equal(0, s.mode);   // recounted with the survey's own mode, not the export's
         }
 
         [Fact]

@@ -576,7 +576,7 @@ namespace QuaviZo.sources
                         // Issue compare
                         DateTime t1FromE = this.dateFrom;
                         DateTime t1ToE = this.dateTo;
-                        int t1ModeE = modeE;
+                        int t1ModeE = this.mode;
                         int t1DeviceIDE = deviceID;
                         DateTime t1OrigDate = DateTime.Now;
                         // The walk starts at today's midnight and goes backwards, not from dateTo.
@@ -623,8 +623,8 @@ namespace QuaviZo.sources
                             }
                         }
                         // Counts again over the saved dates and terminal so that the issues hold
-                        // range totals afterwards. The mode passed here is modeE, not the mode
-                        // from before the export.
+                        // range totals afterwards. The mode passed here is the mode from before
+                        // the export.
                         this.retraiteFile(t1FromE, t1ToE, t1ModeE, t1DeviceIDE, deviceName);
                         break;
 
@@ -632,7 +632,7 @@ namespace QuaviZo.sources
                         // serie date
                         DateTime srcDateFrom = this.dateFrom;
                         DateTime srcDateTo = this.dateTo;
-                        int srcModeE = modeE;
+                        int srcModeE = this.mode;
                         int srcDeviceIDE = deviceID;
                         DateTime origDate = DateTime.Now;
                         origDate = new DateTime(origDate.Year, origDate.Month, origDate.Day);
