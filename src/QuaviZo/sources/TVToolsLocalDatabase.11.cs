@@ -742,7 +742,7 @@ namespace QuaviZo.sources
                                 myCommand.Parameters.Add("@authorId", SqlDbType.Int).Value = st.authorId;
                                 myCommand.Parameters.Add("@batId", SqlDbType.Int).Value = st.batId;
                                 myCommand.Parameters.Add("@solId", SqlDbType.Int).Value = st.solId;
-                                myCommand.Parameters.Add("@evId", SqlDbType.NVarChar, -1).Value = st.eventId;
+                                myCommand.Parameters.Add("@evId", SqlDbType.NVarChar, -1).Value = st.eventId == null ? "" : st.eventId;
                                 myCommand.Connection = myConnection;
                                 myCommand.ExecuteNonQuery();
 
@@ -780,7 +780,7 @@ namespace QuaviZo.sources
                                 myCommand.Parameters.Add("@authorId", SqlDbType.Int).Value = st.authorId;
                                 myCommand.Parameters.Add("@batId", SqlDbType.Int).Value = st.batId;
                                 myCommand.Parameters.Add("@solId", SqlDbType.Int).Value = st.solId;
-                                myCommand.Parameters.Add("@evId", SqlDbType.NVarChar, -1).Value = st.eventId;
+                                myCommand.Parameters.Add("@evId", SqlDbType.NVarChar, -1).Value = st.eventId == null ? "" : st.eventId;
                                 myCommand.Parameters.Add("@id", SqlDbType.Int).Value = st.id;
                                 myCommand.Connection = myConnection;
                                 myCommand.ExecuteNonQuery();
