@@ -245,16 +245,15 @@ namespace QuaviZo.sources
                                 command.Parameters.Add("@order", SqlDbType.Int).Value = user.order;
 
                                 
-                                // In this insert, name and Params are declared with size 255.
-                                // SqlClient sends at most that many characters for a
-                                // variable-length parameter, so longer text is cut to 255 here,
-                                // while the update branch below uses -1.
+                                // In this insert, name is declared with size 255 and the Params
+                                // with -1, the same sizes the update branch below uses, so
+                                // Param values of any length are sent whole.
                                 command.Parameters.Add("@name", SqlDbType.NVarChar,255).Value = user.name!=null ? user.name : "";
-                                command.Parameters.Add("@Param1", SqlDbType.NVarChar, 255).Value = user.Param1 != null ? user.Param1 : "";
-                                command.Parameters.Add("@Param2", SqlDbType.NVarChar, 255).Value = user.Param2 != null ? user.Param2 : "";
-                                command.Parameters.Add("@Param3", SqlDbType.NVarChar, 255).Value = user.Param3 != null ? user.Param3 : "";
-                                command.Parameters.Add("@Param4", SqlDbType.NVarChar, 255).Value = user.Param4 != null ? user.Param4 : "";
-                                command.Parameters.Add("@Param5", SqlDbType.NVarChar, 255).Value = user.Param5 != null ? user.Param5 : "";
+                                command.Parameters.Add("@Param1", SqlDbType.NVarChar, -1).Value = user.Param1 != null ? user.Param1 : "";
+                                command.Parameters.Add("@Param2", SqlDbType.NVarChar, -1).Value = user.Param2 != null ? user.Param2 : "";
+                                command.Parameters.Add("@Param3", SqlDbType.NVarChar, -1).Value = user.Param3 != null ? user.Param3 : "";
+                                command.Parameters.Add("@Param4", SqlDbType.NVarChar, -1).Value = user.Param4 != null ? user.Param4 : "";
+                                command.Parameters.Add("@Param5", SqlDbType.NVarChar, -1).Value = user.Param5 != null ? user.Param5 : "";
 
                                 
                                 command.Parameters.Add("@maDate", SqlDbType.DateTime).Value = user.dt;
