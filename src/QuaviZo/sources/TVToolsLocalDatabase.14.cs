@@ -1193,9 +1193,10 @@ namespace QuaviZo.sources
                 {
                     error = localException.Message;
                     AjouteDebugSQL("createUniqueIDSQL exception:" + error);
+                    return 0;
                 }
-                // The id is returned even if storing it failed, because createUniqueID1SQL logs
-                // its own errors and does not throw.
+                // The id is returned only once it has been stored. createUniqueID1SQL logs
+                // its own errors and rethrows them, and 0 is returned on failure.
                 return rndint;
             }
 
@@ -1216,8 +1217,9 @@ namespace QuaviZo.sources
             {
                 error = localException.Message;
                 AjouteDebugSQL("createUniqueIDSQL exception:" + error);
+                return 0;
             }
-            // The number is returned whether or not the insert succeeded.
+            // The number is returned only when the insert succeeded.
             return uniqueId;
         }
 
@@ -1245,9 +1247,10 @@ namespace QuaviZo.sources
             }
             catch (Exception localException)
             {
-                // Failures are logged and not rethrown, so the catch blocks in createUniqueIDSQL
-                // do not receive them.
+                // Failures are logged and rethrown, so the catch blocks in createUniqueIDSQL
+                // receive them.
                 AjouteDebugSQL("createUniqueID1SQL error="+localException.Message);
+                throw;
             }
             finally
             {
