@@ -443,9 +443,10 @@ namespace QuaviZo.sources
             }
             catch (Exception e)
             {
-                // Insert failures are kept in error only and are not logged; the visible sign for
-                // the caller is compteur still at 0.
+                // Insert failures are kept in error and logged; the visible sign for the caller is
+                // compteur still at 0.
                 error = e.Message;
+                AjouteDebugSQL("TVTComputerdAddSQL: error:" + error);
             }
             finally
             {
@@ -910,9 +911,10 @@ namespace QuaviZo.sources
             }
             catch (Exception e)
             {
-                // The message is only stored in error, not logged; compteur left at 0 is the
-                // visible sign that the insert failed.
+                // The message is stored in error and logged; compteur left at 0 is the visible
+                // sign that the insert failed.
                 error = e.Message;
+                AjouteDebugSQL("TVTRoomEventAddSQL: error:" + error);
             }
             finally
             {
