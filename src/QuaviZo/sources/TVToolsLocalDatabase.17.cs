@@ -478,10 +478,10 @@ namespace QuaviZo.sources
 						myCommand.Parameters.Add("@recordID",SqlDbType.Int).Value = user.recordID;
 						myCommand.Parameters.Add("@dtStart",SqlDbType.DateTime).Value = user.dtStart;
 						myCommand.Parameters.Add("@dtEnd",SqlDbType.DateTime).Value = user.dtEnd;
-						myCommand.Parameters.Add("@Param1",SqlDbType.NVarChar,255).Value = user.Param1??"";
-						myCommand.Parameters.Add("@Param2",SqlDbType.NVarChar,255).Value = user.Param2??"";
-						myCommand.Parameters.Add("@Param3",SqlDbType.NVarChar,255).Value = user.Param3??"";
-						myCommand.Parameters.Add("@Param4",SqlDbType.NVarChar,255).Value = user.Param4??"";
+						myCommand.Parameters.Add("@Param1",SqlDbType.NVarChar,-1).Value = user.Param1??"";
+						myCommand.Parameters.Add("@Param2",SqlDbType.NVarChar,-1).Value = user.Param2??"";
+						myCommand.Parameters.Add("@Param3",SqlDbType.NVarChar,-1).Value = user.Param3??"";
+						myCommand.Parameters.Add("@Param4",SqlDbType.NVarChar,-1).Value = user.Param4??"";
 						myCommand.Connection = myConnection;
 						myCommand.ExecuteNonQuery();
 						// As in the other inserts, @@Identity is read on the same connection, so
