@@ -300,7 +300,7 @@ namespace QuaviZo.sources
 					break;
 				case 1://insert
 					{
-						req = "INSERT INTO RensFields([nomChamp],[typeChamp],[ordreChamp],[typeCategorieID]) VALUES (@nomChamp,";
+						req = "INSERT INTO RensFields([nomChamp],[paramSEI],[typeChamp],[ordreChamp],[typeCategorieID]) VALUES (@nomChamp,@paramSEI,";
 						req += "'" + vl.typeChamp + "',";
 						req += "@ordreChamp,";
 						req += "@typeCategorieID);";
@@ -320,6 +320,17 @@ namespace QuaviZo.sources
 							int l = vl.nomsChamp.Length;
 							l++;
 							cmd.Parameters.Add("@nomChamp", SqlDbType.NVarChar, l * 2).Value = vl.nomsChamp;
+						}
+
+						if (vl.paramSEI == null || vl.paramSEI == "")
+						{
+							cmd.Parameters.Add("@paramSEI", SqlDbType.NVarChar, 255).Value = "";
+						}
+						else
+						{
+							int l = vl.paramSEI.Length;
+							l++;
+							cmd.Parameters.Add("@paramSEI", SqlDbType.NVarChar, l * 2).Value = vl.paramSEI;
 						}
 
 						cmd.Connection = myConnection;
