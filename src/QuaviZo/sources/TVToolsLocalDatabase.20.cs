@@ -736,8 +736,9 @@ namespace QuaviZo.sources
                     myCommand.Dispose();
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
+                error = ex.Message;
             }
             finally
             {
@@ -958,6 +959,7 @@ namespace QuaviZo.sources
                             else
                             {
                                 RechercheElementRes rerT = new RechercheElementRes();
+                                rerT.columns = new RechercheElementResColumn[myQueryL.Count];
                                 rerT.id = result[j];
                                 finalResult.Add(rerT);
                             }
