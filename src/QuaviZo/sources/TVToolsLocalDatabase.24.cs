@@ -890,7 +890,7 @@ namespace QuaviZo.sources
 							string mySelectQuery;
 							OleDbCommand myCommand;
 							
-							mySelectQuery = "SELECT TOP 1 Schedules.* FROM Schedules WHERE (((Schedules.SDay)=#" + dayC + "#) AND ((Schedules.SLevel)=" + levelID.ToString() +") );";
+							mySelectQuery = "SELECT TOP 1 Schedules.* FROM Schedules WHERE (((Schedules.SDay)=#" + dayC.ToString("yyyy-MM-dd") + "#) AND ((Schedules.SLevel)=" + levelID.ToString() +") );";
 							myCommand = new OleDbCommand(mySelectQuery);
 							myCommand.Connection = myConnection;
 							OleDbDataReader myReader;
