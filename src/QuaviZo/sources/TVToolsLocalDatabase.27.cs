@@ -857,7 +857,8 @@ public bool CompaniesLevelsDelete(int id) {
                 dr.Close();
               dr.Dispose();
             } // myConnection != null
-          } catch {
+          } catch (Exception ex) {  // oups erruer dans la lecture des Data
+            error = ex.Message;
           } finally {  // Fermer la database
             if (myConnection != null) { // Fermer la database
               if (myConnection.State == ConnectionState.Open) {
@@ -870,8 +871,8 @@ public bool CompaniesLevelsDelete(int id) {
           int tick1 = (Environment.TickCount & Int32.MaxValue) - tick0;
           TVT.AjouteDebug("CompaniesLevelsDelete: duration of SQL: "+tick1.ToString()+"ms");
         }
-        // If the count step threw, nbCompanies stays 0 and the method returns false. This happens
-        // because the empty catch swallows the error.
+        // If the count step threw, nbCompanies stays 0 and the method returns false. The message
+        // is left in error.
         if (nbCompanies < 2) return false; 
         // dtruire la company t toutes ses donnes
         try {
