@@ -678,7 +678,7 @@ namespace QuaviZo.sources
                             myConnection.Open();
 
                             String nameSQL =
-                                "SELECT * FROM ApplicationItems WHERE ((ApplicationItems.dashboard)=" + dashboard + ") ORDER BY ApplicationItems.order;";
+                                "SELECT * FROM ApplicationItems WHERE ((ApplicationItems.dashboard)=" + dashboard + ") ORDER BY ApplicationItems.[order];";
 
                             OleDbCommand cmd = new OleDbCommand(nameSQL);
                             cmd.Connection = myConnection;
