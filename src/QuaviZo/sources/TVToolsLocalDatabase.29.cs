@@ -159,6 +159,8 @@ namespace QuaviZo.sources
             catch (Exception ex)
             {
                 error = ex.Message;
+                TVT.AjouteDebug("TVTDashboardItemsUpdateAll: error: " + error);
+                retour = false;
             }
             finally
             {
@@ -678,6 +680,7 @@ namespace QuaviZo.sources
             catch (Exception ex)
             {
                 error = ex.Message;
+                TVT.AjouteDebug("TVTDashboardUpdate: error: " + error);
             }
             finally
             {
