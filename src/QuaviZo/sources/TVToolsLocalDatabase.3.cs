@@ -163,13 +163,13 @@ namespace QuaviZo.sources
                 if (myConnectionSQL != null)
                 {
                     myConnectionSQL.Open();                    
-                    // No company filter is applied, so groups at this level come from every
-                    // company, sorted by name; the query text is written to the debug log before
-                    // it runs.
-                    string sql = "SELECT * FROM ScheduleGroups WHERE (((ScheduleGroups.level)=@id)) ORDER BY ScheduleGroups.name;";
+                    // Only groups of the given company at this level are read, sorted by name;
+                    // the query text is written to the debug log before it runs.
+                    string sql = "SELECT * FROM ScheduleGroups WHERE (((ScheduleGroups.company_ID)=@company_ID) AND ((ScheduleGroups.level)=@id)) ORDER BY ScheduleGroups.name;";
                     AjouteDebugSQL("getWebAccessGroupSQL query=" + sql);
                     SqlCommand myCommand = new SqlCommand(sql);
                     myCommand.Connection = myConnectionSQL;                    
+                    myCommand.Parameters.Add("@company_ID", SqlDbType.Int).Value = company_ID;
                     myCommand.Parameters.Add("@id", SqlDbType.Int).Value = id;
                     SqlDataReader myReader = myCommand.ExecuteReader();
                     List<ScheduleGroups> temp = new List<ScheduleGroups>();
@@ -818,10 +818,9 @@ namespace QuaviZo.sources
                     myCommand.Parameters.Add("@sizex", SqlDbType.Int).Value = mi.sizex;
                     myCommand.Parameters.Add("@sizey", SqlDbType.Int).Value = mi.sizey;
                     myCommand.Parameters.Add("@maDate", SqlDbType.DateTime).Value = mi.lastModified;
-                    // The created column receives mi.lastModified through @maDate1. mi.created is
-                    // set only on the returned object. For an M_DATABASE folder, the stored
-                    // created value is therefore 1900-01-01.
-                    myCommand.Parameters.Add("@maDate1", SqlDbType.DateTime).Value = mi.lastModified;
+                    // The created column receives mi.created through @maDate1, so it holds the
+                    // real creation time even for an M_DATABASE folder.
+                    myCommand.Parameters.Add("@maDate1", SqlDbType.DateTime).Value = mi.created;
                     myCommand.Parameters.Add("@createdBy", SqlDbType.NVarChar, -1).Value = mi.createdBy == null ? "" : mi.createdBy;
                     myCommand.Parameters.Add("@company_ID", SqlDbType.Int).Value = mi.company_ID;
                     myCommand.Parameters.Add("@duration", SqlDbType.Int).Value = mi.duration;
