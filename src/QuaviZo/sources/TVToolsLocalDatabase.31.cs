@@ -712,10 +712,9 @@ namespace QuaviZo.sources
                             // connection opened with the read connection string.
                             if (listOItems.Count==0)
                             {
-                                // The column name is written with a trailing space inside the
-                                // brackets. Changing the spelling would point the insert at a
-                                // different column.
-                                strSql = "INSERT INTO Languages([name],[extension ],[filename]) VALUES (";
+                                // The column names are spelled exactly as in the insert and
+                                // update of TVTLangueUpdateAll.
+                                strSql = "INSERT INTO Languages([name],[extension],[filename]) VALUES (";
                                 strSql += "?,";
                                 strSql += "?,";
                                 strSql += "?);";
