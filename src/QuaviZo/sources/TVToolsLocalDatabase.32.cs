@@ -755,8 +755,10 @@ namespace QuaviZo.sources
                             myReader.Dispose();
                         }
                     }
-                    catch
+                    catch (System.Exception myException)
                     {
+                        this.error = myException.Message;
+                        TVT.AjouteDebug("deleteDatabase " + this.error);
                     }
                     finally
                     {
