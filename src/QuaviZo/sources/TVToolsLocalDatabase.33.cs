@@ -203,6 +203,7 @@ namespace QuaviZo.sources
             {
                 error = E.Message;
                 TVT.AjouteDebug(error);
+                ListRes2 = null;
             }
             finally
             {
@@ -689,12 +690,12 @@ namespace QuaviZo.sources
                     myQuery += "((JournalModif.[IDMachine])<>" + IDMachine.ToString() + ") AND ";
                     myQuery += "((JournalModif.[type])=" + type.ToString() + ") AND ";
 					myQuery += "((JournalModif.[numID])=" + numID.ToString() + ") AND ";
-                    // AND binds tighter than OR, so the unlockDate > dt branch is not limited to
-                    // this item, type or other machines. Any recent done row in the table matches.
+                    // The done = 0 and unlockDate > dt branches are grouped, so both stay limited
+                    // to this item, type and other machines.
                     // Only the first row read is used.
-                    myQuery += "(((JournalModif.[done])=0)) OR ";
+                    myQuery += "(((JournalModif.[done])=0) OR ";
 					string DateS=dt.ToString("yyyy-MM-dd HH:mm:ss");
-                    myQuery += "(((JournalModif.[unlockDate])>#" + DateS + "#) AND ((JournalModif.[done])=1) ));";
+                    myQuery += "(((JournalModif.[unlockDate])>#" + DateS + "#) AND ((JournalModif.[done])=1)) ));";
                     OleDbCommand myCommand = new OleDbCommand(myQuery);
                     myCommand.Connection = myConnection;
                     OleDbDataReader reader = myCommand.ExecuteReader();
