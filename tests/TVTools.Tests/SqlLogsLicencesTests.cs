@@ -152,8 +152,8 @@ namespace TVTools.Tests
         [Fact]
         public void L16_server_registered_then_found_by_company_and_key_and_its_last_connexion_checked()
         {
-            db.findServeur2("Acme", "K1");                        // new server
-            int id = db.getSLicenseList().Single(s => s.Company == "Acme").compteur;
+            int id = db.findServeur2("Acme", "K1");               // new server
+            Assert.Equal(db.getSLicenseList().Single(s => s.Company == "Acme").compteur, id);
             db.SLicenseUpdateProfile(new SLicense { compteur = id, Company = "Acme", key1 = "K1", Problem = 4 });
             Assert.Equal(id, db.findServeur2("Acme", "K2"));       // known: new key, Problem back to 0
             NoError();

@@ -878,6 +878,8 @@ namespace QuaviZo.sources
                         myCommand.Connection = myConnection;
 
                         myCommand.ExecuteNonQuery();                       
+                        myCommand.CommandText = "Select @@Identity";
+                        nout = Convert.ToInt32(myCommand.ExecuteScalar());
                         myCommand.Dispose();
                     }
                 }

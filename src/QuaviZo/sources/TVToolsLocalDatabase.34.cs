@@ -521,8 +521,8 @@ namespace QuaviZo.sources
                             else
                             {
 
-                                // After an insert, the returned value is the compteur of the last
-                                // row read, or 0 on an empty table, not the ID of the new row.
+                                // After an insert, the returned value is the compteur of the new
+                                // row, read back with @@IDENTITY on the same connection.
                                 mySql = "INSERT INTO Serveurs([Company],[key1]) VALUES (";
                                 // OLE DB parameters are positional, so the Company parameter must
                                 // be added before key1 to match the order of the question marks.
@@ -558,6 +558,11 @@ namespace QuaviZo.sources
 
                                 myCommand.Connection = myConnection;
                                 myCommand.ExecuteNonQuery();
+                                myCommand.Dispose();
+
+                                myCommand = new OleDbCommand("SELECT @@IDENTITY;");
+                                myCommand.Connection = myConnection;
+                                myFindServeur = Convert.ToInt32(myCommand.ExecuteScalar());
                                 myCommand.Dispose();
 
                             }
