@@ -50,7 +50,7 @@ namespace TVTools.Tests
         public void L39_field_definitions_added_renamed_and_deleted_with_their_values()
         {
             var va = new valiseAModifIDRensDef();
-            va.vAL.Add(new valiseAModifIDRens { Action = 1, nomsChamp = "Due", typeChamp = 5, ordreChamp = 2, typeCategorieID = 7 });
+            va.vAL.Add(new valiseAModifIDRens { Action = 1, nomsChamp = "Due", paramSEI = "pd", typeChamp = 5, ordreChamp = 2, typeCategorieID = 7 });
             va.vAL.Add(new valiseAModifIDRens { Action = 1, nomsChamp = "Title", typeChamp = 5, ordreChamp = 1 });
             ce.Db.sauveIDRensFieldWindow(va);
             int due = va.vAL[0].CompteurNomsChamps, title = va.vAL[1].CompteurNomsChamps;
@@ -58,7 +58,7 @@ namespace TVTools.Tests
 
             List<Champs> ch = ce.Db.chercheChamps().Where(c => c._CompteurNomsChamps == due || c._CompteurNomsChamps == title).ToList();
             Assert.Equal(new[] { "Title", "Due" }, ch.Select(c => c._nomChamp));   // ordreChamp order
-            Assert.Equal(7, ch[1]._typeCategorieID);
+            Assert.Equal(new object[] { 7, "pd" }, new object[] { ch[1]._typeCategorieID, ch[1].paramSEI });
 
             // values of both fields on record 900
             var v = new valiseAModifID();

@@ -240,7 +240,7 @@ namespace QuaviZo.sources
 
                 case 1:
 
-                    sqlString = "INSERT INTO RensFields([nomChamp],[typeChamp],[ordreChamp],[typeCategorieID]) VALUES (?,";
+                    sqlString = "INSERT INTO RensFields([nomChamp],[paramSEI],[typeChamp],[ordreChamp],[typeCategorieID]) VALUES (?,?,";
                     sqlString = sqlString + "'" + vl.typeChamp + "',";
                     sqlString = sqlString + "'" + vl.ordreChamp + "',";
                     sqlString = sqlString + "'" + vl.typeCategorieID + "');";
@@ -253,6 +253,7 @@ namespace QuaviZo.sources
                         tailleString++;
                         myCommand.Parameters.Add("@nomChamp", System.Data.SqlDbType.NVarChar, tailleString * 2).Value = vl.nomsChamp;
                     }
+                    myCommand.Parameters.AddWithValue("@paramSEI", (object)vl.paramSEI ?? "");
                     myCommand.Connection = myConnection;
 
                     myCommand.ExecuteNonQuery();
@@ -409,10 +410,11 @@ namespace QuaviZo.sources
         {
 
             string repair = "";
+            System.Data.SqlServerCe.SqlCeEngine engine = null;
 
             try
             {
-                System.Data.SqlServerCe.SqlCeEngine engine = new System.Data.SqlServerCe.SqlCeEngine(myConnectionString);
+                engine = new System.Data.SqlServerCe.SqlCeEngine(myConnectionString);
                 // Verify whether SQL Server Compact database 
                 // is corrupted. 
                 if (!engine.Verify())
@@ -450,6 +452,13 @@ namespace QuaviZo.sources
             catch (Exception e)
             {
                 repair += "\r\nrepairDatabaseCE exception error2:" + e.Message;
+            }
+            finally
+            {
+                if (engine != null)
+                {
+                    engine.Dispose();
+                }
             }
 
 
