@@ -681,7 +681,7 @@ namespace QuaviZo.sources
                     myConnection.Open();
 
 
-                    String s1 = "SELECT TOP 1 Schedules.* FROM Schedules" + " WHERE (((Schedules.SDay)='" + date1 + "') AND ((Schedules.SLevel)=" + levelID.ToString() + ") );";
+                    String s1 = "SELECT TOP 1 Schedules.* FROM Schedules" + " WHERE (((Schedules.SDay)='" + date1.ToString("yyyy-MM-dd") + "') AND ((Schedules.SLevel)=" + levelID.ToString() + ") );";
 
 
                     SqlCeCommand myCommand = new SqlCeCommand(s1);
