@@ -624,10 +624,9 @@ namespace QuaviZo.sources
                                 mi.encoded = encoded;
 
 
-                                // Both date columns below are written from this string, so created
-                                // also receives the lastModified value. For a type 1 / dirType 1
-                                // item, both become 1900-01-01 00:00 in the database. mi.created
-                                // still holds the current time in memory.
+                                // lastModified is written from this string and created from
+                                // mi.created, so a type 1 / dirType 1 item keeps its 1900-01-01
+                                // lastModified but records its real creation time.
                                 String dateTime = mi.lastModified.ToString("yyyy-MM-dd HH:mm");
 
 
@@ -643,7 +642,7 @@ namespace QuaviZo.sources
                                 sTr += "'" + mi.sizex + "',";
                                 sTr += "'" + mi.sizey + "',";
                                 sTr += "#" + dateTime + "#,";
-                                sTr += "#" + dateTime + "#,";
+                                sTr += "#" + mi.created.ToString("yyyy-MM-dd HH:mm") + "#,";
                                 sTr += "'" + mi.company_ID + "',";
                                 sTr += "'" + mi.duration + "',";
                                 sTr += "'" + mi.encoded + "');";

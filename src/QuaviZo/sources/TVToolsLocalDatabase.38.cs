@@ -324,7 +324,7 @@ namespace QuaviZo.sources
           sql += "'" + mi.sizex + "',";
           sql += "'" + mi.sizey + "',";
           sql += "'" + slm + "',";
-          sql += "'" + slm + "',";
+          sql += "'" + mi.created.ToString("yyyy-MM-dd HH:mm") + "',";
           sql += "'" + mi.company_ID + "',";
           sql += "'" + mi.duration + "',";
           sql += "'" + mi.encoded + "');";
@@ -384,6 +384,7 @@ namespace QuaviZo.sources
       }
       catch (Exception ex)
       {
+        error = ex.Message;
         TVT.AjouteDebug("error for " + sql + " error:" + ex.Message);
       }
       finally
