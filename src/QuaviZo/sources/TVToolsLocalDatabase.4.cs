@@ -496,8 +496,9 @@ namespace QuaviZo.sources
 
                 }
             }
-            catch
+            catch (Exception ee)
             {
+                this.error = ee.Message;
             }
             finally
             {
@@ -527,6 +528,7 @@ namespace QuaviZo.sources
             catch (Exception ee)
             {
                 this.error = ee.Message;
+                return false;
             }
             finally
             {
