@@ -221,6 +221,8 @@ namespace QuaviZo.sources
         public List<TVTDashboardItem> getTVTDashboardItemListCE(int dashboard)
         {
             List<TVTDashboardItem> ans = new List<TVTDashboardItem>();
+            System.Data.SqlServerCe.SqlCeCommand myCommand = null;
+            System.Data.SqlServerCe.SqlCeDataReader myDataReader = null;
             
             System.Data.SqlServerCe.SqlCeConnection myConnection = null;
             int sqlDurationStart;
@@ -237,10 +239,10 @@ namespace QuaviZo.sources
                     // Items come back sorted by order1, and callers receive the list in this
                     // order.
                     string myExecuteString = "SELECT * FROM ApplicationItems WHERE ((ApplicationItems.dashboard)=" + dashboard + ") ORDER BY ApplicationItems.order1;";
-                    System.Data.SqlServerCe.SqlCeCommand myCommand = new System.Data.SqlServerCe.SqlCeCommand(myExecuteString); //prepare command
+                    myCommand = new System.Data.SqlServerCe.SqlCeCommand(myExecuteString); //prepare command
 
                     myCommand.Connection = myConnection; //add connection in case...
-                    System.Data.SqlServerCe.SqlCeDataReader myDataReader = myCommand.ExecuteReader();
+                    myDataReader = myCommand.ExecuteReader();
 
                     while (myDataReader.Read())
                     {
@@ -274,6 +276,8 @@ namespace QuaviZo.sources
             }
             finally
             {
+                if (myDataReader != null) myDataReader.Dispose();
+                if (myCommand != null) myCommand.Dispose();
                 if (myConnection != null)
                 {
                     if (myConnection.State == ConnectionState.Open)
