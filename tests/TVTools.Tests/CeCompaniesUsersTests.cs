@@ -158,7 +158,7 @@ namespace TVTools.Tests
                     string[] names;
                     using (var r = cmd.ExecuteReader()) names = Enumerable.Range(4, r.FieldCount - 4).Select(r.GetName).ToArray();
                     Assert.Equal(39, names.Length);
-                    // Admins: rights 1 and 3 granted, 2 refused, the rest NULL (reading stops there)
+                    // Admins: rights 1, 3 and 5 granted, 2 refused, 4 and the rest NULL
                     new SqlCeCommand("INSERT INTO usersgroups(Name,description,[log],[" + names[0] + "],[" + names[1] + "],[" + names[2] + "],[" + names[4] + "]) VALUES ('Admins','a',1,1,0,1,1)", c).ExecuteNonQuery();
                 }
                 var groups = ce.Db.getTVTUserGroupList();
@@ -166,7 +166,7 @@ namespace TVTools.Tests
                 Assert.Equal(new[] { "Admins", "Viewers" }, groups.Select(g => g.Name));
                 TVTUserGroup admins = groups[0];
                 Assert.Equal(new object[] { "a", 1 }, new object[] { admins.description, admins.log });
-                Assert.Equal(new[] { false, true, false, true, false, false }, admins.Rights.Take(6));
+                Assert.Equal(new[] { false, true, false, true, false, true }, admins.Rights.Take(6));
                 Assert.All(groups[1].Rights, Assert.False);
             }
         }

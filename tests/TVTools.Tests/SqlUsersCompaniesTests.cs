@@ -152,7 +152,7 @@ namespace TVTools.Tests
             NoError();
             Assert.Equal(new[] { "Admins", "Viewers" }, groups.Select(g => g.Name));
             Assert.Equal(new object[] { "a", 1 }, new object[] { groups[0].description, groups[0].log });
-            Assert.Equal(new[] { false, true, false, true, false, false }, groups[0].Rights.Take(6));   // reading stops at the first NULL
+            Assert.Equal(new[] { false, true, false, true, false, true }, groups[0].Rights.Take(6));   // a NULL right 4 does not hide right 5
             Assert.All(groups[1].Rights, Assert.False);
         }
     }

@@ -371,13 +371,13 @@ namespace QuaviZo.sources
 
                         // Rights come from column 4 onwards: j runs from 1 to 39 and reads column
                         // 3 + j into Rights[j], so column 4 fills Rights[1] and Rights[0] is never
-                        // set here. The loop stops at the first null column and leaves the
-                        // remaining flags at their defaults.
+                        // set here. A null column is skipped and leaves that flag at its default,
+                        // while later columns are still read.
                         int j = 0;
                         for (j = 1; j < 40; j++)
                         {
                             if (myReader.IsDBNull(3 + j))
-                                break;
+                                continue;
 
                             ldi.Rights[j] = myReader.GetBoolean(3 + j);
                         }

@@ -597,13 +597,13 @@ namespace QuaviZo.sources
                         if (!myReader2.IsDBNull(3)) user.log = Convert.ToInt32(myReader2.GetInt32(3));
 
                         // Rights are read from column 4 onward, so Rights[i] comes from column 3 +
-                        // i for i from 1 to 39. The loop stops at the first NULL right, and every
-                        // later right keeps the default of the new TVTUserGroup even if its column
-                        // holds a value. Rights[0] is never set here. If rights columns are added
+                        // i for i from 1 to 39. A NULL right is skipped and keeps the default of
+                        // the new TVTUserGroup, while later rights are still read.
+                        // Rights[0] is never set here. If rights columns are added
                         // or moved, this offset and the bound of 40 must change with them.
                         for (int i = 1; i < 40; i++)
                         {
-                            if (myReader2.IsDBNull(3 + i)) break;
+                            if (myReader2.IsDBNull(3 + i)) continue;
                             user.Rights[i] = Convert.ToBoolean(myReader2.GetBoolean(3 + i));
                         }
                         list.Add(user);
