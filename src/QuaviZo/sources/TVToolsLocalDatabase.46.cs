@@ -765,8 +765,10 @@ namespace QuaviZo.sources
                     myReader.Dispose();
                 }
             }
-            catch
+            catch (Exception e)
             {
+                error = e.Message;
+                TVT.AjouteDebug("deleteDatabaseCE: error:" + error);
             }
             finally
             {
@@ -785,7 +787,7 @@ namespace QuaviZo.sources
             }
 
             // Fewer than two rows in Companies means no reset happens. A failed count leaves
-            // compteurSociete at 0, because the empty catch swallows the error, so a failure also
+            // compteurSociete at 0 and records the message in error, so a failure also
             // returns false without resetting.
             if (compteurSociete < 2)
             { // 2 car il y a toujours le premier comppte ADMIN
