@@ -69,6 +69,8 @@ namespace TVTools.Tests
                 sl = db.getSLicenseList().Single();
                 Assert.Equal("K2", sl.key1);
                 Assert.Equal(0, sl.Problem);
+                int beta = db.findServeur2("Beta", "K3");   // a new server gets its own id back
+                Assert.Equal(db.getSLicenseList().Single(s => s.Company == "Beta").compteur, beta);
                 Assert.Null(db.error);
             }
         }

@@ -328,6 +328,8 @@ namespace QuaviZo.sources
 
 						commande.Connection = myConnection;
 						commande.ExecuteNonQuery();
+						commande.CommandText = "Select @@Identity";
+						myid = Convert.ToInt32(commande.ExecuteScalar());
 						commande.Dispose();
 					}
 				}
@@ -575,9 +577,9 @@ namespace QuaviZo.sources
 
 					SqlCeCommand commande = new SqlCeCommand(myCommand);
                     SqlCeParameter myParam1 = commande.Parameters.Add("@name", SqlDbType.NVarChar, 50);
-                    myParam1.Value = user.name;
+                    myParam1.Value = user.name ?? "";
 					SqlCeParameter myParam2 = commande.Parameters.Add("@logo", SqlDbType.NVarChar, 50);
-					myParam2.Value = user.logo;
+					myParam2.Value = user.logo ?? "";
 
 					commande.Connection = myConnection;
 					commande.ExecuteNonQuery();
@@ -902,7 +904,7 @@ namespace QuaviZo.sources
 				if (DoesFieldExistCE(ref myConnection, tableName, fieldName) == false)
 				{
 					//'do create
-					String myCommand = "ALTER TABLE " + tableName + " ADD COLUMN [" + fieldName + "] " + fieldType + ";";
+					String myCommand = "ALTER TABLE " + tableName + " ADD [" + fieldName + "] " + fieldType + ";";
 
 					SqlCeCommand commande = new SqlCeCommand(myCommand);
 					commande.Connection = myConnection;
