@@ -946,10 +946,15 @@ namespace QuaviZo.sources
                     StringBuilder psTemp = new StringBuilder(255);
 
                     // MediaInfo is opened with the short form of the path, built in a
-                    // 255-character buffer. The full name is still the one shown to the user.
+                    // 255-character buffer, or with the full name when no short form is returned.
+                    // The full name is still the one shown to the user.
                     GetShortPathName(name, psTemp, psTemp.Capacity);
 
                     nameShort = psTemp.ToString();
+                    if (nameShort.Length == 0)
+                    {
+                        nameShort = name;
+                    }
 
                     // Open a file
                     MI.Open(nameShort);
