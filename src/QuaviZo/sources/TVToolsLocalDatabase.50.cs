@@ -61,7 +61,6 @@ namespace QuaviZo.sources
 						fileExtensions.Add("gif");
 						fileExtensions.Add("tiff");
 						fileExtensions.Add("swf");
-						fileExtensions.Add("flv");
 						fileExtensions.Add("fla");
 						fileExtensions.Add("xls");
 						fileExtensions.Add("xlsx");
@@ -92,6 +91,7 @@ namespace QuaviZo.sources
 					// The file is opened through its short path; the buffer holds 255 characters.
 					GetShortPathName(name, shortPath, shortPath.Capacity);
 					pathName=shortPath.ToString();
+					if (pathName.Length == 0) pathName = name;
 					MI.Open(pathName);
 					string s1 = "";
 					string s2 = "";
@@ -477,7 +477,7 @@ namespace QuaviZo.sources
 					break;
 				case 1:
 					{
-						SQLString = "INSERT INTO RensFields([nomChamp],[typeChamp],[ordreChamp],[typeCategorieID]) VALUES (?,";
+						SQLString = "INSERT INTO RensFields([nomChamp],[paramSEI],[typeChamp],[ordreChamp],[typeCategorieID]) VALUES (?,?,";
 						SQLString = SQLString + "'" + vl.typeChamp + "',";
 						SQLString = SQLString + "?,";
 						SQLString = SQLString + "?);";
@@ -492,6 +492,16 @@ namespace QuaviZo.sources
 							taille1 = vl.nomsChamp.Length;
 							taille1 = taille1 + 1;
 							myCommand.Parameters.Add("@nomChamp", System.Data.OleDb.OleDbType.Char, taille1 * 2).Value = vl.nomsChamp;
+						}
+						if ((vl.paramSEI == null) || (vl.paramSEI == ""))
+						{
+							myCommand.Parameters.Add("@paramSEI", System.Data.OleDb.OleDbType.Char, 255).Value = "";
+						}
+						else
+						{
+							taille1 = vl.paramSEI.Length;
+							taille1 = taille1 + 1;
+							myCommand.Parameters.Add("@paramSEI", System.Data.OleDb.OleDbType.Char, taille1 * 2).Value = vl.paramSEI;
 						}
 						myCommand.Parameters.AddWithValue("@ordreChamp", "" + vl.ordreChamp);
 						myCommand.Parameters.AddWithValue("@typeCategorieID", "" + vl.typeCategorieID);
