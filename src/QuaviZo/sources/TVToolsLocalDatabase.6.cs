@@ -41,9 +41,9 @@ namespace QuaviZo.sources
                 cmd.Parameters.Add("@Param3", SqlDbType.NVarChar, -1).Value = user.Param3 == null ? "" : user.Param3;
                 cmd.Parameters.Add("@Param4", SqlDbType.NVarChar, -1).Value = user.Param4 == null ? "" : user.Param4;
                 cmd.Parameters.Add("@Param5", SqlDbType.NVarChar, -1).Value = user.Param5 == null ? "" : user.Param5;
-                // Param6 goes in as a Text parameter with no null check, unlike Param1 to Param5,
-                // so a null here is not turned into an empty string.
-                cmd.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6;
+                // Param6 goes in as a Text parameter; like Param1 to Param5, a null here is
+                // turned into an empty string.
+                cmd.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6 == null ? "" : user.Param6;
                 // lastModifiedEvent is set from the local clock at every update, not from any
                 // value held in the Room.
                 cmd.Parameters.Add("@maDate", SqlDbType.DateTime).Value = DateTime.Now;
@@ -237,7 +237,7 @@ namespace QuaviZo.sources
                 cmd.Parameters.Add("@Param3", SqlDbType.NVarChar, -1).Value = user.Param3 == null ? "" : user.Param3;
                 cmd.Parameters.Add("@Param4", SqlDbType.NVarChar, -1).Value = user.Param4 == null ? "" : user.Param4;
                 cmd.Parameters.Add("@Param5", SqlDbType.NVarChar, -1).Value = user.Param5 == null ? "" : user.Param5;
-                cmd.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6;
+                cmd.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6 == null ? "" : user.Param6;
                 cmd.Parameters.Add("@lastStat", SqlDbType.DateTime).Value = user.lastStat;
                 cmd.Parameters.Add("@maDate", SqlDbType.DateTime).Value = DateTime.Now;
                 cmd.Connection = myConnection;
@@ -306,7 +306,7 @@ namespace QuaviZo.sources
                     cmd.Parameters.Add("@Param3", SqlDbType.NVarChar, -1).Value = user.Param3 == null ? "" : user.Param3;
                     cmd.Parameters.Add("@Param4", SqlDbType.NVarChar, -1).Value = user.Param4 == null ? "" : user.Param4;
                     cmd.Parameters.Add("@Param5", SqlDbType.NVarChar, -1).Value = user.Param5 == null ? "" : user.Param5;
-                    cmd.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6;
+                    cmd.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6 == null ? "" : user.Param6;
                     cmd.Parameters.Add("@lastStat", SqlDbType.DateTime).Value = user.lastStat;
                     cmd.Parameters.Add("@maDate", SqlDbType.DateTime).Value = DateTime.Now;
                     cmd.Connection = myConnection;
