@@ -50,6 +50,7 @@ namespace QuaviZo.sources
             {
                 error = ex.Message;
                 AjouteDebugSQL("ressourcesUpdateSQL error:" + error);
+                if (user != null) user.modifs = true;
             }
         }
 
@@ -87,10 +88,10 @@ namespace QuaviZo.sources
                             {
                                 if (room.modifs)
                                 {
-                                    ressourcesUpdateSQL(myConnection, room);
-                                    // ressourcesUpdateSQL catches its own errors, so modifs is
-                                    // cleared after the call whether or not the row was written.
+                                    // modifs is cleared before the call; ressourcesUpdateSQL sets
+                                    // it again when the row could not be written.
                                     room.modifs = false;
+                                    ressourcesUpdateSQL(myConnection, room);
                                 }
                             }
                         }
@@ -135,8 +136,8 @@ namespace QuaviZo.sources
                             {
                                 if (room.modifs)
                                 {
-                                    ressourcesUpdateSQL(myConnection, room);
                                     room.modifs = false;
+                                    ressourcesUpdateSQL(myConnection, room);
                                 }
                             }
                         }
