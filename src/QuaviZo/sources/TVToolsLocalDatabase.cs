@@ -148,7 +148,7 @@ namespace QuaviZo.sources
                         // A category whose first bufVX value is zero takes its 1-based read
                         // position as its slot value instead. For example, the third row read with
                         // bufVX[0] = 0 gets slot 3. A value above 46 is capped to 46, so it sorts
-                        // after every slot that the 0 to 20 pass can reach.
+                        // after every lower slot value.
                         if (rc._bufVX[0] == 0)
                         {
                             rc._bufVX[0] = cpt;
@@ -174,13 +174,13 @@ namespace QuaviZo.sources
                     MyReader.Dispose();
 
                 }
-                // Sorting pass: slot values 0 to 20 are tried in turn, and each one moves only the
+                // Sorting pass: slot values 0 to 46 are tried in turn, and each one moves only the
                 // first category carrying that slot value into the result. Categories with a slot
-                // value above 20, and any later duplicates of a slot value, stay in tempString and
+                // value above 46, and any later duplicates of a slot value, stay in tempString and
                 // are added afterwards in their catNum order. The RemoveAt is safe only because of
                 // the break right after it, which stops the inner loop before it can skip an
                 // index.
-                for (int i = 0; i <= 20; i++)
+                for (int i = 0; i <= 46; i++)
                 {
                     for (int j = 0; j < tempString.Count; j++)
                     {
