@@ -156,6 +156,11 @@ namespace TVTools.Tests
             Assert.Equal(childrenLeft, db.readAllSEItemOfScheduleGroup(pl.compteur).Count);
             Assert.Contains(db.getScheduleGroupsList(company), g => g.compteur == root);
             Assert.Contains(db.readAllSEItemOfSElement(folder.compteur), i => i.MediaItemID == 2105);
+            if (dirType == 1)
+            {
+                db.ScheduleGroupsDelete(root, dirType);   // the root folder is refused
+                Assert.Contains(db.getScheduleGroupsList(company), g => g.compteur == root);
+            }
             SqlRun.Exec(sql, "DELETE FROM ScheduleElementItems WHERE MediaItemID = 2105");
         }
 

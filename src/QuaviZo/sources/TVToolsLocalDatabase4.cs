@@ -624,9 +624,10 @@ namespace QuaviZo.sources
             {//directory
                 //child il y en a peut etre 
                 List<int> group = new List<int>();
-                // Children are the rows whose level equals id. The query does not filter on
-                // company_ID, so children are found purely by parent id.
-                SQL = "SELECT * FROM ScheduleGroups WHERE ((ScheduleGroups.level)=@id);";
+                // Children are the rows whose level equals id; the folder's own row is read too so
+                // its level can be checked. The query does not filter on company_ID, so children
+                // are found purely by parent id.
+                SQL = "SELECT * FROM ScheduleGroups WHERE ((ScheduleGroups.level)=@id) OR ((ScheduleGroups.compteur)=@id);";
                 com = new SqlCommand(SQL);
                 com.Connection = myConnection;
                 com.Parameters.Add("@id", System.Data.SqlDbType.Int).Value = id;
@@ -643,7 +644,7 @@ namespace QuaviZo.sources
                     // reader is closed, because the recursive calls run new commands on this same
                     // connection, and a SqlConnection without multiple active result sets allows
                     // only one open reader.
-                    if (compteur != 0)
+                    if (compteur != 0 && compteur != id)
                         group.Add(compteur);
                     if (!reader.IsDBNull(1))
                     {
