@@ -184,10 +184,6 @@ namespace QuaviZo.sources
           if (currentVersion < maxVersion)
           {
           s1 = "UPDATE databaseVersion SET databaseVersion.[version]=" + maxVersion + ";";
-          myCommand = new SqlCeCommand(s1);
-          myCommand.Connection = myConnection;
-          myCommand.ExecuteNonQuery();
-          myCommand.Dispose();
           isChanged = 1;
           }
         }
@@ -197,12 +193,11 @@ namespace QuaviZo.sources
         // inserted and the full schema list runs.
         s1 = "INSERT INTO databaseVersion([version]) VALUES (";
         s1 = s1 + "'" + maxVersion + "');";
-        myCommand = new SqlCeCommand(s1);
-        myCommand.Connection = myConnection;
-        myCommand.ExecuteNonQuery();
-        myCommand.Dispose();
         isChanged = 1;
         }
+      myReader.Close();
+      myReader.Dispose();
+      String versionSt = s1;
 
       // The block runs only when the version changed, and it replays the whole list each time.
       // That includes tables and columns created by earlier upgrades, so it also runs against
@@ -425,6 +420,11 @@ namespace QuaviZo.sources
         createFieldCE(ref myConnection, "ScheduleLevels", "masterLevel", "INT");
 
         createFieldCE(ref myConnection, "users", "bookingConfigurationNum", "INT");
+
+        myCommand = new SqlCeCommand(versionSt);
+        myCommand.Connection = myConnection;
+        myCommand.ExecuteNonQuery();
+        myCommand.Dispose();
       }
     }
 
@@ -572,12 +572,12 @@ namespace QuaviZo.sources
           myReader.Close();
           myReader.Dispose();
         }
-        // For each order value from 0 to 20, the first remaining row carrying that value is
-        // placed, and everything left is then appended in catNum order. Values from 21 to 46, and
-        // negative ones, never match here. Example: rows A, B, C with bufVX[0] of 2, 0, 2 become
+        // For each order value from 0 to 46, the first remaining row carrying that value is
+        // placed, and everything left is then appended in catNum order. Negative values never
+        // match here. Example: rows A, B, C with bufVX[0] of 2, 0, 2 become
         // 2, 2, 2 (B takes its read position 2); order 2 places A, and B and C follow as
         // leftovers.
-        for (int order = 0; order <= 20; order++)
+        for (int order = 0; order <= 46; order++)
         {
           for (int i2 = 0; i2 < unsortedList.Count; i2++)
           {
@@ -645,7 +645,7 @@ namespace QuaviZo.sources
         // Otherwise the size is (length + 1) * 2; for example, a 5-character name gives 12.
         i1 = rc._catName.Length;
         i1++;
-        myCommand.Parameters.Add("@catName", OleDbType.Char, i1 * 2).Value = rc._catName;
+        myCommand.Parameters.Add("@catName", OleDbType.VarWChar, i1 * 2).Value = rc._catName;
       }
       myCommand.Connection = myConnection;
       // Exceptions are not caught here, so a failure ends the caller's loop.
