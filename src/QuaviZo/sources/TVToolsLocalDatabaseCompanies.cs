@@ -334,8 +334,9 @@ namespace QuaviZo.sources
                 }
 
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                error = e.Message;
             }
             finally
             {
