@@ -182,13 +182,13 @@ namespace QuaviZo.sources
 
                     SqlCeCommand command = new SqlCeCommand(sql);
 
-                    command.Parameters.Add("@name", System.Data.SqlDbType.NVarChar, 255).Value = user.name;
-                    command.Parameters.Add("@Bdds", System.Data.SqlDbType.NVarChar, 255).Value = user.Bdds;
-                    command.Parameters.Add("@Param1", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param1;
-                    command.Parameters.Add("@Param2", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param2;
-                    command.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param3;
-                    command.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param4;
-                    command.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param5;
+                    command.Parameters.Add("@name", System.Data.SqlDbType.NVarChar, 255).Value = (object)user.name ?? DBNull.Value;
+                    command.Parameters.Add("@Bdds", System.Data.SqlDbType.NVarChar, 255).Value = (object)user.Bdds ?? DBNull.Value;
+                    command.Parameters.Add("@Param1", System.Data.SqlDbType.NVarChar, 4000).Value = (object)user.Param1 ?? DBNull.Value;
+                    command.Parameters.Add("@Param2", System.Data.SqlDbType.NVarChar, 4000).Value = (object)user.Param2 ?? DBNull.Value;
+                    command.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, 4000).Value = (object)user.Param3 ?? DBNull.Value;
+                    command.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, 4000).Value = (object)user.Param4 ?? DBNull.Value;
+                    command.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, 4000).Value = (object)user.Param5 ?? DBNull.Value;
 
 
                     command.Connection = myConnection;
@@ -538,19 +538,19 @@ namespace QuaviZo.sources
 
                     SqlCeCommand command = new SqlCeCommand(sql);
 
-                    command.Parameters.Add("@name", System.Data.SqlDbType.NVarChar, 255).Value = user.name;
-                    command.Parameters.Add("@Description", System.Data.SqlDbType.NVarChar, 4000).Value = user.description;
-                    command.Parameters.Add("@calendarName", System.Data.SqlDbType.NVarChar, 255).Value = user.calendarName;
-                    command.Parameters.Add("@calendarID", System.Data.SqlDbType.NVarChar, 255).Value = user.calendarId;
-                    command.Parameters.Add("@user", System.Data.SqlDbType.NVarChar, 255).Value = user.user;
-                    command.Parameters.Add("@password", System.Data.SqlDbType.NVarChar, 255).Value = user.password;
-                    command.Parameters.Add("@logo", System.Data.SqlDbType.NVarChar, 255).Value = user.logo;
+                    command.Parameters.Add("@name", System.Data.SqlDbType.NVarChar, 255).Value = (object)user.name ?? DBNull.Value;
+                    command.Parameters.Add("@Description", System.Data.SqlDbType.NVarChar, 4000).Value = (object)user.description ?? DBNull.Value;
+                    command.Parameters.Add("@calendarName", System.Data.SqlDbType.NVarChar, 255).Value = (object)user.calendarName ?? DBNull.Value;
+                    command.Parameters.Add("@calendarID", System.Data.SqlDbType.NVarChar, 255).Value = (object)user.calendarId ?? DBNull.Value;
+                    command.Parameters.Add("@user", System.Data.SqlDbType.NVarChar, 255).Value = (object)user.user ?? DBNull.Value;
+                    command.Parameters.Add("@password", System.Data.SqlDbType.NVarChar, 255).Value = (object)user.password ?? DBNull.Value;
+                    command.Parameters.Add("@logo", System.Data.SqlDbType.NVarChar, 255).Value = (object)user.logo ?? DBNull.Value;
 
-                    command.Parameters.Add("@Param1", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param1;
-                    command.Parameters.Add("@Param2", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param2;
-                    command.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param3;
-                    command.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param4;
-                    command.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param5;
+                    command.Parameters.Add("@Param1", System.Data.SqlDbType.NVarChar, 4000).Value = (object)user.Param1 ?? DBNull.Value;
+                    command.Parameters.Add("@Param2", System.Data.SqlDbType.NVarChar, 4000).Value = (object)user.Param2 ?? DBNull.Value;
+                    command.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, 4000).Value = (object)user.Param3 ?? DBNull.Value;
+                    command.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, 4000).Value = (object)user.Param4 ?? DBNull.Value;
+                    command.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, 4000).Value = (object)user.Param5 ?? DBNull.Value;
 
 
                     command.Connection = myConnection;
