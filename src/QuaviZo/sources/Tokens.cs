@@ -63,9 +63,10 @@ namespace QuaviZo.sources
 			{
 				// File.CreateText replaces any existing file and writes UTF-8, which matches the
 				// declaration emitted by the writer.
-				StreamWriter sw = File.CreateText(filename);
-				sw.Write(XmlizedString);
-				sw.Close();
+				using (StreamWriter sw = File.CreateText(filename))
+				{
+					sw.Write(XmlizedString);
+				}
 			} 
 			catch (Exception e) 
 			{
