@@ -44,6 +44,10 @@ namespace TVTools.Tests
             Assert.Equal(new[] { "THREE", "two", "one", "" }, back.Skip(1).Take(4).Select(c => c._catName));
             Assert.Equal(255, back[2]._catColor);
             Assert.Equal(Enumerable.Range(1, 46), back.Skip(1).Select(c => c._bufVX[0]));
+
+            back.Reverse(1, 46);   // positions above 20 keep their order too
+            ce.Db.saveModifRensCategory(back.Skip(1).ToList());
+            Assert.Equal(back.Skip(1).Select(c => c._catNum), ce.Db.chercheCategory(0).Skip(1).Select(c => c._catNum));
         }
 
         [Fact]

@@ -46,7 +46,8 @@ namespace QuaviZo.sources
 			int vo=0;
 			int fmaj=0;
 			// Any exception from the version check or from the upgrade block ends the method at
-			// the catch, which only logs the message; the caller gets no signal.
+			// the catch, which logs the message and, after a failed upgrade, writes back the
+			// previous number; the caller gets no signal.
 			try {
 			string es ="SELECT * FROM databaseVersion;";
 			OleDbCommand myCommand = new OleDbCommand(es);
@@ -66,6 +67,8 @@ namespace QuaviZo.sources
 				{
 					vo=myReader.GetInt32(1);
 				}
+				myReader.Close();
+				myCommand.Dispose();
 				// Example: a stored 105 gives 105 < 110, so every row is set to 110 and the block
 				// runs; a stored 110 or higher skips everything below.
 				if (vo<v) {
@@ -79,6 +82,8 @@ namespace QuaviZo.sources
 				}
 			}
 				else{
+					myReader.Close();
+					myCommand.Dispose();
 					//Table n'existe pas , la creer et la valoriser
 						es = "INSERT INTO databaseVersion([version]) VALUES (";
 						 // Reached when databaseVersion returns no row. The row is inserted with
@@ -426,6 +431,18 @@ namespace QuaviZo.sources
 		{
 			// The message is logged with the method name as a prefix and is not rethrown.
 			TVT.AjouteDebug("updateDatabaseDefinition error:"+e.Message);
+			// After a failed upgrade the previous number is written back so the upgrade runs again.
+			if (fmaj==1) {
+				try {
+					OleDbCommand rbCommand = new OleDbCommand("UPDATE databaseVersion SET databaseVersion.[version]="+vo+";");
+					rbCommand.Connection = myConnection;
+					rbCommand.ExecuteNonQuery();
+					rbCommand.Dispose();
+				}
+				catch (Exception e2) {
+					TVT.AjouteDebug("updateDatabaseDefinition error:"+e2.Message);
+				}
+			}
 		}
 		//end
 		}
@@ -660,11 +677,11 @@ namespace QuaviZo.sources
                     myReader.Dispose();
 				}
 				//Reordonne les  cl1
-				for (int i=0;i<=20;i++) {
-					// For each position from 0 to 20, the first remaining row whose bufVX0 equals
+				for (int i=0;i<=46;i++) {
+					// For each position from 0 to 46, the first remaining row whose bufVX0 equals
 					// it moves to the result; position 0 never matches, because zeros were
 					// replaced above. Example: rows A(3), B(1), C(30) in catNum order give B, A,
-					// then C from the pass below. If two rows both hold 2, the first comes at 2
+					// then C. If two rows both hold 2, the first comes at 2
 					// and the second after all matched rows.
 					for (int j=0;j<cl1.Count;j++) {
 						if (cl1[j]._bufVX[0]== i) {
@@ -674,7 +691,7 @@ namespace QuaviZo.sources
 						}
 					}
 				}
-				// Rows left over follow in their catNum order: positions above 20, negative
+				// Rows left over follow in their catNum order: positions above 46, negative
 				// positions, and duplicates.
 				for (int j=0;j<cl1.Count;j++) {
 							cl.Add(cl1[j]);
