@@ -234,12 +234,11 @@ namespace everyWhereDatabase
                     cmd.Parameters.Add("@mdbType", SqlDbType.Int).Value = mdbType;
                     cmd.Parameters.Add("@lastModified", SqlDbType.DateTime).Value = dt;
                     cmd.Connection = myConnection;
-                    cmd.ExecuteNonQuery();
 
                     // Now, get the inserted record ID from the SQL server
-                    sqlRequest = "SELECT CAST(SCOPE_IDENTITY() AS INT)";
-                    // The same command, and so the same open connection, runs the identity query;
-                    // the parameters added for the insert stay attached to it.
+                    sqlRequest = sqlRequest + "; SELECT CAST(SCOPE_IDENTITY() AS INT)";
+                    // The identity query is appended to the insert so both run in one batch and
+                    // scope; the parameters added for the insert stay attached to it.
                     cmd.CommandText = sqlRequest;
                     object result = cmd.ExecuteScalar();
                     // A null or DBNull result becomes 0 rather than throwing; any other value is
