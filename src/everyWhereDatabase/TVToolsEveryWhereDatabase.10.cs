@@ -361,7 +361,7 @@ namespace everyWhereDatabase
                             errorT = "findDevice: error in Parse " + e.Message;
                         }
 
-                        if ((machineCode != "Samsung") && (machineCode != "HTML5") && (machineCode != "Android") && (machineCode != macaddr) && (macaddr != "Android") && (macaddr != "HTML5") && (macaddr != "Android"))
+                        if ((machineCode != "Samsung") && (machineCode != "HTML5") && (machineCode != "Android") && (machineCode != macaddr) && (macaddr != "Android") && (macaddr != "HTML5") && (macaddr != "Samsung"))
                             errorT = "findDevice error: same device name, but not the same uniqueID in database. Cannot connect.";
                         if ((errorT == null) || (errorT == ""))
                         {
