@@ -691,7 +691,7 @@ namespace everyWhereDatabase
                     cmd.Parameters.Add("@mdbId", SqlDbType.Int).Value = computer.mdbId;
                     // mdbName is passed through as given, with no empty-string substitution,
                     // unlike Title.
-                    cmd.Parameters.Add("@mdbName", SqlDbType.NVarChar, 512).Value = computer.mdbName;
+                    cmd.Parameters.Add("@mdbName", SqlDbType.NVarChar, 512).Value = (object)computer.mdbName ?? DBNull.Value;
                     cmd.Parameters.Add("@mdbRecordId", SqlDbType.Int).Value = computer.mdbRecordId;
                     cmd.Parameters.Add("@lastModified", SqlDbType.DateTime).Value = ladatedujour;
 
