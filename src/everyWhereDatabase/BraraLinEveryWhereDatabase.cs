@@ -111,6 +111,7 @@ namespace everyWhereDatabase
                         if (machineCode != "Samsung" && machineCode != "HTML5" && machineCode != "Android" && machineCode != saveMachineCode && saveMachineCode != "Android" && saveMachineCode != "HTML5" && saveMachineCode != "Samsung")
                         {
                             errorT = "findDeviceCE error: same device name, but not the same uniqueID in database. Cannot connect.";
+                            maxID = 0;
                         }
 
                         // The comparisons and the S1 write run only when the parse and the
@@ -213,6 +214,7 @@ namespace everyWhereDatabase
                                 if (machineCode != "Samsung" && machineCode != "HTML5" && machineCode != "Android" && machineCode != saveMachineCode && saveMachineCode != "Android" && saveMachineCode != "HTML5" && saveMachineCode != "Samsung")
                                 {
                                     errorT = "findDeviceCE error: same device name, but not the same uniqueID in database. Cannot connect.";
+                                    maxID = 0;
                                 }
 
                                 if (errorT == null || errorT == "")

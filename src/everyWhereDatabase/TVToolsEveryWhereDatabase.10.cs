@@ -113,7 +113,10 @@ namespace everyWhereDatabase
                             errorT = "findAndroid: error in Parse " + e.Message;
                         }
                         if ((machineCode != "Android") && (machineCode != macaddr) && (macaddr != "Android"))
+                        {
                             errorT = "findAndroid error: same device name, but not the same uniqueID in database. Cannot connect.";
+                            myID = 0;
+                        }
 
 
                         // we check whether the ipd is the same
@@ -362,7 +365,10 @@ namespace everyWhereDatabase
                         }
 
                         if ((machineCode != "Samsung") && (machineCode != "HTML5") && (machineCode != "Android") && (machineCode != macaddr) && (macaddr != "Android") && (macaddr != "HTML5") && (macaddr != "Samsung"))
+                        {
                             errorT = "findDevice error: same device name, but not the same uniqueID in database. Cannot connect.";
+                            myID = 0;
+                        }
                         if ((errorT == null) || (errorT == ""))
                         {
                             // we check whether the ipd is the same

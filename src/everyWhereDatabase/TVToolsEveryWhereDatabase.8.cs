@@ -90,6 +90,7 @@ namespace everyWhereDatabase
 							if (machineCode != "Android" && machineCode != machineCodeT && machineCodeT != "Android")
 							{
 								errorT = "findAndroid error: same device name, but not the same uniqueID in database. Cannot connect.";
+								id = 0;
 							}
 
 							String ipDb = "";
@@ -313,6 +314,7 @@ namespace everyWhereDatabase
 							if (machineCode != "Samsung" && machineCode != "HTML5" && machineCode != "Android" && machineCode != machineCodeT && machineCodeT != "Android" && machineCodeT != "HTML5" && machineCodeT != "Samsung")
 							{
 								errorT = "findDeviceCE error: same device name, but not the same uniqueID in database. Cannot connect.";
+								id = 0;
 							}
 							// Refresh checks and the schedule-level sync run only while no earlier
 							// error was recorded.

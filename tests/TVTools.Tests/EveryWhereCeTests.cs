@@ -87,9 +87,9 @@ namespace TVTools.Tests
                 int co = db.AddCompany(0, "Acme", "pw");
                 string level = "L1", err;
                 bool setIP = false;
-                string id = Find(db, 2, "tv1", "MC1", co, ref level, out setIP, out err);
+                Find(db, 2, "tv1", "MC1", co, ref level, out setIP, out err);
                 level = "L1";
-                Assert.Equal(id, Find(db, 2, "tv1", "MC2", co, ref level, out setIP, out err));
+                Assert.Equal("0", Find(db, 2, "tv1", "MC2", co, ref level, out setIP, out err));
                 Assert.Contains("same device name, but not the same uniqueID", err);
                 Assert.False(setIP); // no refresh for a clash
                 Find(db, 2, "tv1", "", co, ref level, out setIP, out err); // no code: the placeholder "Android" passes
@@ -97,7 +97,7 @@ namespace TVTools.Tests
 
                 err = "";
                 db.Evw.findAndroid("tvA", "MA1", "aa", co, "", ref setIP, ref err);
-                db.Evw.findAndroid("tvA", "MA2", "aa", co, "", ref setIP, ref err);
+                Assert.Equal("0", db.Evw.findAndroid("tvA", "MA2", "aa", co, "", ref setIP, ref err));
                 Assert.Contains("same device name, but not the same uniqueID", err);
             }
         }

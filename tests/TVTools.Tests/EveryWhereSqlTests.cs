@@ -88,8 +88,8 @@ namespace TVTools.Tests
             int co = db.AddCompany(db.Root, "Clash");
             string level = "L1", err;
             bool setIP;
-            string id = Find(2, "tv1", "MC1", co, ref level, out setIP, out err);
-            Assert.Equal(id, Find(2, "tv1", "MC2", co, ref level, out setIP, out err));
+            Find(2, "tv1", "MC1", co, ref level, out setIP, out err);
+            Assert.Equal("0", Find(2, "tv1", "MC2", co, ref level, out setIP, out err));
             Assert.Contains("same device name, but not the same uniqueID", err);
             Assert.False(setIP);
             Find(2, "tv1", "", co, ref level, out setIP, out err); // no code: the placeholder "Android" passes
