@@ -193,6 +193,7 @@ namespace everyWhereDatabase
             catch (Exception ex)
             {
                 AjouteDebugSQL("InsertOrUpdatePPCCommand error:" + ex.Message);
+                throw;
             }
             finally
             {
