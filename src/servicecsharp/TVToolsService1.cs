@@ -192,8 +192,12 @@ namespace servicecsharp
                                     {
                                         File.Copy(source, dest, true/*bOverwrite*/);
                                     }
-                                    catch
+                                    catch (Exception ex)
                                     {
+                                        if (retour != null)
+                                        {
+                                            retour += "MetAJourDirectoryTransPourPublicationEveryWhere copy error for " + dest + " error:" + ex.Message + Environment.NewLine;
+                                        }
                                     }
                                 }
                                 else
@@ -255,8 +259,12 @@ namespace servicecsharp
                                     {
                                         File.Copy(source, dest, true/*bOverwrite*/);
                                     }
-                                    catch
+                                    catch (Exception ex)
                                     {
+                                        if (retour != null)
+                                        {
+                                            retour += "MetAJourDirectoryTransPourPublicationEveryWhere copy error for " + dest + " error:" + ex.Message + Environment.NewLine;
+                                        }
                                     }
                                 }
                             }
@@ -978,12 +986,12 @@ namespace servicecsharp
                             string idtvts = stream.ReadLine();
                             stream.Close();
                             stream.Dispose();
-                            if (idtvts.StartsWith("TVTS:"))
+                            if (idtvts != null && idtvts.StartsWith("TVTS:"))
                             {
                                 complex = true;
                                 retour = System.IO.Path.GetDirectoryName(retour) + "\\IDs\\" + idtvts.Substring(5);
                                 int length = TVT.VideosDir.Length;
-                                realName1 = retour.Substring(length + 1);
+                                realName1 = retour.StartsWith(TVT.VideosDir + "\\", StringComparison.CurrentCultureIgnoreCase) ? retour.Substring(length + 1) : retour;
                                 AjouteDebug(0, "complex media detected: " + retour + " reduit: " + realName1);
                             }
                         }
