@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    // P6 capteur, P7 ScheduleGroups, P8 TVTRoomTVToolsEventBDD.
+    // capteur, ScheduleGroups, TVTRoomTVToolsEventBDD.
     public class ArgumentPackingTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    // P2: TVTBooking, TVTBookingElt.
+    // TVTBooking, TVTBookingElt.
     public class BookingTests
     {
         static TVTBooking Make()

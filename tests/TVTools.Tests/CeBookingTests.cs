@@ -6,7 +6,7 @@ using Xunit;
 namespace TVTools.Tests
 {
     /// <summary>
-    /// L25 booking configurations and buildings, L26 rooms, L37 IPTV channels on CE (findRoom and findBatiment
+    /// Booking configurations and buildings, rooms, IPTV channels on CE (findRoom and findBatiment
     /// serve SQL Server only).
     /// </summary>
     public class CeBookingTests : IClassFixture<CeDatabase>
@@ -15,7 +15,7 @@ namespace TVTools.Tests
         public CeBookingTests(CeDatabase ce) { db = ce.Db; }
 
         [Fact]
-        public void L25_L26_a_configuration_with_buildings_and_rooms_saved_edited_and_deleted()
+        public void L26_a_configuration_with_buildings_and_rooms_saved_edited_and_deleted()
         {
             var b = new TVTBookingElt { filename = "hq", Description = "head office", url = "https://x", Param5 = "p5", mode = 2, nbreJours = 7 };
             var west = new Batiment { name = "West", description = "w", Param3 = "x" };
@@ -64,7 +64,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L26_rooms_added_updated_and_deleted()
+        public void rooms_added_updated_and_deleted()
         {
             var r = new Room { site = 77, name = "Blue", description = "d", user = "u", password = "pw", type = 1, capacity = 12, logo = "lg", mid = 5, Param2 = "q" };
             db.RoomAddCE(r);
@@ -95,7 +95,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L37_iptv_channels_added_updated_and_deleted()
+        public void iptv_channels_added_updated_and_deleted()
         {
             var c1 = new IPTVChannel { number = 1, name = "News", logo = "n.png" };
             var c2 = new IPTVChannel { number = 2, name = "Arts" };

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    /// <summary>L18 companies, L19 users, L20 user groups on CE (typeDB 1).</summary>
+    /// <summary>Companies, users, user groups on CE (typeDB 1).</summary>
     public class CeCompaniesUsersTests
     {
         static int Count(CeDatabase ce, string table, int company)
@@ -20,7 +20,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L18_companies_added_renamed_sub_company_and_key()
+        public void companies_added_renamed_sub_company_and_key()
         {
             using (var ce = new CeDatabase())
             {
@@ -69,7 +69,7 @@ namespace TVTools.Tests
         [InlineData(0, false, false)]  // delete: everything of the company and its sub-company goes
         [InlineData(1, true, false)]   // clear mode 1: users, options and company rows stay
         [InlineData(2, true, true)]    // clear mode 2: media stays too
-        public void L18_company_delete_and_clear_cascade(int mode, bool keepsUsers, bool keepsMedia)
+        public void company_delete_and_clear_cascade(int mode, bool keepsUsers, bool keepsMedia)
         {
             using (var ce = new CeDatabase())
             {
@@ -96,7 +96,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L18_the_last_company_row_cannot_be_deleted()
+        public void the_last_company_row_cannot_be_deleted()
         {
             using (var ce = new CeDatabase())
             {
@@ -111,7 +111,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L19_users_added_updated_deleted()
+        public void users_added_updated_deleted()
         {
             using (var ce = new CeDatabase())
             {
@@ -145,7 +145,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L20_user_groups_with_their_rights()
+        public void user_groups_with_their_rights()
         {
             using (var ce = new CeDatabase())
             {

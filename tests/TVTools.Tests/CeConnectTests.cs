@@ -5,11 +5,11 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    /// <summary>L3 login (ConnectCE), L4 schema upgrade and its table/field helpers, L5 backups and the CE engine.</summary>
+    /// <summary>Login (ConnectCE), schema upgrade and its table/field helpers, backups and the CE engine.</summary>
     public class CeConnectTests
     {
         [Fact]
-        public void L3_connect_checks_name_and_password_and_opens_a_journal_row()
+        public void connect_checks_name_and_password_and_opens_a_journal_row()
         {
             using (var ce = new CeDatabase())
             {
@@ -33,7 +33,7 @@ namespace TVTools.Tests
         [InlineData("wrong", "Acme")]
         [InlineData("secret", "Other")]
         [InlineData(null, null)]
-        public void L3_connect_refused_gives_0_and_no_journal_row(string password, string company)
+        public void connect_refused_gives_0_and_no_journal_row(string password, string company)
         {
             using (var ce = new CeDatabase())
             {
@@ -47,7 +47,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L3_L4_connect_upgrades_an_older_schema()
+        public void L4_connect_upgrades_an_older_schema()
         {
             using (var ce = new CeDatabase())
             {
@@ -72,7 +72,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L4_upgrade_at_the_current_version_changes_nothing()
+        public void upgrade_at_the_current_version_changes_nothing()
         {
             using (var ce = new CeDatabase())
             {
@@ -86,7 +86,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L4_table_and_field_helpers()
+        public void table_and_field_helpers()
         {
             using (var ce = new CeDatabase())
             using (var c = new SqlCeConnection("Data Source=" + ce.Dir + "\\prive\\QuaviZo.sdf;"))
@@ -112,7 +112,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L5_backup_copies_today_once_and_keeps_the_data()
+        public void backup_copies_today_once_and_keeps_the_data()
         {
             using (var ce = new CeDatabase())
             {
@@ -137,7 +137,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L5_clean_keeps_the_oldest_backup_of_days_3_to_30()
+        public void clean_keeps_the_oldest_backup_of_days_3_to_30()
         {
             using (var ce = new CeDatabase())
             {
@@ -155,7 +155,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L5_repair_verifies_and_shrinks_and_reports_a_missing_file()
+        public void repair_verifies_and_shrinks_and_reports_a_missing_file()
         {
             using (var ce = new CeDatabase())
             {
@@ -168,7 +168,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L5_IsV40Installed()
+        public void IsV40Installed()
         {
             using (var ce = new CeDatabase())
             {

@@ -6,13 +6,13 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    /// <summary>L12 change journal, L13 encoding jobs and L41 reset/delete of a database, on CE.</summary>
+    /// <summary>Change journal, encoding jobs and reset/delete of a database, on CE.</summary>
     public class CeJournalJobsTests
     {
         static readonly DateTime Before = DateTime.Now.AddMinutes(-2);
 
         [Fact]
-        public void L12_lock_then_release_is_seen_by_other_machines_only()
+        public void lock_then_release_is_seen_by_other_machines_only()
         {
             using (var ce = new CeDatabase())
             {
@@ -35,7 +35,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L12_release_without_lock_type_1_filter_clean_and_reset()
+        public void release_without_lock_type_1_filter_clean_and_reset()
         {
             using (var ce = new CeDatabase())
             {
@@ -57,7 +57,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L13_encode_job_queued_once_per_media_then_cleared()
+        public void encode_job_queued_once_per_media_then_cleared()
         {
             using (var ce = new CeDatabase())
             {
@@ -80,7 +80,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L41_delete_database_refused_with_one_company_then_keeps_only_own_company()
+        public void delete_database_refused_with_one_company_then_keeps_only_own_company()
         {
             using (var ce = new CeDatabase())
             {

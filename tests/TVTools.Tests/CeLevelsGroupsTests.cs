@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    /// <summary>L8 schedule levels and L9 schedule groups (playlists) on the CE backend.</summary>
+    /// <summary>Schedule levels and schedule groups (playlists) on the CE backend.</summary>
     public class CeLevelsGroupsTests : IClassFixture<CeDatabase>
     {
         readonly CeDatabase ce;
@@ -36,7 +36,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L8_levels_root_created_once_then_sub_level_renamed_updated_and_reassigned()
+        public void levels_root_created_once_then_sub_level_renamed_updated_and_reassigned()
         {
             var db = ce.Db;
             db.error = null;
@@ -66,7 +66,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L8_user_head_level_hides_other_branches_but_keeps_root()
+        public void user_head_level_hides_other_branches_but_keeps_root()
         {
             var db = ce.Db;
             db.error = null;
@@ -79,7 +79,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L8_delete_removes_subtree_and_its_schedules_only()
+        public void delete_removes_subtree_and_its_schedules_only()
         {
             var db = ce.Db;
             db.error = null;
@@ -102,7 +102,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L9_groups_root_created_then_playlist_built_renamed_and_filled()
+        public void groups_root_created_then_playlist_built_renamed_and_filled()
         {
             var db = ce.Db;
             db.error = null;
@@ -142,7 +142,7 @@ namespace TVTools.Tests
         [Theory]
         [InlineData(1, 0)]   // a folder takes its sub-groups and their items with it
         [InlineData(0, 1)]   // any other type removes only its own row and items
-        public void L9_delete_group_cascades_only_for_folders(int dirType, int childrenLeft)
+        public void delete_group_cascades_only_for_folders(int dirType, int childrenLeft)
         {
             var db = ce.Db;
             db.error = null;

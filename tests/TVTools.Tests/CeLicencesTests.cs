@@ -4,11 +4,11 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    /// <summary>L15 custom user profiles, L16 licence servers, L17 licence items on CE (typeDB 1).</summary>
+    /// <summary>Custom user profiles, licence servers, licence items on CE (typeDB 1).</summary>
     public class CeLicencesTests
     {
         [Fact]
-        public void L15_custom_profiles_added_updated_deleted()
+        public void custom_profiles_added_updated_deleted()
         {
             using (var ce = new CeDatabase())
             {
@@ -30,7 +30,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L16_licence_servers_added_updated_deleted()
+        public void licence_servers_added_updated_deleted()
         {
             using (var ce = new CeDatabase())
             {
@@ -54,7 +54,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L16_findServeur2_registers_a_server_then_renews_its_key()
+        public void findServeur2_registers_a_server_then_renews_its_key()
         {
             using (var ce = new CeDatabase())
             {
@@ -80,7 +80,7 @@ namespace TVTools.Tests
         [InlineData("Acme_u1", "u1", "K1", true)]  // company with the url suffix
         [InlineData("Acme", "", "bad", false)]     // wrong key
         [InlineData("Other", "", "K1", false)]     // unknown company
-        public void L16_findServeur_checks_company_and_key_and_stamps_the_connection(string company, string url, string key, bool found)
+        public void findServeur_checks_company_and_key_and_stamps_the_connection(string company, string url, string key, bool found)
         {
             using (var ce = new CeDatabase())
             {
@@ -119,7 +119,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L17_licence_items_inserted_updated_deleted_by_level()
+        public void licence_items_inserted_updated_deleted_by_level()
         {
             using (var ce = new CeDatabase())
             {

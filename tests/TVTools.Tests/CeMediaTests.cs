@@ -6,13 +6,13 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    /// <summary>L11 media library on the CE backend.</summary>
+    /// <summary>Media library on the CE backend.</summary>
     public class CeMediaTests : IClassFixture<CeDatabase>
     {
         readonly CeDatabase ce;
         public CeMediaTests(CeDatabase ce) { this.ce = ce; }
 
-        /// <summary>L11 on either backend: media created, edited and moved come back; the edited item.</summary>
+        /// <summary>On either backend: media created, edited and moved come back; the edited item.</summary>
         internal static MediaItems CreatedEditedAndMoved(TVToolsLocalDatabase db)
         {
             MediaItems root = db.createRootDirectory("videos", "Videos", 301);
@@ -46,7 +46,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L11_media_created_edited_and_moved_come_back()
+        public void media_created_edited_and_moved_come_back()
         {
             var db = ce.Db;
             db.error = null;
@@ -57,7 +57,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L11_folder_of_type_1_keeps_its_own_modification_date()
+        public void folder_of_type_1_keeps_its_own_modification_date()
         {
             var db = ce.Db;
             MediaItems f = db.createMediaItems(0, 1, 1, 303, "F", "f", 0, 0);
@@ -68,7 +68,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L11_deleting_a_folder_removes_contents_their_field_values_and_playlist_uses()
+        public void deleting_a_folder_removes_contents_their_field_values_and_playlist_uses()
         {
             var db = ce.Db;
             MediaItems folder = db.createMediaItems(0, 1, 1, 304, "F", "f", 0, 0);
@@ -96,7 +96,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L11_deleting_a_plain_item_leaves_items_filed_under_it()
+        public void deleting_a_plain_item_leaves_items_filed_under_it()
         {
             var db = ce.Db;
             MediaItems a = db.createMediaItems(0, 1, 1, 305, "A", "a", 0, 0);

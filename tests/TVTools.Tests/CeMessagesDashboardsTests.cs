@@ -5,11 +5,11 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    /// <summary>L21 dashboards, L22 messages, L23 scheduled jobs, L24 languages on CE (typeDB 1).</summary>
+    /// <summary>Dashboards, messages, scheduled jobs, languages on CE (typeDB 1).</summary>
     public class CeMessagesDashboardsTests
     {
         [Fact]
-        public void L21_dashboards_root_add_update_items_and_cascade_delete()
+        public void dashboards_root_add_update_items_and_cascade_delete()
         {
             using (var ce = new CeDatabase())
             {
@@ -52,7 +52,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L21_dashboard_items_one_by_one()
+        public void dashboard_items_one_by_one()
         {
             using (var ce = new CeDatabase())
             {
@@ -83,7 +83,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L22_message_items_one_by_one_and_clear()
+        public void message_items_one_by_one_and_clear()
         {
             using (var ce = new CeDatabase())
             {
@@ -110,7 +110,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L22_messages_root_add_update_items_and_cascade_delete()
+        public void messages_root_add_update_items_and_cascade_delete()
         {
             using (var ce = new CeDatabase())
             {
@@ -155,7 +155,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L23_scheduled_jobs_added_updated_deleted()
+        public void scheduled_jobs_added_updated_deleted()
         {
             using (var ce = new CeDatabase())
             {
@@ -187,7 +187,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L24_languages_default_row_then_insert_update_delete()
+        public void languages_default_row_then_insert_update_delete()
         {
             using (var ce = new CeDatabase())
             {

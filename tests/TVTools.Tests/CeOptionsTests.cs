@@ -8,7 +8,7 @@ namespace TVTools.Tests
     public class CeOptionsTests
     {
         [Fact]
-        public void L1_company_options_saved_come_back()
+        public void company_options_saved_come_back()
         {
             using (var ce = new CeDatabase())
             {
@@ -24,7 +24,7 @@ namespace TVTools.Tests
             }
         }
             [Fact]
-        public void L1_options_of_a_sub_company_start_as_a_copy_of_the_master()
+        public void options_of_a_sub_company_start_as_a_copy_of_the_master()
         {
             using (var ce = new CeDatabase())
             {
@@ -48,7 +48,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L1_saving_options_of_a_company_without_a_row_creates_it()
+        public void saving_options_of_a_company_without_a_row_creates_it()
         {
             using (var ce = new CeDatabase())
             {
@@ -66,7 +66,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L2_user_options_saved_come_back_and_stamp_the_session_exit()
+        public void user_options_saved_come_back_and_stamp_the_session_exit()
         {
             using (var ce = new CeDatabase())
             {

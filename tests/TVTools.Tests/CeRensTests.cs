@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    /// <summary>L39 custom fields ("Rens") on CE: categories, field and list definitions, a record's values.</summary>
+    /// <summary>Custom fields ("Rens") on CE: categories, field and list definitions, a record's values.</summary>
     public class CeRensTests : IClassFixture<CeDatabase>
     {
         readonly CeDatabase ce;
@@ -21,7 +21,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L39_categories_saved_in_list_order_come_back_renamed_and_reordered()
+        public void categories_saved_in_list_order_come_back_renamed_and_reordered()
         {
             List<rensCategory> l = ce.Db.chercheCategory(0);
             Assert.Equal(-1, l[0]._compteur);          // the built-in category 0 heads the list
@@ -51,7 +51,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L39_field_definitions_added_renamed_and_deleted_with_their_values()
+        public void field_definitions_added_renamed_and_deleted_with_their_values()
         {
             var va = new valiseAModifIDRensDef();
             va.vAL.Add(new valiseAModifIDRens { Action = 1, nomsChamp = "Due", paramSEI = "pd", typeChamp = 5, ordreChamp = 2, typeCategorieID = 7 });
@@ -87,7 +87,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L39_field_type_change_drops_the_values_of_the_old_type()
+        public void field_type_change_drops_the_values_of_the_old_type()
         {
             var va = new valiseAModifIDRensDef();
             va.vAL.Add(new valiseAModifIDRens { Action = 1, nomsChamp = "When", typeChamp = 5 });
@@ -107,7 +107,7 @@ namespace TVTools.Tests
         [InlineData(2, 1, new[] { "b", "c", "a" })]   // type 2 with classement: by ordre
         [InlineData(2, 0, new[] { "a", "b", "c" })]   // otherwise by name
         [InlineData(1, 1, new[] { "a", "b", "c" })]
-        public void L39_lists_created_with_entries_come_back_in_their_order(int type, int classement, string[] expected)
+        public void lists_created_with_entries_come_back_in_their_order(int type, int classement, string[] expected)
         {
             var va = new valiseAModifIDListeDef();
             var def = new valiseAModifIDListe { Action = 1, designation = "list" + type + classement, type = type, classement = classement, defaultValue = 4 };
@@ -127,7 +127,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L39_list_entries_and_definition_updated_and_deleted()
+        public void list_entries_and_definition_updated_and_deleted()
         {
             var va = new valiseAModifIDListeDef();
             var def = new valiseAModifIDListe { Action = 1, designation = "colours", type = 2, classement = 1 };
@@ -161,7 +161,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L39_record_values_inserted_updated_deleted_by_type()
+        public void record_values_inserted_updated_deleted_by_type()
         {
             Assert.Null(ce.Db.effectueModifsID(new valiseAModifID()));
             var v = new valiseAModifID();
@@ -198,7 +198,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L39_clearInfosID_clears_only_that_record()
+        public void clearInfosID_clears_only_that_record()
         {
             var v = new valiseAModifID();
             foreach (int rec in new[] { 600, 601 })

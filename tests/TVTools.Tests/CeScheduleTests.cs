@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    /// <summary>L6 week lookup, demo date shift, "schedule exists?"; L7 schedule batch edit and item reads (CE).</summary>
+    /// <summary>Week lookup, demo date shift, "schedule exists?"; schedule batch edit and item reads (CE).</summary>
     public class CeScheduleTests : IClassFixture<CeDatabase>
     {
         // one database for the class: each test works on its own schedule level
@@ -41,7 +41,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L7_batch_creates_schedule_element_items_and_they_come_back()
+        public void batch_creates_schedule_element_items_and_they_come_back()
         {
             Schedule s = Save(NewSchedule("week", new DateTime(1900, 2, 1), 0, 11,
                 NewElement("morning", 8, NewItem(30, 2, new string('p', 600)), NewItem(20, 1))));
@@ -63,7 +63,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L7_batch_updates_skips_linked_items_and_reinserts_missing_rows()
+        public void batch_updates_skips_linked_items_and_reinserts_missing_rows()
         {
             Schedule s = Save(NewSchedule("a", new DateTime(1900, 2, 2), 0, 12, NewElement("e", 8, NewItem(1, 1))));
             SElement se = s.sel[0];
@@ -91,7 +91,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L7_batch_deletes_cascade_from_schedule_and_element()
+        public void batch_deletes_cascade_from_schedule_and_element()
         {
             Schedule s1 = Save(NewSchedule("one", new DateTime(1900, 2, 3), 0, 13,
                 NewElement("x", 8, NewItem(1, 1), NewItem(2, 2)), NewElement("y", 10, NewItem(3, 1))));
@@ -113,7 +113,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L6_normalized_week_falls_back_to_the_generic_schedule_loaded_once()
+        public void normalized_week_falls_back_to_the_generic_schedule_loaded_once()
         {
             Schedule generic = Save(NewSchedule("generic", new DateTime(1900, 1, 1), 1, 14, NewElement("g", 8, NewItem(1, 1))));
             Schedule tuesday = Save(NewSchedule("tuesday", new DateTime(1900, 2, 2), 0, 14, NewElement("t", 8)));
@@ -139,7 +139,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L6_dated_week_uses_the_day_then_the_weekday_default_then_the_generic_one()
+        public void dated_week_uses_the_day_then_the_weekday_default_then_the_generic_one()
         {
             var monday = new DateTime(2024, 3, 4);
             Schedule generic = Save(NewSchedule("generic", new DateTime(2024, 1, 1), 1, 16));
@@ -160,7 +160,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L6_demo_shift_and_schedule_exists_with_delete()
+        public void demo_shift_and_schedule_exists_with_delete()
         {
             Schedule s = Save(NewSchedule("demo", new DateTime(1900, 1, 1), 0, 17, NewElement("d", 8, NewItem(1, 1))));
             Assert.Equal(s.CompteurS, ce.Db.trouveSiScheduleExiste(1, "", 17, false));

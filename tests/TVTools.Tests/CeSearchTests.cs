@@ -7,7 +7,7 @@ using Xunit;
 namespace TVTools.Tests
 {
     /// <summary>
-    /// L40 record search on CE: each criterion carries its own SQL (first column the record id, second the
+    /// Record search on CE: each criterion carries its own SQL (first column the record id, second the
     /// sort value); the id sets are merged AND/OR in criterion order.
     /// </summary>
     public class CeSearchTests : IClassFixture<CeSearchTests.Records>
@@ -47,7 +47,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L40_DoSearchQuery_returns_the_ids_of_the_callers_sql()
+        public void DoSearchQuery_returns_the_ids_of_the_callers_sql()
         {
             Assert.Equal(new[] { 1, 3 }, db.DoSearchQuery(TitleA).OrderBy(i => i));
             Assert.Null(db.DoSearchQuery(Nothing));
@@ -57,14 +57,14 @@ namespace TVTools.Tests
         [Theory]
         [InlineData(0, 0, new[] { 3 })]            // title a* AND count > 10
         [InlineData(0, -1, new[] { 1, 3, 2 })]     // title a* OR count > 10: later ids appended
-        public void L40_DoSearch_merges_criteria(int andOr0, int andOr1, int[] expected)
+        public void DoSearch_merges_criteria(int andOr0, int andOr1, int[] expected)
         {
             List<RechercheElementRes> r = db.DoSearch(new List<RechercheElementInfoT> { C(TitleA + " ORDER BY RensString.numID", andOr0), C(CountOver10 + " ORDER BY RensNum.numID", andOr1) });
             Assert.Equal(expected, r.Select(x => x.id));
         }
 
         [Fact]
-        public void L40_DoSearch_an_AND_criterion_without_rows_ends_the_search_empty()
+        public void DoSearch_an_AND_criterion_without_rows_ends_the_search_empty()
         {
             Assert.Null(db.DoSearch(new List<RechercheElementInfoT> { C(TitleA), C(Nothing), C(CountOver10, -1) }));
             // an empty OR leaves the set as it is
@@ -72,7 +72,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L40_DoSearch_fills_sort_columns_from_the_query_and_from_the_fields()
+        public void DoSearch_fills_sort_columns_from_the_query_and_from_the_fields()
         {
             List<RechercheElementRes> r = db.DoSearch(new List<RechercheElementInfoT>
             {

@@ -19,7 +19,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E1_device_registered_then_found_again()
+        public void device_registered_then_found_again()
         {
             using (var db = new EveryWhereCeDatabase())
             {
@@ -54,7 +54,7 @@ namespace TVTools.Tests
         [InlineData("findDevice", "SOME-KEY")]
         [InlineData("findAndroid", null)]
         [InlineData("insertPlayerPC", null)]
-        public void E1_third_new_device_is_refused(string call, string key)
+        public void third_new_device_is_refused(string call, string key)
         {
             using (var db = new EveryWhereCeDatabase())
             {
@@ -80,7 +80,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E1_same_name_with_another_unique_id_is_refused()
+        public void same_name_with_another_unique_id_is_refused()
         {
             using (var db = new EveryWhereCeDatabase())
             {
@@ -105,7 +105,7 @@ namespace TVTools.Tests
         // A known device asks for a refresh only when what it sends differs from S4/S5; a device with no
         // schedule level stored takes the caller's.
         [Fact]
-        public void E1_known_device_refresh_and_schedule_level()
+        public void known_device_refresh_and_schedule_level()
         {
             using (var db = new EveryWhereCeDatabase())
             {
@@ -134,7 +134,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E2_player_pc_saved_comes_back()
+        public void player_pc_saved_comes_back()
         {
             using (var db = new EveryWhereCeDatabase())
             {
@@ -169,7 +169,7 @@ namespace TVTools.Tests
         // Extra names after '¤' become rows "first-extra"; a known name and code gives its id back;
         // updatePlayerPC renames from the first name and moves the PC to another company.
         [Fact]
-        public void E2_insert_with_several_names_and_move_to_another_company()
+        public void insert_with_several_names_and_move_to_another_company()
         {
             using (var db = new EveryWhereCeDatabase())
             {
@@ -189,7 +189,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E3_companies_keys_and_hierarchy()
+        public void companies_keys_and_hierarchy()
         {
             using (var db = new EveryWhereCeDatabase())
             {
@@ -218,7 +218,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E4_database_commands()
+        public void database_commands()
         {
             using (var db = new EveryWhereCeDatabase())
             {
@@ -246,7 +246,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E12_options_login_and_schema()
+        public void options_login_and_schema()
         {
             using (var db = new EveryWhereCeDatabase())
             {
@@ -276,7 +276,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E12_no_options_row_leaves_the_layer_disabled()
+        public void no_options_row_leaves_the_layer_disabled()
         {
             using (var db = new EveryWhereCeDatabase())
             {

@@ -27,7 +27,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E5_device_states_stored_counted_and_deleted()
+        public void device_states_stored_counted_and_deleted()
         {
             evw.DeleteAllDeviceStatesSQL();
             State(11, 2, 1, 7);
@@ -56,7 +56,7 @@ namespace TVTools.Tests
 
         // All devices take the status given; a level's devices take 1, the others keep theirs.
         [Fact]
-        public void E5_notification_status_for_all_and_per_level()
+        public void notification_status_for_all_and_per_level()
         {
             evw.DeleteAllDeviceStatesSQL();
             State(21, 2, 1, 5);
@@ -71,7 +71,7 @@ namespace TVTools.Tests
 
         // A pending command goes to the players (not the PCs, type 1) of the room, or of all rooms, that have none yet.
         [Fact]
-        public void E4_pending_commands_per_room_and_for_all()
+        public void pending_commands_per_room_and_for_all()
         {
             evw.DeleteAllDeviceStatesSQL();
             State(31, 2, 5, 0);
@@ -87,7 +87,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E4_ppc_commands_and_E6_master_versions_then_E2_delete_tables()
+        public void ppc_commands_and_E6_master_versions_then_E2_delete_tables()
         {
             var ppc = new PPCCommand { PPCID = 7 };
             ppc.Extra.DeviceIds.Add(31);
@@ -122,7 +122,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E8_statistics_of_the_media_databases()
+        public void statistics_of_the_media_databases()
         {
             string err = "";
             int m = evw.insertStatsMDBSQL(new statsMDB { mdbId = 4, mdbName = "films", mdbRecordId = 9, Title = "t1" }, ref err);
@@ -146,7 +146,7 @@ namespace TVTools.Tests
         // Types 0-3 of getStatsDiffsSQL (by day, with diffId, distinct pairs, mdbType 0 only); the clean-up drops rows
         // older than 94 days, deleteStatsDiffsSQL the rows of mdbType 0.
         [Fact]
-        public void E8_broadcast_statistics_filtered_and_cleaned()
+        public void broadcast_statistics_filtered_and_cleaned()
         {
             string err = "";
             DateTime now = DateTime.Now, from = now.Date.AddDays(-200), to = now.Date;
@@ -168,7 +168,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E9_map_items_and_multi_requests()
+        public void map_items_and_multi_requests()
         {
             string err = "";
             int id = evw.insertMapboxItemSQL(new mapBoxItem { type = 1, param1 = "1 rue A", param2 = "45.7,4.8" }, ref err);
@@ -194,7 +194,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E10_media_lists_saved_and_old_info_deleted()
+        public void media_lists_saved_and_old_info_deleted()
         {
             string err = "";
             DateTime d = new DateTime(2024, 3, 4, 5, 6, 7);
@@ -221,7 +221,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E11_besat_infos_logs_and_level_player()
+        public void besat_infos_logs_and_level_player()
         {
             string err = "";
             int p = 0, r = 0;

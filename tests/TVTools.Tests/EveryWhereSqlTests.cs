@@ -29,7 +29,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E1_device_registered_then_found_again()
+        public void device_registered_then_found_again()
         {
             int co = db.AddCompany(db.Root, "E1");
             string level = "L1", err;
@@ -60,7 +60,7 @@ namespace TVTools.Tests
         [InlineData("findDevice", "SOME-KEY")]
         [InlineData("findAndroid", null)]
         [InlineData("insertPlayerPC", null)]
-        public void E1_third_new_device_is_refused(string call, string key)
+        public void third_new_device_is_refused(string call, string key)
         {
             int co = db.AddCompany(db.Root, "Cap");
             string err = "";
@@ -83,7 +83,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E1_same_name_with_another_unique_id_is_refused()
+        public void same_name_with_another_unique_id_is_refused()
         {
             int co = db.AddCompany(db.Root, "Clash");
             string level = "L1", err;
@@ -102,7 +102,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E2_player_pcs_saved_listed_and_moved()
+        public void player_pcs_saved_listed_and_moved()
         {
             int co = db.AddCompany(db.Root, "E2"), co2 = db.AddCompany(db.Root, "E2b");
             string err = "";
@@ -138,7 +138,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E3_companies_keys_and_hierarchy()
+        public void companies_keys_and_hierarchy()
         {
             int b = db.AddCompany(db.Root, "B", "pb"), c = db.AddCompany(b, "C", "pc"), d = db.AddCompany(c, "D", "pd");
             string err = "";
@@ -165,7 +165,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E4_database_commands()
+        public void database_commands()
         {
             string err = "";
             int co = db.AddCompany(db.Root, "Cmd", "pw");
@@ -192,7 +192,7 @@ namespace TVTools.Tests
         [Theory]
         [InlineData(0, "error:invalid_master_id", "Invalid master company ID")]
         [InlineData(99999, "error:master_not_found", "Master company not found: 99999")]
-        public void E4_new_company_needs_an_existing_master(int master, string answer, string error)
+        public void new_company_needs_an_existing_master(int master, string answer, string error)
         {
             string err = "";
             Assert.Equal(answer, evw.sendCommandDatabase("1!" + master + "!Orphan!pw", ref err));
@@ -200,7 +200,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E7_customers_listed_saved_and_deleted()
+        public void customers_listed_saved_and_deleted()
         {
             string err = "";
             var c1 = new TVToolsResponseCustomerEVW { FirstName = "Zoe", LastName = "Adams", Status = 2, PIN = "1234", RightStart = new DateTime(2024, 1, 2, 3, 4, 5), kodiLanguage = 4 };
@@ -227,7 +227,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void E12_options_login_and_schema()
+        public void options_login_and_schema()
         {
             string err = "";
             TVTOptionsEVW o = evw.chargeOptionsSQL(0, ref err);

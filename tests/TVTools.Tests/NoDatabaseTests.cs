@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    /// <summary>L42 helpers of the data layer that use no database: templates, MediaInfo, valideLongueur.</summary>
+    /// <summary>Helpers of the data layer that use no database: templates, MediaInfo, valideLongueur.</summary>
     public sealed class NoDatabaseTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "tvt-nodb-" + Guid.NewGuid().ToString("N"));
@@ -48,7 +48,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L42_template_list_is_the_xml_base_names_of_the_folder_or_null()
+        public void template_list_is_the_xml_base_names_of_the_folder_or_null()
         {
             Assert.Null(db.chercheTVTSTemplate(dir));
             Touch("TVTSTemplate/a.xml");
@@ -59,7 +59,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L42_template_tree_numbers_folders_then_files_and_skips_temp()
+        public void template_tree_numbers_folders_then_files_and_skips_temp()
         {
             Touch("TVTSTemplate/A/x.xml");
             Touch("TVTSTemplate/Temp/t.xml");
@@ -72,7 +72,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L42_media_size_of_an_image_and_duration_of_a_sound_through_MediaInfo()
+        public void media_size_of_an_image_and_duration_of_a_sound_through_MediaInfo()
         {
             File.WriteAllBytes(Path.Combine(dir, "pic.bmp"), Bmp(7, 5));
             File.WriteAllBytes(Path.Combine(dir, "sound.wav"), Wav(1000, 62500));
@@ -89,7 +89,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L42_file_details_of_an_image_and_of_a_sound()
+        public void file_details_of_an_image_and_of_a_sound()
         {
             File.WriteAllBytes(Path.Combine(dir, "pic.BMP"), Bmp(7, 5));
             File.WriteAllBytes(Path.Combine(dir, "sound.wav"), Wav(8000, 2000));
@@ -115,7 +115,7 @@ namespace TVTools.Tests
         [InlineData("abcdef", 5, "")]            // a limit of 5 or less blanks the value
         [InlineData("abcde", 10, "abcde")]
         [InlineData("abcdef", 10, "abcde...")]   // longer than len - 5: cut to len - 5 and "..."
-        public void L42_valideLongueur_cuts_to_fit_a_column(string name, int len, string expected)
+        public void valideLongueur_cuts_to_fit_a_column(string name, int len, string expected)
         {
             Assert.Equal(expected, db.valideLongueur(name, len));
         }

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    // P3 Tokens, P4 GeneralParams, P5 xmlDir.
+    // Tokens, GeneralParams, xmlDir.
     public class PlainXmlTests
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 namespace TVTools.Tests
 {
     /// <summary>
-    /// The genericInt commands of the web service (W2–W16), called on TVToolsService1 as ASP.NET does, on
+    /// The genericInt commands of the web service, called on TVToolsService1 as ASP.NET does, on
     /// data put in through the application's data layer; res is read back (unzip, then XML).
     /// </summary>
     [Collection("service")]
@@ -27,7 +27,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void W2_deletes_a_schedule_level()
+        public void deletes_a_schedule_level()
         {
             int id = db.ScheduleLevelsAddSubLevel(2, 0, "niveau W2", "", 0);
             Assert.Contains(db.getScheduleLevelsList(2, null), l => l.compteur == id && l.name == "niveau W2");
@@ -36,7 +36,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void W3_items_of_a_schedule_element_and_of_a_schedule_group()
+        public void items_of_a_schedule_element_and_of_a_schedule_group()
         {
             ScheduleGroups sg = db.creeScheduleGroup("groupe W3", 0, 0, 3);
             var se = new SElement { SEName = "W3" };
@@ -53,7 +53,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void W4_user_groups()
+        public void user_groups()
         {
             // The data layer only reads usersgroups: the row is put in with SQL.
             using (var c = new SqlCeConnection("Data Source=" + app.App.databasePath + ";"))
@@ -71,7 +71,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void W5_users_of_a_company_delete_and_by_id()
+        public void users_of_a_company_delete_and_by_id()
         {
             var u = new TVTUser { Name = "w5", Password = "pw", email = "w5@example.org" };
             db.TVTUserAdd(u, 5);
@@ -84,7 +84,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void W6_template_list_scans_the_template_folder()
+        public void template_list_scans_the_template_folder()
         {
             string dir = Path.Combine(app.Dir, "TVTSTemplate");
             Directory.CreateDirectory(Path.Combine(dir, "salles"));
@@ -99,7 +99,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void W7_field_and_list_definitions()
+        public void field_and_list_definitions()
         {
             var f = new valiseAModifIDRensDef();
             f.vAL.Add(new valiseAModifIDRens { Action = 1, nomsChamp = "Couleur", typeChamp = 1, ordreChamp = 4 });
@@ -117,7 +117,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void W8_schedule_groups_of_a_company_and_one_group_with_its_items()
+        public void schedule_groups_of_a_company_and_one_group_with_its_items()
         {
             ScheduleGroups sg = db.creeScheduleGroup("groupe W8", 0, 0, 8);
             var vam = new valiseAModif();
@@ -130,7 +130,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void W9_reinitialises_the_database_for_one_company()
+        public void reinitialises_the_database_for_one_company()
         {
             db.CompaniesAddNewCompany("société W9", "a");
             db.CompaniesAddNewCompany("autre W9", "b");
@@ -142,7 +142,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void W11_media_items_list_zipped_and_gzipped_and_one_item()
+        public void media_items_list_zipped_and_gzipped_and_one_item()
         {
             MediaItems root = db.createRootDirectory("videos", "racine W11", 11);
             MediaItems mi = db.createMediaItems(root.compteur, 1, 0, 11, "clip W11", "clip.mp4", 12, 0);
@@ -155,7 +155,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void W10_reset_thumbnails_removes_each_kind_and_keeps_media_and_status_files()
+        public void reset_thumbnails_removes_each_kind_and_keeps_media_and_status_files()
         {
             string videos = app.App.videosDir.Replace('\\', '/'), tools = app.App.TVT.TVToolsDir.Replace('\\', '/');
             string[] kept = { videos + "/sub/clip.mp4", videos + "/sub/temp/notes.txt", videos + "/temp/serviceStatus.txt",
@@ -172,7 +172,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void W12_clears_a_records_field_values()
+        public void clears_a_records_field_values()
         {
             var v = new valiseAModifID();
             v.val.Add(new valiseAModifIDLigne { commande = 3, typeChamp = 1, numID = 120, numeroChamp = 1, str = "bleu" });
@@ -183,7 +183,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void W13_encoding_jobs_with_the_status_files_then_cleared()
+        public void encoding_jobs_with_the_status_files_then_cleared()
         {
             db.createNewJob(130, "film.mp4", 0, "serveur.mp4", 0);
             string temp = app.App.videosDir.Replace('\\', '/') + "/temp";
@@ -201,7 +201,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void W14_resets_the_change_journal()
+        public void resets_the_change_journal()
         {
             int j = db.signaleChangementPourMediaItem(5, 140, 2, "bob");
             db.finChangementPourMediaItem(j, 1, 5, 140, 2, "bob");
@@ -211,7 +211,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void W15_deletes_a_custom_user_profile()
+        public void deletes_a_custom_user_profile()
         {
             int id = db.TVTUserProfilePersonaliseAddProfile("<profil/>", "profil W15");
             Assert.Contains(db.getTVTUserProfilePersonaliseList(), p => p.Compteur == id && p.ProfileName == "profil W15");

@@ -76,7 +76,7 @@ namespace TVTools.Tests
         public ServiceTests(ServiceApp app) { this.app = app; }
 
         [Fact]
-        public void S1_Init_reads_settings_and_options_and_upgrades_the_database()
+        public void Init_reads_settings_and_options_and_upgrades_the_database()
         {
             TVTDatabaseApplication a = app.App;
             Assert.True(a.loaded);
@@ -96,7 +96,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void S1_a_missing_options_file_gives_default_options()
+        public void a_missing_options_file_gives_default_options()
         {
             string options = Path.Combine(app.Dir, "prive", "QuaviZoOptions.xml");
             File.Move(options, options + ".off");
@@ -118,7 +118,7 @@ namespace TVTools.Tests
         [InlineData(99, false, "unknown genericInt command:99")]
         [InlineData(5, true, "database not ready")]
         [InlineData(26, false, "cannot load http://downloads.example/TVSlide-versions/Latest/TVSlide4Droid2.apk to ")]
-        public void W16_W17_error_texts(int commande, bool notReady, string error)
+        public void W17_error_texts(int commande, bool notReady, string error)
         {
             if (notReady) app.Db.ok = 0;
             try
@@ -131,7 +131,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void W1_user_options_over_http_from_the_started_host()
+        public void user_options_over_http_from_the_started_host()
         {
             string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(CeDatabase.SchemaFile), "../../.."));
             string run = Path.Combine(Path.GetTempPath(), "tvt-run-" + Guid.NewGuid().ToString("N"));

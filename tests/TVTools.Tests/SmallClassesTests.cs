@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    // P9 ClientSynchroHead, P10 reportCpHead, P11 IPTV classes, P12 EveryWhereTechnicien.
+    // ClientSynchroHead, reportCpHead, IPTV classes, EveryWhereTechnicien.
     public class SmallClassesTests
     {
         static ClientSynchro C(int id, bool master, int ageSeconds, string ip)

@@ -7,7 +7,7 @@ using Xunit;
 namespace TVTools.Tests
 {
     /// <summary>
-    /// L25 booking configurations and buildings, L26 rooms, L27 floors on SQL Server (typeDB 2) through the
+    /// Booking configurations and buildings, rooms, floors on SQL Server (typeDB 2) through the
     /// stand-in: the SQL methods the code has (most are SQL-only) and the dispatchers that reach them.
     /// </summary>
     public class SqlBookingRoomsTests : IClassFixture<SqlDatabase>
@@ -32,7 +32,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L25_booking_configuration_added_with_buildings_and_rooms_comes_back()
+        public void booking_configuration_added_with_buildings_and_rooms_comes_back()
         {
             var west = new Batiment { name = "West", description = "w", Flags1 = 3, Flags2 = 4, Param3 = "p3", Param5 = "p5" };
             west.Rooms.Add(new Room { name = "W2", capacity = 8, calendarId = "cal", user = "u", password = "pw", type = 1, logo = "lg", mid = 5, order = 2, Param2 = "q", signageName = "sg" });
@@ -66,7 +66,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L25_booking_update_saves_the_entry_and_walks_its_buildings()
+        public void booking_update_saves_the_entry_and_walks_its_buildings()
         {
             var keep = Bat("Keep", "K1", "K2");
             var drop = Bat("Drop", "D1");
@@ -103,7 +103,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L25_booking_delete_takes_its_buildings_and_their_rooms_floors_sensors_and_relays()
+        public void booking_delete_takes_its_buildings_and_their_rooms_floors_sensors_and_relays()
         {
             var bat = Bat("Gone", "G1");
             var b = NewBooking(220, bat);
@@ -129,7 +129,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L25_building_inserted_updated_stamped_and_deleted()
+        public void building_inserted_updated_stamped_and_deleted()
         {
             var b = NewBooking(230);
             int id = db.BatimentInsertSQL(new Batiment { bookingElt = b.idBElt, name = "Solo", description = "d" });
@@ -162,7 +162,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L26_room_updated_and_its_state_stamped()
+        public void room_updated_and_its_state_stamped()
         {
             var b = NewBooking(240, Bat("B", "R"));
             Room r = db.findRoom(240, b.Batiments[0].Rooms[0].id);
@@ -191,7 +191,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L26_room_delete_takes_its_stats_events_resources_and_messages()
+        public void room_delete_takes_its_stats_events_resources_and_messages()
         {
             var bat = Bat("B", "Gone", "Stays");
             var b = NewBooking(250, bat);
@@ -222,7 +222,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L27_floors_inserted_updated_stamped_and_deleted()
+        public void floors_inserted_updated_stamped_and_deleted()
         {
             db.FloorInsertSQL(new Floor { idBat = 260, name = "Second", description = "d", order = 2, planID = 11, planID2 = 12, planID3 = 13, planName = "p.png", planName2 = "p2.png", planMask = "m", Param1 = "a", Param5 = "e" });
             db.FloorInsertSQL(new Floor { idBat = 260, name = "First" });

@@ -8,8 +8,8 @@ using Xunit;
 namespace TVTools.Tests
 {
     /// <summary>
-    /// On SQL Server (typeDB 2): L32 computer fleet (Computers, ComputersStates, ComputersProblems),
-    /// L33 media-database side tables, L34 counters (Sequences, UniqueIDs).
+    /// On SQL Server (typeDB 2): computer fleet (Computers, ComputersStates, ComputersProblems),
+    /// media-database side tables, counters (Sequences, UniqueIDs).
     /// </summary>
     public class SqlFleetCountersTests : IClassFixture<SqlDatabase>
     {
@@ -20,7 +20,7 @@ namespace TVTools.Tests
         static readonly DateTime T0 = new DateTime(2024, 3, 5, 10, 0, 0);
 
         [Fact]
-        public void L32_computers_added_found_by_each_key_updated_and_deleted()
+        public void computers_added_found_by_each_key_updated_and_deleted()
         {
             var pc = new TVTComputer { company_ID = 3, PCName = "hall-pc", MAC = "AA:01", machineCode = "M1", Level = 4, compteurEVW = 77,
                 Param1 = new string('x', 5000), site = "Lyon", state = 2, dateCommande = T0, dateFinGarantie = T0.AddYears(3) };
@@ -48,7 +48,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L32_computer_states_by_computer_and_problems_newest_first_with_a_list_filter()
+        public void computer_states_by_computer_and_problems_newest_first_with_a_list_filter()
         {
             var s1 = new TVTComputerState { compteurC = 50, compteurEVW = 8, state = 1, stateDate = T0 };
             var s2 = new TVTComputerState { compteurC = 51, compteurEVW = 9, state = 1, stateDate = T0 };
@@ -88,7 +88,7 @@ namespace TVTools.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void L33_media_database_links_marked_then_unmarked_ones_swept(bool second)
+        public void media_database_links_marked_then_unmarked_ones_swept(bool second)
         {
             Func<int, int, bool> create = second ? (Func<int, int, bool>)((m, d) => db.createTVTMediasDatabases2SQL(m, d)) : (m, d) => db.createTVTMediasDatabasesSQL(m, d);
             Func<int, int, int, List<TVTMediasDatabase>> get = second ? (Func<int, int, int, List<TVTMediasDatabase>>)db.getTVTMediasDatabases2SQL : db.getTVTMediasDatabasesSQL;
@@ -117,7 +117,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L33_emergency_times_one_row_per_record_duplicates_removed()
+        public void emergency_times_one_row_per_record_duplicates_removed()
         {
             var e = new EmergencyTimes { databaseID = 20, recordID = 1, dtStart = T0, dtEnd = T0.AddHours(2), Param1 = "fire" };
             db.TVTEmergencyTimesUpdateSQL(e);
@@ -140,7 +140,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L33_keywords_of_databases_and_validations_of_records()
+        public void keywords_of_databases_and_validations_of_records()
         {
             db.masterDBKeywordsInsertSQL(new masterDBKeywords { databaseID = 3, dbKeyword = "news" });
             db.masterDBKeywordsInsertSQL(new masterDBKeywords { databaseID = 3, dbKeyword = "sport" });
@@ -171,7 +171,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L34_sequences_next_current_set_and_created_on_first_use()
+        public void sequences_next_current_set_and_created_on_first_use()
         {
             // the upgrade seeds TicketID at 1000; next hands out the current value and moves on
             Assert.Equal(1000, db.GetCurrentSequenceValue("TicketID"));
@@ -191,7 +191,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L34_unique_ids_are_six_digits_and_never_repeat()
+        public void unique_ids_are_six_digits_and_never_repeat()
         {
             var made = new List<int>();
             for (int i = 0; i < 5; i++) made.Add(db.createUniqueIDSQL(40 + i));

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    /// <summary>L8 schedule levels and L9 schedule groups (playlists) on SQL Server, with the SQL-only readers and rules.</summary>
+    /// <summary>Schedule levels and schedule groups (playlists) on SQL Server, with the SQL-only readers and rules.</summary>
     public class SqlLevelsGroupsTests : IClassFixture<SqlDatabase>
     {
         // one database for the class: each test works on its own company
@@ -26,7 +26,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L8_levels_root_created_once_then_sub_level_renamed_updated_and_read_by_id()
+        public void levels_root_created_once_then_sub_level_renamed_updated_and_read_by_id()
         {
             var db = sql.Db;
             ScheduleLevels root = Assert.Single(db.getScheduleLevelsList(101, null));
@@ -54,7 +54,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L8_delete_removes_subtree_and_its_schedules_only()
+        public void delete_removes_subtree_and_its_schedules_only()
         {
             var db = sql.Db;
             int root = db.getScheduleLevelsList(103, null)[0].compteur;
@@ -74,7 +74,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L8_deleting_the_schedules_of_a_level_keeps_the_excepted_one()
+        public void deleting_the_schedules_of_a_level_keeps_the_excepted_one()
         {
             var db = sql.Db;
             Schedule a = AddSchedule(db, 104), b = AddSchedule(db, 104), c = AddSchedule(db, 104);
@@ -87,7 +87,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L9_groups_root_created_then_playlist_built_renamed_and_filled()
+        public void groups_root_created_then_playlist_built_renamed_and_filled()
         {
             var db = sql.Db;
             ScheduleGroups root = Assert.Single(db.getScheduleGroupsList(201));
@@ -135,7 +135,7 @@ namespace TVTools.Tests
         [Theory]
         [InlineData(1, 0)]   // a folder takes its sub-groups and their items with it
         [InlineData(0, 1)]   // any other type removes only its own row and items
-        public void L9_delete_group_cascades_only_for_folders(int dirType, int childrenLeft)
+        public void delete_group_cascades_only_for_folders(int dirType, int childrenLeft)
         {
             var db = sql.Db;
             int company = 210 + dirType;
@@ -165,7 +165,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L9_levels_used_by_media_come_back_sorted_or_null()
+        public void levels_used_by_media_come_back_sorted_or_null()
         {
             var db = sql.Db;
             AddSchedule(db, 402, 71);

@@ -8,8 +8,8 @@ using Xunit;
 namespace TVTools.Tests
 {
     /// <summary>
-    /// On SQL Server (typeDB 2): L14 activity logs and log statistics, L15 custom user profiles,
-    /// L16 licence servers, L17 licence items.
+    /// On SQL Server (typeDB 2): activity logs and log statistics, custom user profiles,
+    /// licence servers, licence items.
     /// </summary>
     public class SqlLogsLicencesTests : IClassFixture<SqlDatabase>
     {
@@ -37,7 +37,7 @@ namespace TVTools.Tests
         static readonly DateTime T0 = new DateTime(2024, 3, 5, 10, 0, 0);
 
         [Fact]
-        public void L14_logs_saved_come_back_for_their_user_and_own_actions_are_not_logged()
+        public void logs_saved_come_back_for_their_user_and_own_actions_are_not_logged()
         {
             DateTime before = DateTime.Now.AddSeconds(-1);
             db.sauveLogs(new logs { type = 2, idElt = 40, idUser = 7, Param1 = "rename News", Param2 = "x" }, 7);
@@ -52,7 +52,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L14_log_readers_by_user_list_date_window_key_and_type()
+        public void log_readers_by_user_list_date_window_key_and_type()
         {
             // users 21, 22, 23 acting two days apart
             for (int u = 21; u <= 23; u++) db.sauveLogs(new logs { type = u - 20, idElt = 100 + u, idUser = u }, u);
@@ -84,7 +84,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L14_log_statistics_kept_by_user_in_date_order_and_deleted()
+        public void log_statistics_kept_by_user_in_date_order_and_deleted()
         {
             db.logsStatsInsertSQL(new logsStats { idUser = 31, dt = T0.AddDays(1), compteur1 = 1, compteur2 = 2, compteur3 = 3, compteur4 = 4, Param1 = "a", Param2 = "b" });
             db.logsStatsInsertSQL(new logsStats { idUser = 31, dt = T0, compteur1 = 9 });
@@ -100,7 +100,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L14_logsClean_drops_logs_after_90_days_and_statistics_after_365()
+        public void logsClean_drops_logs_after_90_days_and_statistics_after_365()
         {
             db.sauveLogs(new logs { type = 1, idElt = 1, idUser = 41 }, 41);
             db.sauveLogs(new logs { type = 1, idElt = 2, idUser = 41 }, 41);
@@ -117,7 +117,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L15_custom_user_profiles_added_listed_by_name_updated_and_deleted()
+        public void custom_user_profiles_added_listed_by_name_updated_and_deleted()
         {
             int b = db.TVTUserProfilePersonaliseAddProfile("rights-b", "Beta");
             int a = db.TVTUserProfilePersonaliseAddProfile("rights-a", "Alpha");
@@ -135,7 +135,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L16_licence_servers_added_updated_listed_by_company_and_deleted()
+        public void licence_servers_added_updated_listed_by_company_and_deleted()
         {
             int z = db.SLicenseAddProfile("Zeta", "KZ");
             int y = db.SLicenseAddProfile("Ypsilon", "KY");
@@ -150,7 +150,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L16_server_registered_then_found_by_company_and_key_and_its_last_connexion_checked()
+        public void server_registered_then_found_by_company_and_key_and_its_last_connexion_checked()
         {
             int id = db.findServeur2("Acme", "K1");               // new server
             Assert.Equal(db.getSLicenseList().Single(s => s.Company == "Acme").compteur, id);
@@ -182,7 +182,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L17_licence_items_of_a_level_inserted_updated_and_deleted_in_one_batch()
+        public void licence_items_of_a_level_inserted_updated_and_deleted_in_one_batch()
         {
             var lic = new TVTLicence { level = 5 };
             lic.ldi.Add(new TVTLicenceItem { level = 5, name = "players", Param1 = "1,10¤2,20", Param2 = "p2", Param3 = "p3" });
@@ -202,7 +202,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L17_sql_only_licence_item_calls_by_name_all_and_clear()
+        public void sql_only_licence_item_calls_by_name_all_and_clear()
         {
             var lic = new TVTLicence { level = 8 };
             lic.ldi.Add(new TVTLicenceItem { level = 8, name = "rooms" });

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    /// <summary>L11 media library with the SQL finders, L12 change journal and L13 encoding jobs, on SQL Server.</summary>
+    /// <summary>Media library with the SQL finders, change journal and encoding jobs, on SQL Server.</summary>
     public class SqlMediaJobsTests : IClassFixture<SqlDatabase>
     {
         // one database for the class: media tests work on their own company; journal and jobs tests clear what they use
@@ -16,7 +16,7 @@ namespace TVTools.Tests
         static readonly DateTime Before = DateTime.Now.AddMinutes(-2);
 
         [Fact]
-        public void L11_media_created_edited_and_moved_come_back()
+        public void media_created_edited_and_moved_come_back()
         {
             var db = sql.Db;
             CeMediaTests.CreatedEditedAndMoved(db);
@@ -25,7 +25,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L11_sql_creator_search_name_folder_date_and_the_extended_update()
+        public void sql_creator_search_name_folder_date_and_the_extended_update()
         {
             var db = sql.Db;
             MediaItems f = db.createMediaItemsSQL(0, 1, 1, 303, "F", "f", 0, 0, "bob");
@@ -49,7 +49,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L11_sql_finders_by_name_title_level_and_id()
+        public void sql_finders_by_name_title_level_and_id()
         {
             var db = sql.Db;
             MediaItems dir = db.createMediaItems(0, 1, 1, 310, "Dir", "dir", 0, 0);
@@ -85,7 +85,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L11_deleting_a_folder_removes_contents_their_field_values_and_uses()
+        public void deleting_a_folder_removes_contents_their_field_values_and_uses()
         {
             var db = sql.Db;
             MediaItems folder = db.createMediaItems(0, 1, 1, 304, "F", "f", 0, 0);
@@ -110,7 +110,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L12_lock_release_filter_clean_and_reset()
+        public void lock_release_filter_clean_and_reset()
         {
             var db = sql.Db;
             int lockId = db.signaleChangementPourMediaItem(1, 10, 2, "alice");
@@ -139,7 +139,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L13_encode_jobs_queued_by_type_then_cleared()
+        public void encode_jobs_queued_by_type_then_cleared()
         {
             var db = sql.Db;
             db.clearJobs();

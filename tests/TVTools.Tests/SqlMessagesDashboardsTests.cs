@@ -7,8 +7,8 @@ using Xunit;
 namespace TVTools.Tests
 {
     /// <summary>
-    /// On SQL Server (typeDB 2): L21 dashboards and their items, L22 messages and message items,
-    /// L23 scheduled jobs, L24 languages.
+    /// On SQL Server (typeDB 2): dashboards and their items, messages and message items,
+    /// scheduled jobs, languages.
     /// </summary>
     public class SqlMessagesDashboardsTests : IClassFixture<SqlDatabase>
     {
@@ -20,7 +20,7 @@ namespace TVTools.Tests
         static readonly DateTime T0 = new DateTime(2024, 3, 5, 10, 0, 0);
 
         [Fact]
-        public void L21_dashboards_root_created_when_empty_added_updated_and_deleted_with_sub_dashboards_and_items()
+        public void dashboards_root_created_when_empty_added_updated_and_deleted_with_sub_dashboards_and_items()
         {
             TVTDashboard root = Assert.Single(db.getTVTDashboardList(50));
             Assert.Equal(new object[] { "Master Level", 0, 1 }, new object[] { root.name, root.level, root.dirType });
@@ -51,7 +51,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L21_dashboard_items_one_by_one()
+        public void dashboard_items_one_by_one()
         {
             var d = new TVTDashboard { name = "Hall" };
             db.TVTDashboardAdd(d, 51);
@@ -70,7 +70,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L22_messages_root_created_when_empty_items_newest_first_and_folder_delete_cascades()
+        public void messages_root_created_when_empty_items_newest_first_and_folder_delete_cascades()
         {
             TVTMessage root = Assert.Single(db.getTVTMessageList(60));
             Assert.Equal(new object[] { "Master Level", 0, 1 }, new object[] { root.name, root.level, root.dirType });
@@ -99,7 +99,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L22_message_items_one_by_one_and_clear()
+        public void message_items_one_by_one_and_clear()
         {
             var m = new TVTMessage { name = "Info" };
             db.TVTMessageAdd(m, 61);
@@ -121,7 +121,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L23_scheduled_jobs_added_with_default_dates_listed_by_name_updated_and_deleted()
+        public void scheduled_jobs_added_with_default_dates_listed_by_name_updated_and_deleted()
         {
             var j = new ScheduledJobs { name = "purge", level = 4, type = 2, recurType = 1, recurInterval = 7, jobDate = T0, Param2 = "p2" };
             db.ScheduledJobsdAdd(j, 70);
@@ -144,7 +144,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L24_languages_default_created_when_empty_then_added_updated_and_deleted_in_order()
+        public void languages_default_created_when_empty_then_added_updated_and_deleted_in_order()
         {
             TVTLangue fr = Assert.Single(db.getTVTLangue());
             Assert.Equal(new[] { "Français", "FR", "France.png" }, new[] { fr.name, fr.extension, fr.filename });

@@ -28,7 +28,7 @@ namespace TVTools.Tests
         }
     }
 
-    /// <summary>L1 company options and L2 user options on SQL Server.</summary>
+    /// <summary>Company options and user options on SQL Server.</summary>
     public class SqlOptionsTests : IClassFixture<SqlDatabase>
     {
         // one database for the class: each test works on its own company or user
@@ -36,7 +36,7 @@ namespace TVTools.Tests
         public SqlOptionsTests(SqlDatabase sql) { this.sql = sql; sql.Db.error = null; }
 
         [Fact]
-        public void L1_company_options_saved_come_back_on_sql()
+        public void company_options_saved_come_back_on_sql()
         {
             TVTOptionsEVW o = sql.Db.chargeOptions(5, true);
             Assert.NotNull(o);
@@ -49,7 +49,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L1_saving_without_a_row_creates_one_row_and_keeps_long_memos_and_the_last_slots()
+        public void saving_without_a_row_creates_one_row_and_keeps_long_memos_and_the_last_slots()
         {
             Assert.Null(sql.Db.chargeOptionsSQL(6));
             var o = new TVTOptionsEVW { tvtoolsLocalDir = "C:\\TVTools", bufMemo2 = new string('m', 3000) };
@@ -67,7 +67,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L2_user_options_saved_come_back_and_stamp_the_session_exit()
+        public void user_options_saved_come_back_and_stamp_the_session_exit()
         {
             SqlRun.Exec(sql, "INSERT INTO Journal([user], connexionDate) VALUES ('alice', '2020-01-01')");
             int bddid = Convert.ToInt32(SqlRun.Scalar(sql, "SELECT MAX(IDMachine) FROM Journal"));

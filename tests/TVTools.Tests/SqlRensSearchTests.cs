@@ -7,8 +7,8 @@ using Xunit;
 namespace TVTools.Tests
 {
     /// <summary>
-    /// On SQL Server (typeDB 2), through the dispatchers: L39 custom fields ("Rens"), L40 record search,
-    /// L41 reset/delete of a database.
+    /// On SQL Server (typeDB 2), through the dispatchers: custom fields ("Rens"), record search,
+    /// reset/delete of a database.
     /// </summary>
     public class SqlRensSearchTests : IClassFixture<SqlRensSearchTests.Records>
     {
@@ -25,7 +25,7 @@ namespace TVTools.Tests
         public SqlRensSearchTests(Records r) { sql = r.Sql; db = r.Sql.Db; }
 
         [Fact]
-        public void L39_categories_read_in_list_order_and_saved()
+        public void categories_read_in_list_order_and_saved()
         {
             List<rensCategory> l = db.chercheCategory(0);
             Assert.Equal(-1, l[0]._compteur);
@@ -45,7 +45,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L39_fields_values_and_clear_on_sql()
+        public void fields_values_and_clear_on_sql()
         {
             var va = new valiseAModifIDRensDef();
             va.vAL.Add(new valiseAModifIDRens { Action = 1, nomsChamp = "Due", typeChamp = 5, ordreChamp = 2, typeCategorieID = 7 });
@@ -92,7 +92,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L39_lists_with_entries_in_their_order_updated_and_deleted()
+        public void lists_with_entries_in_their_order_updated_and_deleted()
         {
             var va = new valiseAModifIDListeDef();
             var def = new valiseAModifIDListe { Action = 1, designation = "colours", type = 2, classement = 1, defaultValue = 4 };
@@ -133,7 +133,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L40_search_merges_criteria_and_fills_sort_columns_on_sql()
+        public void search_merges_criteria_and_fills_sort_columns_on_sql()
         {
             Assert.Equal(new[] { 1, 3 }, db.DoSearchQuery(TitleA).OrderBy(i => i));
             Assert.Equal(new[] { 3 }, db.DoSearch(new List<RechercheElementInfoT> { C(TitleA), C(CountOver10) }).Select(x => x.id));
@@ -151,7 +151,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L40_a_string_split_filter_and_a_bad_query_reported_through_error()
+        public void a_string_split_filter_and_a_bad_query_reported_through_error()
         {
             const string InList = "SELECT RensNum.numID FROM RensNum WHERE RensNum.numeroChamp=11 AND RensNum.numID IN (SELECT CAST(value AS INT) FROM STRING_SPLIT('2,4,9', ','))";
             Assert.Equal(new[] { 2, 4 }, db.DoSearchQuery(InList).OrderBy(i => i));
@@ -165,7 +165,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L41_delete_database_on_sql_refused_with_one_company_then_keeps_only_own_company()
+        public void delete_database_on_sql_refused_with_one_company_then_keeps_only_own_company()
         {
             using (var s = new SqlDatabase())
             {
@@ -185,7 +185,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L41_reset_database_on_sql_empties_media_emergency_times_and_other_companies()
+        public void reset_database_on_sql_empties_media_emergency_times_and_other_companies()
         {
             using (var s = new SqlDatabase())
             {

@@ -7,7 +7,7 @@ using Xunit;
 namespace TVTools.Tests
 {
     /// <summary>
-    /// L30 room events, TVTools events and their recurring occurrences, L31 room statistics on SQL Server
+    /// Room events, TVTools events and their recurring occurrences, room statistics on SQL Server
     /// (typeDB 2): SQL-only methods of the data layer.
     /// </summary>
     public class SqlRoomEventsTests : IClassFixture<SqlDatabase>
@@ -18,7 +18,7 @@ namespace TVTools.Tests
         static readonly DateTime Day = new DateTime(2024, 3, 10);
 
         [Fact]
-        public void L30_room_events_added_read_by_id_room_event_or_booking_then_updated_and_deleted()
+        public void room_events_added_read_by_id_room_event_or_booking_then_updated_and_deleted()
         {
             var e = new TVTRoomEventBDD { bookingId = 500, siteId = 501, roomId = 502, eventId = "ev-a", status = 1, author = "ann", authorId = 3,
                 StartDate = Day.AddHours(9), EndDate = Day.AddHours(10), CreatedDate = Day, lastModifiedDate = Day.AddHours(1), lastModifiedBy = "bob", lastModifiedId = 4,
@@ -56,7 +56,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L30_tvtools_event_added_updated_and_read_by_id_room_event_and_booking()
+        public void tvtools_event_added_updated_and_read_by_id_room_event_and_booking()
         {
             var e = new TVTRoomTVToolsEventBDD { roomId = 510, eventId = "AAMk-77", status = 1, author = "ann", authorMail = "a@x", authorId = 2,
                 StartDate = Day.AddHours(9), EndDate = Day.AddHours(10), lastModifiedDate = Day, lastModifiedBy = "bob", lastModifiedId = 3,
@@ -97,7 +97,7 @@ namespace TVTools.Tests
         [InlineData(5, 530, 0, 1, new[] { "1", "2", "3", "4" })]    // a building's bookings overlapping the day
         [InlineData(6, 5301, 0, 1, new[] { "1", "2" })]             // one room's bookings overlapping the day
         [InlineData(6, 5301, 12, 0, new[] { "2" })]                 // an empty window: bookings spanning the instant
-        public void L30_tvtools_events_in_a_window(int mode, int id, int fromH, int days, string[] expected)
+        public void tvtools_events_in_a_window(int mode, int id, int fromH, int days, string[] expected)
         {
             Ev(5301, 1, 9, 10, "1");           // inside the day
             Ev(5301, 1, -1, 13, "2");          // starts before, ends inside
@@ -111,7 +111,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L30_tvtools_events_deleted_by_id_event_or_booking()
+        public void tvtools_events_deleted_by_id_event_or_booking()
         {
             var a = Ev(540, 541, 9, 10, "91");
             Ev(540, 541, 11, 12, "92");
@@ -124,7 +124,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L30_recurring_occurrences_added_read_and_deleted()
+        public void recurring_occurrences_added_read_and_deleted()
         {
             var occ = new List<TVTRoomTVToolsEventRecurBDD>();
             for (int d = 0; d < 3; d++)
@@ -150,7 +150,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L31_room_statistics_saved_read_and_cleared()
+        public void room_statistics_saved_read_and_cleared()
         {
             var s = new RoomStat { roomID = 560, startDate = Day.AddHours(9), endDate = Day.AddHours(10), hdeb = 9, hfin = 10, jour = 0, jourM = 10,
                 title = "t", author = "a", authorId = 1, batId = 2, solId = 3, eventId = "e1" };

@@ -7,7 +7,7 @@ using static TVTools.Tests.CeScheduleTests;
 
 namespace TVTools.Tests
 {
-    /// <summary>L6 week lookup, L7 batch edits and the SQL readers of schedules/elements, L10 copy/export/import of schedule trees, on SQL Server.</summary>
+    /// <summary>Week lookup, batch edits and the SQL readers of schedules/elements, copy/export/import of schedule trees, on SQL Server.</summary>
     public class SqlScheduleTests : IClassFixture<SqlDatabase>
     {
         // one database for the class: each test works on its own schedule levels
@@ -24,7 +24,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L7_batch_creates_and_the_sql_readers_bring_it_back()
+        public void batch_creates_and_the_sql_readers_bring_it_back()
         {
             var db = sql.Db;
             Schedule s = Save(NewSchedule("week", new DateTime(1900, 2, 1), 0, 11,
@@ -52,7 +52,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L7_batch_updates_reinserts_missing_rows_and_deletes_with_cascade()
+        public void batch_updates_reinserts_missing_rows_and_deletes_with_cascade()
         {
             var db = sql.Db;
             Schedule s = Save(NewSchedule("a", new DateTime(1900, 2, 2), 0, 12, NewElement("e", 8, NewItem(1, 1), NewItem(2, 2)), NewElement("f", 10, NewItem(3, 1))));
@@ -84,7 +84,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L6_dated_week_uses_the_day_then_the_weekday_default_then_the_generic_one()
+        public void dated_week_uses_the_day_then_the_weekday_default_then_the_generic_one()
         {
             var monday = new DateTime(2024, 3, 4);
             Schedule generic = Save(NewSchedule("generic", new DateTime(2024, 1, 1), 1, 16));
@@ -103,7 +103,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L6_demo_shift_and_schedule_exists_with_delete()
+        public void demo_shift_and_schedule_exists_with_delete()
         {
             var db = sql.Db;
             Schedule s = Save(NewSchedule("demo", new DateTime(1900, 1, 1), 0, 17, NewElement("d", 8, NewItem(1, 1))));
@@ -121,7 +121,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L10_copy_a_level_and_append_the_items_of_an_element()
+        public void copy_a_level_and_append_the_items_of_an_element()
         {
             var db = sql.Db;
             Schedule src = Save(NewSchedule("src", new DateTime(1900, 2, 1), 0, 21, NewElement("x", 8, NewItem(1, 1), NewItem(2, 2))));
@@ -144,7 +144,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L10_export_then_import_under_another_level_maps_ids_and_media()
+        public void export_then_import_under_another_level_maps_ids_and_media()
         {
             var db = sql.Db;
             int root = db.getScheduleLevelsList(31, null)[0].compteur;

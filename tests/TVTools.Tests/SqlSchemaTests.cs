@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    /// <summary>L4 schema upgrade with its table/field/index/default helpers and L5 backups, on SQL Server.</summary>
+    /// <summary>Schema upgrade with its table/field/index/default helpers and backups, on SQL Server.</summary>
     public class SqlSchemaTests : IClassFixture<SqlDatabase>
     {
         // one database for the class: the upgrade tests leave the schema whole again, on their own options rows
@@ -21,7 +21,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L4_upgrade_of_an_older_schema_recreates_tables_defaults_and_indexes()
+        public void upgrade_of_an_older_schema_recreates_tables_defaults_and_indexes()
         {
             SqlRun.Exec(sql, "DROP TABLE scheduledJobs");
             SqlRun.Exec(sql, "DROP TABLE RecordSetCache");
@@ -49,7 +49,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L4_upgrade_at_the_current_version_changes_nothing_then_an_empty_version_table_forces_it()
+        public void upgrade_at_the_current_version_changes_nothing_then_an_empty_version_table_forces_it()
         {
             SqlRun.Exec(sql, "DROP TABLE Licences");
             SqlRun.Exec(sql, "INSERT INTO mainOptions(company_ID, bufMemo1) VALUES (2, 'kept')");
@@ -64,7 +64,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L4_table_field_index_and_default_helpers()
+        public void table_field_index_and_default_helpers()
         {
             using (SqlConnection c = Open(sql))
             {
@@ -102,7 +102,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L5_backup_copies_today_once_and_clean_keeps_the_oldest_of_days_3_to_30()
+        public void backup_copies_today_once_and_clean_keeps_the_oldest_of_days_3_to_30()
         {
             string prive = sql.Dir + "\\prive";
             File.WriteAllText(Path.Combine(sql.Dir, "prive", "QuaviZo.mdf"), "first");
@@ -124,7 +124,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L5_restore_file_list_reports_the_server_error()
+        public void restore_file_list_reports_the_server_error()
         {
             // RESTORE FILELISTONLY: the stand-in answers with an error, as a server without the backup file would
             MethodInfo m = sql.Db.GetType().GetMethod("GetDatabaseFileList", BindingFlags.Instance | BindingFlags.NonPublic);

@@ -7,7 +7,7 @@ using Xunit;
 namespace TVTools.Tests
 {
     /// <summary>
-    /// L28 sensors and relay boards (capteurs, IPX800, gereCapteurCommande) and L29 resources and resource
+    /// Sensors and relay boards (capteurs, IPX800, gereCapteurCommande) and resources and resource
     /// messages on SQL Server (typeDB 2): SQL-only methods, reached directly and through TVTBookingUpdate.
     /// </summary>
     public class SqlSensorsResourcesTests : IClassFixture<SqlDatabase>
@@ -16,7 +16,7 @@ namespace TVTools.Tests
         public SqlSensorsResourcesTests(SqlDatabase sql) { db = sql.Db; }
 
         [Fact]
-        public void L28_sensors_added_updated_and_read_by_building_or_id()
+        public void sensors_added_updated_and_read_by_building_or_id()
         {
             var c = new capteur { IEEE = "00:11", name = "Desk", batID = 300, roomID = 7, Flags = 2, ctype = 21, ipx800ID = 4, ipx800Port = 3, Param1 = "a", Param5 = "e" };
             Assert.True(db.capteurAddSQL(c) > 0, db.error);
@@ -43,7 +43,7 @@ namespace TVTools.Tests
         [InlineData(2)]   // the battery level and its date
         [InlineData(3)]   // the occupancy, its date and the battery date
         [InlineData(4)]   // Param1
-        public void L28_sensor_commands_set_their_own_columns(int numCom)
+        public void sensor_commands_set_their_own_columns(int numCom)
         {
             var c = new capteur { name = "s" + numCom, batID = 310 + numCom, ctype = 9, bat = 0, Param1 = "old" };
             db.capteurAddSQL(c);
@@ -60,7 +60,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L28_rooms_of_a_building_linked_to_their_occupancy_and_light_sensors()
+        public void rooms_of_a_building_linked_to_their_occupancy_and_light_sensors()
         {
             var bat = new Batiment { name = "Linked" };
             bat.Rooms.Add(new Room { name = "A" });
@@ -81,7 +81,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L28_relay_boards_added_updated_stamped_and_removed_with_sensors_through_the_booking()
+        public void relay_boards_added_updated_stamped_and_removed_with_sensors_through_the_booking()
         {
             var bat = new Batiment { name = "Relays" };
             var b = new TVTBookingElt { filename = "relays" };
@@ -121,7 +121,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L29_resources_inserted_updated_read_by_owner_and_deleted()
+        public void resources_inserted_updated_read_by_owner_and_deleted()
         {
             db.ressourcesInsertSQL(new ressource { ownerId = 400, ownerType = 1, Type = 2, Name = "TV", Flags = 5, Param1 = "a", Param5 = "e" });
             db.ressourcesInsertSQL(new ressource { ownerId = 400, ownerType = 2, Name = "other type" });
@@ -143,7 +143,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L29_resource_messages_inserted_listed_and_deleted()
+        public void resource_messages_inserted_listed_and_deleted()
         {
             var before = DateTime.Now.AddSeconds(-2);
             db.ressourceMessInsertSQL(new ressourceMess { idRoom = 410, idBat = 411, idBElt = 412, categorie = 3, Type = 4, Name = "Coffee", Param1 = "a", Param5 = "e" });

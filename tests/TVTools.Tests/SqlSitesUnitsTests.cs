@@ -7,8 +7,8 @@ using Xunit;
 namespace TVTools.Tests
 {
     /// <summary>
-    /// On SQL Server (typeDB 2): L35 CCF notable units 1-4, L36 GCM sites and site users,
-    /// L37 IPTV channels, L38 technician assignments.
+    /// On SQL Server (typeDB 2): CCF notable units 1-4, GCM sites and site users,
+    /// IPTV channels, technician assignments.
     /// </summary>
     public class SqlSitesUnitsTests : IClassFixture<SqlDatabase>
     {
@@ -21,7 +21,7 @@ namespace TVTools.Tests
         [Theory]
         [InlineData(1)]
         [InlineData(2)]
-        public void L35_notable_units_1_2_newest_first_within_the_last_days(int n)
+        public void notable_units_1_2_newest_first_within_the_last_days(int n)
         {
             Action<CCFUniteNotable> add = n == 1 ? (Action<CCFUniteNotable>)db.CCFUniteNotableAddSQL : db.CCFUniteNotable2AddSQL;
             Action<CCFUniteNotable> update = n == 1 ? (Action<CCFUniteNotable>)db.CCFUniteNotableUpdateSQL : db.CCFUniteNotable2UpdateSQL;
@@ -56,7 +56,7 @@ namespace TVTools.Tests
         [Theory]
         [InlineData(3)]
         [InlineData(4)]
-        public void L35_notable_units_3_4_in_their_order(int n)
+        public void notable_units_3_4_in_their_order(int n)
         {
             Action<CCFUniteNotable> add = n == 3 ? (Action<CCFUniteNotable>)db.CCFUniteNotable3AddSQL : db.CCFUniteNotable4AddSQL;
             Action<CCFUniteNotable> update = n == 3 ? (Action<CCFUniteNotable>)db.CCFUniteNotable3UpdateSQL : db.CCFUniteNotable4UpdateSQL;
@@ -82,7 +82,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L35_modified_time_kept_in_one_row()
+        public void modified_time_kept_in_one_row()
         {
             Assert.Equal(new DateTime(1900, 1, 1), db.CCFgetModifiedTimeSQL());   // never set
             DateTime before = DateTime.Now.AddSeconds(-1);
@@ -96,7 +96,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L36_sites_by_name_and_the_sites_of_a_user()
+        public void sites_by_name_and_the_sites_of_a_user()
         {
             var paris = new GCMSite { Name = "Paris", Centre = "C1", Designation = "D", fermetures = new string('f', 4500), horaire = "8-18", telephone = "01" };
             var lyon = new GCMSite { Name = "Lyon", specialite = "cardio" };
@@ -134,7 +134,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L37_iptv_channels_on_sql()
+        public void iptv_channels_on_sql()
         {
             var c1 = new IPTVChannel { number = 1, name = "News", logo = "n.png" };
             var c2 = new IPTVChannel { number = 2, name = "Arts" };
@@ -152,7 +152,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L38_technician_assignments_by_technician_level_and_those_current_today()
+        public void technician_assignments_by_technician_level_and_those_current_today()
         {
             Func<int, int, DateTime, DateTime, EveryWhereTechnicien> make = (tech, level, start, end) => new EveryWhereTechnicien
             {

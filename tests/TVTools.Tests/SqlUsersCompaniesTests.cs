@@ -8,8 +8,8 @@ using Xunit;
 namespace TVTools.Tests
 {
     /// <summary>
-    /// On SQL Server (typeDB 2): L18 companies, L19 users (with the SQL-only readers and the API key),
-    /// L20 user groups.
+    /// On SQL Server (typeDB 2): companies, users (with the SQL-only readers and the API key),
+    /// user groups.
     /// </summary>
     public class SqlUsersCompaniesTests : IClassFixture<SqlDatabase>
     {
@@ -24,7 +24,7 @@ namespace TVTools.Tests
         CompaniesLevels Company(string name) { return db.getCompaniesLevelsList(0).Single(c => c.name == name); }
 
         [Fact]
-        public void L18_companies_added_with_sub_companies_renamed_and_keyed()
+        public void companies_added_with_sub_companies_renamed_and_keyed()
         {
             db.CompaniesAddNewCompany("Globex", "pw1");
             CompaniesLevels g = Company("Globex");
@@ -43,7 +43,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L18_company_delete_cascades_to_sub_companies_users_options_media_and_levels_and_clear_keeps_by_mode()
+        public void company_delete_cascades_to_sub_companies_users_options_media_and_levels_and_clear_keeps_by_mode()
         {
             db.CompaniesAddNewCompany("Initech", "");
             int c = Company("Initech").compteur;
@@ -71,7 +71,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L18_the_last_company_is_not_deleted()
+        public void the_last_company_is_not_deleted()
         {
             using (var lone = new SqlDatabase())
             {
@@ -83,7 +83,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L19_users_added_listed_updated_and_deleted_with_their_logs()
+        public void users_added_listed_updated_and_deleted_with_their_logs()
         {
             var u = new TVTUser { Name = "mary_smith", Password = "secret", email = "mary@x", Groupe = 2, Admin = 1, info = "hr",
                 startingLevel = 5, headLevel = 6, rightString = "0101", param2 = "p2", userType = 0 };
@@ -117,7 +117,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L19_sql_readers_by_id_name_email_type_admin_search_and_the_api_key()
+        public void sql_readers_by_id_name_email_type_admin_search_and_the_api_key()
         {
             var a = new TVTUser { Name = "Jean_Dupont", email = "jd@x", Admin = 1 };
             var k = new TVTUser { Name = "kiosk", email = "k@x", userType = 1 };
@@ -140,7 +140,7 @@ namespace TVTools.Tests
         }
 
         [Fact]
-        public void L20_user_groups_with_their_rights()
+        public void user_groups_with_their_rights()
         {
             using (var c = new SqlConnection(sql.ConnectionString))
             {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TVTools.Tests
 {
-    // P1: Survey counting and reports.
+    // Survey counting and reports.
     public class SurveyTests
     {
         static readonly DateTime Today = DateTime.Today;
