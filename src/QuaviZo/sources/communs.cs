@@ -1,4 +1,4 @@
-// The namespace part 36 of TVToolsLocalDatabase imports; nothing in the project needs a type from it.
+// The namespace TVToolsLocalDatabase.RensWindowsConnectOptionsCE.cs imports; nothing in the project needs a type from it.
 namespace QuaviZo.communs
 {
 }
