@@ -1,4 +1,4 @@
-// The namespace part 10 of TVToolsEveryWhereDatabase imports; nothing in the project needs a type from it.
+// The namespace TVToolsEveryWhereDatabase.DevicesCompaniesCommands.cs imports; nothing in the project needs a type from it.
 namespace TVToolsService
 {
 }
