@@ -81,7 +81,7 @@ namespace everyWhereDatabase
                     // Reads the second column of SELECT * by position, not the version column by
                     // name. A NULL leaves the current version at 0, which is always below the
                     // expected value and forces an upgrade.
-                    if (!myReader1.IsDBNull(1)) {currentVersiondatabaseVersion=(int)myReader1.GetInt32(1);}
+                    if (!myReader1.IsDBNull(1)) {currentVersiondatabaseVersion=myReader1.GetInt32(1);}
                     
                     // The reader is closed before any new command runs on the same connection,
                     // because a SqlConnection without multiple active result sets accepts only one

@@ -192,7 +192,7 @@ namespace servicecsharp
 				loaded = true;
 
 			} catch (Exception e1) {
-				AjouteDebug(0, " Init catch error: " + e1.Message.ToString());
+				AjouteDebug(0, " Init catch error: " + e1.Message);
 				myTVTOptions = new QuaviZo.sources.TVTOptions();
 				
 			}
@@ -218,7 +218,7 @@ namespace servicecsharp
 				res = rsa3.DecryptStringENC(source, usePrivateKey3);
 				
 			} catch (Exception e) {
-				AjouteDebug(0, "decryptString error :" + e.Message.ToString());
+				AjouteDebug(0, "decryptString error :" + e.Message);
 			}
 			
 			return res;
@@ -238,7 +238,7 @@ namespace servicecsharp
 			}
 			catch (Exception e)
 			{
-				AjouteDebug(0, "ERROR3:" + e.Message.ToString());
+				AjouteDebug(0, "ERROR3:" + e.Message);
 				// On failure returns the object passed in, so callers cannot tell a default from a
 				// loaded value.
 				return pObject;
@@ -270,7 +270,7 @@ namespace servicecsharp
 				
 				return (serializer1.Deserialize(fs));
 			} catch (Exception e) {
-				AjouteDebug(0, "Error in DeserializeObject " + e.Message.ToString());
+				AjouteDebug(0, "Error in DeserializeObject " + e.Message);
 				return pObject;
 			}
 		}

@@ -1060,7 +1060,7 @@ namespace servicecsharp
             {
                 if (ex.Message != null)
                 {
-                    AjouteDebug(0, "getFullName error:" + ex.Message.ToString());
+                    AjouteDebug(0, "getFullName error:" + ex.Message);
                 }
             }
             AjouteDebug(0, "getFullName return=" + retour + " realName1=" + realName1 + " nomVign=" + nomVign);

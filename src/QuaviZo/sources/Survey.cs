@@ -141,7 +141,7 @@ namespace QuaviZo.sources
             }
             catch (System.Exception e)
             {
-                Console.WriteLine("error: " + e.Message.ToString());
+                Console.WriteLine("error: " + e.Message);
             }
         }
 
@@ -174,7 +174,7 @@ namespace QuaviZo.sources
             }
             catch (System.Exception e)
             {
-                Console.WriteLine("error: " + e.Message.ToString());
+                Console.WriteLine("error: " + e.Message);
             }
         }
 

@@ -77,7 +77,7 @@ namespace QuaviZo.sources
             }
             catch (System.Exception e)
             {
-                System.Console.Out.WriteLine("error:" + e.Message.ToString());
+                System.Console.Out.WriteLine("error:" + e.Message);
             }
             return "";
         }
@@ -105,7 +105,7 @@ namespace QuaviZo.sources
             }
             catch (System.Exception e)
             {
-                System.Console.Out.WriteLine("error:" + e.Message.ToString());
+                System.Console.Out.WriteLine("error:" + e.Message);
             }
         }
         /// <summary>
@@ -135,7 +135,7 @@ namespace QuaviZo.sources
             }
             catch (Exception e)
             {
-                Console.WriteLine("error: " + e.Message.ToString());
+                Console.WriteLine("error: " + e.Message);
             }
             return returnValue;
         }
@@ -165,7 +165,7 @@ namespace QuaviZo.sources
             }
             catch (Exception e)
             {
-                Console.WriteLine("error: " + e.Message.ToString());
+                Console.WriteLine("error: " + e.Message);
             }
             return returnValue;
         }
@@ -178,7 +178,7 @@ namespace QuaviZo.sources
             }
             catch (Exception e)
             {
-                Console.WriteLine("error: " + e.Message.ToString());
+                Console.WriteLine("error: " + e.Message);
             }
         }
         /// <summary>
@@ -254,7 +254,7 @@ namespace QuaviZo.sources
             }
             catch (Exception e)
             {
-                debug += "compare catch error: " + e.Message.ToString();
+                debug += "compare catch error: " + e.Message;
             }
             return (false);
         }

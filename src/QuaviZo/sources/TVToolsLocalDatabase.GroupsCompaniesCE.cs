@@ -40,16 +40,16 @@ namespace QuaviZo.sources
                     while (objResultat.Read())
                     {
                         ScheduleGroups sg = new ScheduleGroups();
-                        if (!((IDataRecord)objResultat).IsDBNull(0)) sg.compteur = objResultat.GetInt32(0);
-                        if (!((IDataRecord)objResultat).IsDBNull(1)) sg.level = objResultat.GetInt32(1);
-                        if (!((IDataRecord)objResultat).IsDBNull(2)) sg.name = objResultat.GetString(2);
-                        if (!((IDataRecord)objResultat).IsDBNull(3)) sg.company_ID = objResultat.GetInt32(3);
-                        if (!((IDataRecord)objResultat).IsDBNull(4)) sg.dirType = objResultat.GetInt32(4);
-                        if (!((IDataRecord)objResultat).IsDBNull(5)) sg._duration = objResultat.GetInt32(5);
-                        if (!((IDataRecord)objResultat).IsDBNull(6)) sg.title = objResultat.GetString(6);
-                        if (!((IDataRecord)objResultat).IsDBNull(7)) sg.description = objResultat.GetString(7);
-                        if (!((IDataRecord)objResultat).IsDBNull(8)) sg.paramSEI = objResultat.GetString(8);
-                        if (!((IDataRecord)objResultat).IsDBNull(9)) sg.condSEI = objResultat.GetString(9);
+                        if (!objResultat.IsDBNull(0)) sg.compteur = objResultat.GetInt32(0);
+                        if (!objResultat.IsDBNull(1)) sg.level = objResultat.GetInt32(1);
+                        if (!objResultat.IsDBNull(2)) sg.name = objResultat.GetString(2);
+                        if (!objResultat.IsDBNull(3)) sg.company_ID = objResultat.GetInt32(3);
+                        if (!objResultat.IsDBNull(4)) sg.dirType = objResultat.GetInt32(4);
+                        if (!objResultat.IsDBNull(5)) sg._duration = objResultat.GetInt32(5);
+                        if (!objResultat.IsDBNull(6)) sg.title = objResultat.GetString(6);
+                        if (!objResultat.IsDBNull(7)) sg.description = objResultat.GetString(7);
+                        if (!objResultat.IsDBNull(8)) sg.paramSEI = objResultat.GetString(8);
+                        if (!objResultat.IsDBNull(9)) sg.condSEI = objResultat.GetString(9);
                         sgs.Add(sg);
                     }
                     // The reader is closed before the connection is replaced, because the default
@@ -287,7 +287,7 @@ namespace QuaviZo.sources
                 while (objResultat.Read())
                 {
                     int compteur = 0;
-                    if (!((IDataRecord)objResultat).IsDBNull(0)) compteur = objResultat.GetInt32(0);
+                    if (!objResultat.IsDBNull(0)) compteur = objResultat.GetInt32(0);
                     // A null or zero key is skipped, so a row with compteur 0 is never passed to
                     // the recursive delete.
                     if (compteur != 0)
@@ -697,11 +697,11 @@ namespace QuaviZo.sources
                         CompaniesLevels mg = new CompaniesLevels();
                         // Ordinals assume Companies columns in the order companyID, Name,
                         // password, level, passwordforRegister.
-                        if (!((IDataRecord)objResultat).IsDBNull(0)) mg.compteur = Convert.ToInt32(objResultat.GetInt32(0));
-                        if (!((IDataRecord)objResultat).IsDBNull(1)) mg.name = objResultat.GetString(1);
-                        if (!((IDataRecord)objResultat).IsDBNull(2)) mg.password = objResultat.GetString(2);
-                        if (!((IDataRecord)objResultat).IsDBNull(3)) mg.level = Convert.ToInt32(objResultat.GetInt32(3));
-                        if (!((IDataRecord)objResultat).IsDBNull(4)) mg.passwordforRegister = objResultat.GetString(4);
+                        if (!objResultat.IsDBNull(0)) mg.compteur = objResultat.GetInt32(0);
+                        if (!objResultat.IsDBNull(1)) mg.name = objResultat.GetString(1);
+                        if (!objResultat.IsDBNull(2)) mg.password = objResultat.GetString(2);
+                        if (!objResultat.IsDBNull(3)) mg.level = objResultat.GetInt32(3);
+                        if (!objResultat.IsDBNull(4)) mg.passwordforRegister = objResultat.GetString(4);
                         mgs.Add(mg);
                     }
                     objResultat.Close();

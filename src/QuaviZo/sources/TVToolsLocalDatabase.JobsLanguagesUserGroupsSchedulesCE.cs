@@ -55,13 +55,13 @@ namespace QuaviZo.sources
                         // because the query uses SELECT *. Any column added or moved in the table
                         // shifts these indexes. A NULL column leaves the default value of the new
                         // object.
-                        if (!myReader2.IsDBNull(0)) user.compteur = Convert.ToInt32(myReader2.GetInt32(0));
-                        if (!myReader2.IsDBNull(1)) user.company_ID = Convert.ToInt32(myReader2.GetInt32(1));
-                        if (!myReader2.IsDBNull(2)) user.level = Convert.ToInt32(myReader2.GetInt32(2));
+                        if (!myReader2.IsDBNull(0)) user.compteur = myReader2.GetInt32(0);
+                        if (!myReader2.IsDBNull(1)) user.company_ID = myReader2.GetInt32(1);
+                        if (!myReader2.IsDBNull(2)) user.level = myReader2.GetInt32(2);
                         if (!myReader2.IsDBNull(3)) user.name = myReader2.GetString(3);
-                        if (!myReader2.IsDBNull(4)) user.type = Convert.ToInt32(myReader2.GetInt32(4));
-                        if (!myReader2.IsDBNull(5)) user.recurType = Convert.ToInt32(myReader2.GetInt32(5));
-                        if (!myReader2.IsDBNull(6)) user.recurInterval = Convert.ToInt32(myReader2.GetInt32(6));
+                        if (!myReader2.IsDBNull(4)) user.type = myReader2.GetInt32(4);
+                        if (!myReader2.IsDBNull(5)) user.recurType = myReader2.GetInt32(5);
+                        if (!myReader2.IsDBNull(6)) user.recurInterval = myReader2.GetInt32(6);
                         if (!myReader2.IsDBNull(7)) user.beginDate = myReader2.GetDateTime(7);
                         if (!myReader2.IsDBNull(8)) user.endDate = myReader2.GetDateTime(8);
                         if (!myReader2.IsDBNull(9)) user.jobDate = myReader2.GetDateTime(9);
@@ -381,12 +381,12 @@ namespace QuaviZo.sources
                     while (myReader2.Read())
                     {
                         TVTLangue user = new TVTLangue();
-                        if (!myReader2.IsDBNull(0)) user.compteur = Convert.ToInt32(myReader2.GetInt32(0));
+                        if (!myReader2.IsDBNull(0)) user.compteur = myReader2.GetInt32(0);
                         if (!myReader2.IsDBNull(1)) user.name = myReader2.GetString(1);
                         if (!myReader2.IsDBNull(2)) user.extension = myReader2.GetString(2);
-                        if (!myReader2.IsDBNull(3)) user.Default = Convert.ToInt32(myReader2.GetInt32(3));
+                        if (!myReader2.IsDBNull(3)) user.Default = myReader2.GetInt32(3);
                         if (!myReader2.IsDBNull(4)) user.filename = myReader2.GetString(4);
-                        if (!myReader2.IsDBNull(5)) user.order = Convert.ToInt32(myReader2.GetInt32(5));
+                        if (!myReader2.IsDBNull(5)) user.order = myReader2.GetInt32(5);
                         list.Add(user);
                     }
                     myReader2.Close();
@@ -591,10 +591,10 @@ namespace QuaviZo.sources
                     while (myReader2.Read())
                     {
                         TVTUserGroup user = new TVTUserGroup();
-                        if (!myReader2.IsDBNull(0)) user.Compteur = Convert.ToInt32(myReader2.GetInt32(0));
+                        if (!myReader2.IsDBNull(0)) user.Compteur = myReader2.GetInt32(0);
                         if (!myReader2.IsDBNull(1)) user.Name = myReader2.GetString(1);
                         if (!myReader2.IsDBNull(2)) user.description = myReader2.GetString(2);
-                        if (!myReader2.IsDBNull(3)) user.log = Convert.ToInt32(myReader2.GetInt32(3));
+                        if (!myReader2.IsDBNull(3)) user.log = myReader2.GetInt32(3);
 
                         // Rights are read from column 4 onward, so Rights[i] comes from column 3 +
                         // i for i from 1 to 39. A NULL right is skipped and keeps the default of
@@ -604,7 +604,7 @@ namespace QuaviZo.sources
                         for (int i = 1; i < 40; i++)
                         {
                             if (myReader2.IsDBNull(3 + i)) continue;
-                            user.Rights[i] = Convert.ToBoolean(myReader2.GetBoolean(3 + i));
+                            user.Rights[i] = myReader2.GetBoolean(3 + i);
                         }
                         list.Add(user);
                     }
@@ -645,13 +645,13 @@ namespace QuaviZo.sources
             // first seven columns throws. The trouve fields are reset to 0 because they are filled
             // later and are not part of the stored row.
             Schedule s = new Schedule();
-            s.CompteurS = Convert.ToInt32(myReader.GetInt32(0));
+            s.CompteurS = myReader.GetInt32(0);
             s.SName = myReader.GetString(1);
             s.SDay = Convert.ToDateTime(myReader.GetDateTime(2));
-            s.SDefaultSchedule = Convert.ToInt32(myReader.GetInt32(3));
-            s.SType = Convert.ToInt32(myReader.GetInt32(4));
+            s.SDefaultSchedule = myReader.GetInt32(3);
+            s.SType = myReader.GetInt32(4);
             s.SDValid = Convert.ToDateTime(myReader.GetDateTime(5));
-            s.SLevel = Convert.ToInt32(myReader.GetInt32(6));
+            s.SLevel = myReader.GetInt32(6);
             s.STypeTrouve = 0;
             s.TrouveCompteurS = 0;
             return s;

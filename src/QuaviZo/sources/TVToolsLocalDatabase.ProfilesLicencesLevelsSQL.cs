@@ -47,13 +47,13 @@ namespace QuaviZo.sources {
                         // GetString throw on NULL; the property then keeps the value the new
                         // object starts with.
                         if (!reader.IsDBNull(0)) {
-                            p.Compteur = (int)reader.GetInt32(0);
+                            p.Compteur = reader.GetInt32(0);
                         }
                         if (!reader.IsDBNull(1)) {
-                            p.Profile = (string)reader.GetString(1);
+                            p.Profile = reader.GetString(1);
                         }
                         if (!reader.IsDBNull(2)) {
-                            p.ProfileName = (string)reader.GetString(2);
+                            p.ProfileName = reader.GetString(2);
                         }
                         sl.Add(p);
                     }
@@ -240,34 +240,34 @@ namespace QuaviZo.sources {
                         SLicense p = new SLicense();
                         if (!reader.IsDBNull(0))
                         {
-                            p.compteur = (int)reader.GetInt32(0);
+                            p.compteur = reader.GetInt32(0);
                         }
                         if (!reader.IsDBNull(1))
                         {
-                            p.Company = (string)reader.GetString(1);
+                            p.Company = reader.GetString(1);
                         }
                         if (!reader.IsDBNull(2))
                         {
-                            p.key1 = (string)reader.GetString(2);
+                            p.key1 = reader.GetString(2);
                         }
                         if (!reader.IsDBNull(3))
                         {
-                            p.key2 = (string)reader.GetString(3);
+                            p.key2 = reader.GetString(3);
                         }
                         if (!reader.IsDBNull(4))
                         {
-                            p.URL = (string)reader.GetString(4);
+                            p.URL = reader.GetString(4);
                         }
                         if (!reader.IsDBNull(5))
                         {
                             // LastConnexion is read with GetString, so the read only succeeds
                             // while that column holds character data; any other type throws here
                             // and ends the loop through the catch.
-                            p.LastConnexion = (string)reader.GetString(5);
+                            p.LastConnexion = reader.GetString(5);
                         }
                         if (!reader.IsDBNull(6))
                         {
-                            p.Problem = (int)reader.GetInt32(6);
+                            p.Problem = reader.GetInt32(6);
                         }
 
                         sl.Add(p);
@@ -479,47 +479,47 @@ namespace QuaviZo.sources {
 
                         if (!reader.IsDBNull(0))
                         {
-                            p.compteur = (int)reader.GetInt32(0);
+                            p.compteur = reader.GetInt32(0);
                         }
 
                         if (!reader.IsDBNull(1))
                         {
-                            p.level = (int)reader.GetInt32(1);
+                            p.level = reader.GetInt32(1);
                         }
 
                         if (!reader.IsDBNull(2))
                         {
-                            p.name = (string)reader.GetString(2);
+                            p.name = reader.GetString(2);
                         }
 
                         if (!reader.IsDBNull(3))
                         {
-                            p.description = (string)reader.GetString(3);
+                            p.description = reader.GetString(3);
                         }
 
                         if (!reader.IsDBNull(4))
                         {
-                            p.company_ID = (int)reader.GetInt32(4);
+                            p.company_ID = reader.GetInt32(4);
                         }
 
                         if (!reader.IsDBNull(5))
                         {
-                            p.paramSL = (string)reader.GetString(5);
+                            p.paramSL = reader.GetString(5);
                         }
 
                         if (!reader.IsDBNull(6))
                         {
-                            p.paramSL1 = (string)reader.GetString(6);
+                            p.paramSL1 = reader.GetString(6);
                         }
 
                         if (!reader.IsDBNull(7))
                         {
-                            p.masterLevel = (int)reader.GetInt32(7);
+                            p.masterLevel = reader.GetInt32(7);
                         }
 
                         if (!reader.IsDBNull(8))
                         {
-                            p.FlagsWA = (int)reader.GetInt32(8);
+                            p.FlagsWA = reader.GetInt32(8);
                         }
 
                         // A non-root row (level not 0) is dropped when the user has a nonzero
@@ -855,7 +855,7 @@ namespace QuaviZo.sources {
                 int p = 0;
                 if (!reader.IsDBNull(0))
                 {
-                    p = (int)reader.GetInt32(0);
+                    p = reader.GetInt32(0);
                 }
                 // A NULL or 0 compteur is skipped, so the recursion never runs with id 0, which
                 // would select every row whose level is 0, the roots.
@@ -890,7 +890,7 @@ namespace QuaviZo.sources {
                 int p = 0;
                 if (!reader.IsDBNull(0))
                 {
-                    p = (int)reader.GetInt32(0);
+                    p = reader.GetInt32(0);
                 }
                 if (p != 0)
                 {
@@ -980,7 +980,7 @@ namespace QuaviZo.sources {
                         int p = 0;
                         if (!reader.IsDBNull(0))
                         {
-                            p = (int)reader.GetInt32(0);
+                            p = reader.GetInt32(0);
                         }
                         if (p != 0)
                         {
@@ -1042,7 +1042,7 @@ namespace QuaviZo.sources {
                         int p = 0;
                         if (!reader.IsDBNull(0))
                         {
-                            p = (int)reader.GetInt32(0);
+                            p = reader.GetInt32(0);
                         }
                         if (p != 0 && p != except)
                         {

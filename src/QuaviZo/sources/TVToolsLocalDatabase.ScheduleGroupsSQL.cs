@@ -52,17 +52,17 @@ namespace QuaviZo.sources
                     {//we cherche ez le groupe
                         mi = new ScheduleGroups();
                         if (!reader.IsDBNull(0))
-                            mi.compteur = (int)reader.GetInt32(0);
+                            mi.compteur = reader.GetInt32(0);
                         if (!reader.IsDBNull(1))
-                            mi.level = (int)reader.GetInt32(1);
+                            mi.level = reader.GetInt32(1);
                         if (!reader.IsDBNull(2))
                             mi.name = reader.GetString(2);
                         if (!reader.IsDBNull(3))
                             mi.company_ID = reader.GetInt32(3);
                         if (!reader.IsDBNull(4))
-                            mi.dirType = (int)reader.GetInt32(4);
+                            mi.dirType = reader.GetInt32(4);
                         if (!reader.IsDBNull(5))
-                            mi._duration = (int)reader.GetInt32(5);
+                            mi._duration = reader.GetInt32(5);
                         if (!reader.IsDBNull(6))
                             mi.title = reader.GetString(6);
                         if (!reader.IsDBNull(7))
@@ -129,7 +129,7 @@ namespace QuaviZo.sources
                     {//we cherche un a un, on sort au premier
                         if (!reader.IsDBNull(0))
                         {//id
-                            ID = (int)reader.GetInt32(0);
+                            ID = reader.GetInt32(0);
                         }
                         else
                             break;
@@ -184,17 +184,17 @@ namespace QuaviZo.sources
                     {//we cherche ez le group
                         mi = new ScheduleGroups();
                         if (!reader.IsDBNull(0))
-                            mi.compteur = (int)reader.GetInt32(0);
+                            mi.compteur = reader.GetInt32(0);
                         if (!reader.IsDBNull(1))
-                            mi.level = (int)reader.GetInt32(1);
+                            mi.level = reader.GetInt32(1);
                         if (!reader.IsDBNull(2))
                             mi.name = reader.GetString(2);
                         if (!reader.IsDBNull(3))
                             mi.company_ID = reader.GetInt32(3);
                         if (!reader.IsDBNull(4))
-                            mi.dirType = (int)reader.GetInt32(4);
+                            mi.dirType = reader.GetInt32(4);
                         if (!reader.IsDBNull(5))
-                            mi._duration = (int)reader.GetInt32(5);
+                            mi._duration = reader.GetInt32(5);
                         if (!reader.IsDBNull(6))
                             mi.title = reader.GetString(6);
                         if (!reader.IsDBNull(7))
@@ -258,17 +258,17 @@ namespace QuaviZo.sources
                     {//we cherche ez le group
                         ScheduleGroups mi = new ScheduleGroups();
                         if (!reader.IsDBNull(0))
-                            mi.compteur = (int)reader.GetInt32(0);
+                            mi.compteur = reader.GetInt32(0);
                         if (!reader.IsDBNull(1))
-                            mi.level = (int)reader.GetInt32(1);
+                            mi.level = reader.GetInt32(1);
                         if (!reader.IsDBNull(2))
                             mi.name = reader.GetString(2);
                         if (!reader.IsDBNull(3))
                             mi.company_ID = reader.GetInt32(3);
                         if (!reader.IsDBNull(4))
-                            mi.dirType = (int)reader.GetInt32(4);
+                            mi.dirType = reader.GetInt32(4);
                         if (!reader.IsDBNull(5))
-                            mi._duration = (int)reader.GetInt32(5);
+                            mi._duration = reader.GetInt32(5);
                         if (!reader.IsDBNull(6))
                             mi.title = reader.GetString(6);
                         if (!reader.IsDBNull(7))
@@ -328,17 +328,17 @@ namespace QuaviZo.sources
                     {//we cherche un a un par ordre alpha
                         ScheduleGroups mi = new ScheduleGroups();
                         if (!reader.IsDBNull(0))
-                            mi.compteur = (int)reader.GetInt32(0);
+                            mi.compteur = reader.GetInt32(0);
                         if (!reader.IsDBNull(1))
-                            mi.level = (int)reader.GetInt32(1);
+                            mi.level = reader.GetInt32(1);
                         if (!reader.IsDBNull(2))
                             mi.name = reader.GetString(2);
                         if (!reader.IsDBNull(3))
                             mi.company_ID = reader.GetInt32(3);
                         if (!reader.IsDBNull(4))
-                            mi.dirType = (int)reader.GetInt32(4);
+                            mi.dirType = reader.GetInt32(4);
                         if (!reader.IsDBNull(5))
-                            mi._duration = (int)reader.GetInt32(5);
+                            mi._duration = reader.GetInt32(5);
                         if (!reader.IsDBNull(6))
                             mi.title = reader.GetString(6);
                         if (!reader.IsDBNull(7))
@@ -638,7 +638,7 @@ namespace QuaviZo.sources
                     int level = 0;
                     if (!reader.IsDBNull(0))
                     {
-                        compteur = (int)reader.GetInt32(0);
+                        compteur = reader.GetInt32(0);
                     }
                     // Child ids are only collected here. Deleting them has to wait until the
                     // reader is closed, because the recursive calls run new commands on this same
@@ -938,7 +938,7 @@ namespace QuaviZo.sources
                     SqlDataReader reader = com.ExecuteReader();
                     while (reader.Read())
                     { 
-                        int SEI = (int)reader.GetInt32(0);
+                        int SEI = reader.GetInt32(0);
                         // The ids are joined into s as a comma list; for example, SEIDs 3 and 7
                         // give 3,7, which becomes the @s parameter of the next step.
                         if (s != "")
@@ -964,7 +964,7 @@ namespace QuaviZo.sources
                         s = "";
                         while (reader.Read())
                         {
-                            int ID = (int)reader.GetInt32(0);
+                            int ID = reader.GetInt32(0);
                             if (s != "")
                                 s += ",";
                             s += ID;
@@ -985,7 +985,7 @@ namespace QuaviZo.sources
                             s = "";
                             while (reader.Read())
                             {
-                                int ID = (int)reader.GetInt32(0);
+                                int ID = reader.GetInt32(0);
                                 if (s != "")
                                     s += ",";
                                 s += ID;

@@ -57,7 +57,7 @@ namespace QuaviZo.sources
             } 
 			catch (Exception e) 
 			{
-				Console.WriteLine("error:" + e.Message.ToString());
+				Console.WriteLine("error:" + e.Message);
 			}
 			try
 			{
@@ -70,7 +70,7 @@ namespace QuaviZo.sources
 			} 
 			catch (Exception e) 
 			{
-				Console.WriteLine("error:" + e.Message.ToString());
+				Console.WriteLine("error:" + e.Message);
 			}
         }
 
@@ -101,7 +101,7 @@ namespace QuaviZo.sources
 			} 
 			catch (System.Exception e) 
 			{
-				Console.WriteLine("error: " + e.Message.ToString());
+				Console.WriteLine("error: " + e.Message);
 			}
 			return el;
 		} 
@@ -114,7 +114,7 @@ namespace QuaviZo.sources
 			} 
 			catch (System.Exception e) 
 			{
-				Console.WriteLine("error: " + e.Message.ToString());
+				Console.WriteLine("error: " + e.Message);
 			}
 		} 
     }

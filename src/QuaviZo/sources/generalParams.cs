@@ -160,7 +160,7 @@ namespace QuaviZo.sources
 			}
 			catch (Exception e)
 			{
-				Console.WriteLine("error:" + e.Message.ToString());
+				Console.WriteLine("error:" + e.Message);
 			}
 			//
 			// ***** renforce l ecriture d uhg fichier
@@ -176,7 +176,7 @@ namespace QuaviZo.sources
 			}
 			catch (Exception e)
 			{
-				Console.WriteLine("error:" + e.Message.ToString());
+				Console.WriteLine("error:" + e.Message);
 			}
 		}
 
@@ -198,7 +198,7 @@ namespace QuaviZo.sources
 			}
 			catch (Exception e)
 			{
-				Console.WriteLine("error:" + e.Message.ToString());
+				Console.WriteLine("error:" + e.Message);
 			}
 			return XmlizedString;
 		}
@@ -241,7 +241,7 @@ namespace QuaviZo.sources
 			}
 			catch (Exception e)
 			{
-				Console.WriteLine("error: " + e.Message.ToString());
+				Console.WriteLine("error: " + e.Message);
 			}
 			return o;
 		}
@@ -257,7 +257,7 @@ namespace QuaviZo.sources
 			}
 			catch (Exception e)
 			{
-				Console.WriteLine("error: " + e.Message.ToString());
+				Console.WriteLine("error: " + e.Message);
 			}
 		}
 
@@ -292,7 +292,7 @@ namespace QuaviZo.sources
 			}
 			catch (Exception e)
 			{
-				Console.WriteLine("error: " + e.Message.ToString());
+				Console.WriteLine("error: " + e.Message);
 			}
 			return o;
 		}
