@@ -389,7 +389,7 @@ namespace QuaviZo.sources
                     myCommand.Connection = myConnection;
                     // An item with type 1 and dirType 1 keeps its own lastModified value; every
                     // other item is stamped with the current time when saved.
-                    if (mi.type == 1 && mi.dirType == 1) { myCommand.Parameters.Add("@maDate", SqlDbType.DateTime).Value = mi.lastModified; }
+                    if (mi.type == (int)mediatype.M_DATABASE && mi.dirType == 1) { myCommand.Parameters.Add("@maDate", SqlDbType.DateTime).Value = mi.lastModified; }
                     else { myCommand.Parameters.Add("@maDate", SqlDbType.DateTime).Value = System.DateTime.Now; }
 
                     myCommand.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = mi.name == null ? "" : mi.name;

@@ -611,7 +611,7 @@ namespace QuaviZo.sources
                                 mi.title = name;
                                 // An item with type 1 and dirType 1 gets lastModified set to 1
                                 // January 1900 instead of the current time.
-                                if (mi.type == 1 && mi.dirType == 1)
+                                if (mi.type == (int)mediatype.M_DATABASE && mi.dirType == 1)
                                 {
                                     mi.lastModified = new DateTime(1900, 1, 1);
                                 }

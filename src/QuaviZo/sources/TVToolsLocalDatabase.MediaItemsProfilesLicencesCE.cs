@@ -31,7 +31,7 @@ namespace QuaviZo.sources
 
           SqlCeCommand myCommand = new SqlCeCommand(sql);
           myCommand.Connection = myConnection;
-          if ((mi.type == 1) && (mi.dirType == 1))
+          if ((mi.type == (int)mediatype.M_DATABASE) && (mi.dirType == 1))
           {
             myCommand.Parameters.Add("@lastModified", System.Data.SqlDbType.DateTime).Value = mi.lastModified;
           }
@@ -301,7 +301,7 @@ namespace QuaviZo.sources
           mi.company_ID = company_ID;
           mi.name = filename;
           mi.title = name;
-          if ((mi.type == 1) && (mi.dirType == 1))
+          if ((mi.type == (int)mediatype.M_DATABASE) && (mi.dirType == 1))
           {
             mi.lastModified = new DateTime(1900, 1, 1);
           }
