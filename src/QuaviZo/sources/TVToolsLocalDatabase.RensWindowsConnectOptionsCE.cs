@@ -253,7 +253,7 @@ namespace QuaviZo.sources
                         tailleString++;
                         myCommand.Parameters.Add("@nomChamp", System.Data.SqlDbType.NVarChar, tailleString * 2).Value = vl.nomsChamp;
                     }
-                    myCommand.Parameters.AddWithValue("@paramSEI", (object)vl.paramSEI ?? "");
+                    myCommand.Parameters.AddWithValue("@paramSEI", vl.paramSEI ?? "");
                     myCommand.Connection = myConnection;
 
                     myCommand.ExecuteNonQuery();
