@@ -45,9 +45,11 @@ namespace QuaviZo.sources
 			int v=110;
 			int vo=0;
 			int fmaj=0;
-			// Any exception from the version check or from the upgrade block ends the method at
-			// the catch, which logs the message and, after a failed upgrade, writes back the
-			// previous number; the caller gets no signal.
+			// The new number is written only once the upgrade block has run, as
+			// updateDatabaseDefinitionCE does. Any exception from the version check or from the
+			// upgrade block ends the method at the catch, which only logs the message; the number
+			// stays as it was, so the upgrade runs again next time, and the caller gets no signal.
+			string versionSt="";
 			try {
 			string es ="SELECT * FROM databaseVersion;";
 			OleDbCommand myCommand = new OleDbCommand(es);
@@ -73,11 +75,7 @@ namespace QuaviZo.sources
 				// runs; a stored 110 or higher skips everything below.
 				if (vo<v) {
 				//update
-					es="UPDATE databaseVersion SET databaseVersion.[version]="+v+";";
-					myCommand= new OleDbCommand(es);
-					myCommand.Connection = myConnection;
-					myCommand.ExecuteNonQuery();
-					myCommand.Dispose();
+					versionSt="UPDATE databaseVersion SET databaseVersion.[version]="+v+";";
 					fmaj=1;
 				}
 			}
@@ -89,11 +87,7 @@ namespace QuaviZo.sources
 						 // Reached when databaseVersion returns no row. The row is inserted with
 						 // the number written as a quoted literal, and the upgrade block then runs
 						 // exactly as it does for an old version.
-						 es=es+"'"+v+"');";
-						myCommand= new OleDbCommand(es);
-						myCommand.Connection = myConnection;
-						myCommand.ExecuteNonQuery();
-					myCommand.Dispose();
+						 versionSt=es+"'"+v+"');";
 					fmaj=1;
 				}
 			// Every call in this block runs on each upgrade, including those from earlier
@@ -424,6 +418,11 @@ namespace QuaviZo.sources
 					createField(ref myConnection, "users", "headLevel", "Long");
 					createField(ref myConnection, "ScheduleLevels", "masterLevel", "Long");
 					createField(ref myConnection, "users", "bookingConfigurationNum", "Long");
+
+					myCommand= new OleDbCommand(versionSt);
+					myCommand.Connection = myConnection;
+					myCommand.ExecuteNonQuery();
+					myCommand.Dispose();
 				}
 			//Fin d'upgrade
 		}
@@ -431,18 +430,6 @@ namespace QuaviZo.sources
 		{
 			// The message is logged with the method name as a prefix and is not rethrown.
 			TVT.AjouteDebug("updateDatabaseDefinition error:"+e.Message);
-			// After a failed upgrade the previous number is written back so the upgrade runs again.
-			if (fmaj==1) {
-				try {
-					OleDbCommand rbCommand = new OleDbCommand("UPDATE databaseVersion SET databaseVersion.[version]="+vo+";");
-					rbCommand.Connection = myConnection;
-					rbCommand.ExecuteNonQuery();
-					rbCommand.Dispose();
-				}
-				catch (Exception e2) {
-					TVT.AjouteDebug("updateDatabaseDefinition error:"+e2.Message);
-				}
-			}
 		}
 		//end
 		}
