@@ -310,9 +310,10 @@ namespace SqlServerStandIn
                 while (r.Pos < msg.Length && msg[r.Pos] != 0x80 && msg[r.Pos] != 0xFF)
                 {
                     string name = r.Chars(r.Byte());
-                    r.Byte(); // status flags
+                    int flags = r.Byte(); // status flags: 0x02 asks for the default value, which sp_executesql parameters lack
                     SqlTranslator.Kind kind;
                     object value = r.Value(out kind);
+                    if ((flags & 0x02) != 0) throw new SqlError(8178, "The parameterized query expects the parameter '" + name + "', which was not supplied.");
                     values.Add(new SqlTranslator.Param(name.Length > 0 ? name : "@p" + values.Count, value, kind));
                 }
                 sql = values.Count > 0 ? values[0].Value as string : null;

@@ -43,7 +43,9 @@ namespace TVTools.Tests
             b.Batiments.Add(west);
             b.Batiments.Add(new Batiment { name = "East" });
             db.TVTBookingUpdate(b, 201);
-            db.TVTBookingUpdate(new TVTBookingElt { filename = "aa-other" }, 202);
+            var other = new TVTBookingElt { filename = "aa-other", Param6 = null };   // a null Param6 is stored as empty
+            db.TVTBookingUpdate(other, 202);
+            Assert.Equal("", Assert.Single(db.getTVTRoomBookingElts(0, other.idBElt)).Param6);
 
             TVTBookingElt r = Assert.Single(db.getTVTRoomBookingElts(201, 0));
             Assert.Equal(new object[] { b.idBElt, 201, "hq", 2, 1, "head office", 7, "https://x", "u", "p", 6, "l", 9, "k", "g", 3, 8, "p1", "p6" },
@@ -74,6 +76,7 @@ namespace TVTools.Tests
             int k1 = keep.Rooms[0].id, k2 = keep.Rooms[1].id, d1 = drop.Rooms[0].id;
 
             b.Description = "changed";
+            b.Param6 = null;
             b.modifs = true;
             keep.name = "Kept";
             keep.modifs = true;

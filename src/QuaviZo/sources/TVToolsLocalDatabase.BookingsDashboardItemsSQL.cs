@@ -248,9 +248,8 @@ namespace QuaviZo.sources
                     //si c'est un add
                     if (user.idBElt == 0)
                     {
-                        // This call catches and logs its own errors, so when the insert fails
-                        // idBElt stays zero and the buildings are still passed to
-                        // BatimentAddAllSQL with that zero id.
+                        // This call logs its own errors and throws them on, so when the insert
+                        // fails the buildings are not saved and modifs stays set.
                         TVTBookingEltAddSQL(myConnection, user,company_ID);
                         user.modifs = false;
 
@@ -514,8 +513,8 @@ namespace QuaviZo.sources
         //--------------------------------------------------
         public void TVTBookingEltUpdateSQL(SqlConnection myConnection, TVTBookingElt user)
         {
-            // This runs on a connection the caller has already opened, and it swallows its own
-            // errors, so a failed update still lets the caller go on and clear the modifs flag.
+            // This runs on a connection the caller has already opened. It logs its own errors and
+            // throws them on, so a failed update leaves the caller's modifs flag set.
             try
             {
                 String selectSQL = "UPDATE bookingElt SET bookingElt.[filename]=@filename,bookingElt.[mode]=@mode,bookingElt.[mode1]=@mode1,bookingElt.[Description]=@Description,bookingElt.[nbreJours]=@nbreJours,bookingElt.[nbreJours1]=@nbreJours1,bookingElt.[url]=@url,bookingElt.[user]=@user,bookingElt.[password]=@password,bookingElt.[logoID]=@logoID,bookingElt.[logo]=@logo,bookingElt.[calendarNum]=@calendarNum,bookingElt.[TVTKeyID]=@TVTKeyID,bookingElt.[TVTKeyRoomListG]=@TVTKeyRoomListG,bookingElt.[Flags1]=@Flags1,bookingElt.[Flags2]=@Flags2,bookingElt.[Param1]=@Param1,bookingElt.[Param2]=@Param2,bookingElt.[Param3]=@Param3,bookingElt.[Param4]=@Param4,bookingElt.[Param5]=@Param5,bookingElt.[Param6]=@Param6 WHERE ((bookingElt.Compteur)=@idBElt);";
@@ -553,10 +552,8 @@ namespace QuaviZo.sources
                 myCommand1.Parameters.Add("@Param3", SqlDbType.NVarChar, -1).Value = user.Param3 ?? "";
                 myCommand1.Parameters.Add("@Param4", SqlDbType.NVarChar, -1).Value =  user.Param4 ?? "";
                 myCommand1.Parameters.Add("@Param5", SqlDbType.NVarChar, -1).Value = user.Param5 ?? "";
-                // Param6 is the only column sent as Text and the only one with no null-to-empty
-                // fallback, so a null Param6 reaches the command as a null value rather than an
-                // empty string.
-                myCommand1.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6;
+                // Param6 is the only column sent as Text.
+                myCommand1.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6 ?? "";
 
                 // The row is matched on Compteur, which is read as column 0 and stored as idBElt;
                 // an idBElt of zero updates no row.
@@ -572,6 +569,7 @@ namespace QuaviZo.sources
                 error = n.Message;
                 //Add to log
                 AjouteDebugSQL("TVTBookingEltUpdate: error:" + error);
+                throw;
             }
 
         }
@@ -619,9 +617,8 @@ namespace QuaviZo.sources
                 myCommand1.Parameters.Add("@Param3", SqlDbType.NVarChar, -1).Value = user.Param3 ?? "";
                 myCommand1.Parameters.Add("@Param4", SqlDbType.NVarChar, -1).Value = user.Param4 ?? "";
                 myCommand1.Parameters.Add("@Param5", SqlDbType.NVarChar, -1).Value = user.Param5 ?? "";
-                // Param6 is sent as Text without the null fallback used for the other strings, so
-                // this column is treated differently from Param1 to Param5.
-                myCommand1.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6;
+                // Param6 is sent as Text, unlike Param1 to Param5.
+                myCommand1.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6 ?? "";
 
                 myCommand1.Connection = myConnection;
                 myCommand1.ExecuteNonQuery();
@@ -639,7 +636,7 @@ namespace QuaviZo.sources
             {
                 error = n.Message;
                 AjouteDebugSQL("TVTBookingEltAddSQL error: " + n.Message);
-
+                throw;
             }
         }
 
