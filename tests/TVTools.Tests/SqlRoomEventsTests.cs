@@ -88,9 +88,11 @@ namespace TVTools.Tests
             r.solId = 521;
             r.EndDate = Day.AddHours(11);
             r.eventId = "AAMk-79";                                             // calendar ids are text
+            r.description = null;                                             // stored as empty
+            r.Param3 = null;
             db.TVTRoomTVToolsEventUpdateSQL(r);
             TVTRoomTVToolsEventBDD u = db.getTVTRoomTVToolsEventsSQL(e.compteur, "", 0, Day).Single();
-            Assert.Equal(new object[] { "Retro", 510, 521, Day.AddHours(11), "AAMk-79" }, new object[] { u.title, u.roomId, u.solId, u.EndDate, u.eventId });   // the room is kept
+            Assert.Equal(new object[] { "Retro", 510, 521, Day.AddHours(11), "AAMk-79", "", r.CreatedDate }, new object[] { u.title, u.roomId, u.solId, u.EndDate, u.eventId, u.description, u.CreatedDate });   // the room and the creation time are kept
         }
 
         [Theory]

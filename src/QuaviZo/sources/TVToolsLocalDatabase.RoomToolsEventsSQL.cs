@@ -384,23 +384,22 @@ namespace QuaviZo.sources
 
                     cmdUpdate.Parameters.Add("@StartDate", SqlDbType.DateTime).Value = user.StartDate;
                     cmdUpdate.Parameters.Add("@EndDate", SqlDbType.DateTime).Value = user.EndDate;
-                    // CreatedDate is overwritten with the local time of this call, so after an
-                    // update the column holds the update time rather than the creation time.
-                    cmdUpdate.Parameters.Add("@CreatedDate", SqlDbType.DateTime).Value = DateTime.Now;
+                    // CreatedDate keeps the creation time that was read with the booking.
+                    cmdUpdate.Parameters.Add("@CreatedDate", SqlDbType.DateTime).Value = user.CreatedDate;
                     cmdUpdate.Parameters.Add("@lastModifiedDate", SqlDbType.DateTime).Value = user.lastModifiedDate;
                     cmdUpdate.Parameters.Add("@lastModifiedBy", SqlDbType.NVarChar, 512).Value = (user.lastModifiedBy ?? "");
                     cmdUpdate.Parameters.Add("@lastModifiedId", SqlDbType.Int).Value = user.lastModifiedId;
-                    // Param1 to Param5 and description are bound as SQL text without replacing
-                    // null with an empty string, unlike the nvarchar fields around them.
-                    cmdUpdate.Parameters.Add("@Param1", SqlDbType.Text).Value = user.Param1;
-                    cmdUpdate.Parameters.Add("@Param2", SqlDbType.Text).Value = user.Param2;
-                    cmdUpdate.Parameters.Add("@Param3", SqlDbType.Text).Value = user.Param3;
-                    cmdUpdate.Parameters.Add("@Param4", SqlDbType.Text).Value = user.Param4;
-                    cmdUpdate.Parameters.Add("@Param5", SqlDbType.Text).Value = user.Param5;
+                    // Param1 to Param5 and description are bound as SQL text, null as an empty
+                    // string, as the insert does.
+                    cmdUpdate.Parameters.Add("@Param1", SqlDbType.Text).Value = (user.Param1 ?? "");
+                    cmdUpdate.Parameters.Add("@Param2", SqlDbType.Text).Value = (user.Param2 ?? "");
+                    cmdUpdate.Parameters.Add("@Param3", SqlDbType.Text).Value = (user.Param3 ?? "");
+                    cmdUpdate.Parameters.Add("@Param4", SqlDbType.Text).Value = (user.Param4 ?? "");
+                    cmdUpdate.Parameters.Add("@Param5", SqlDbType.Text).Value = (user.Param5 ?? "");
                     // For the nvarchar parameters sized 512, a null string is sent as an empty
                     // string, and a longer string is cut to 512 characters before it is sent.
                     cmdUpdate.Parameters.Add("@title", SqlDbType.NVarChar, 512).Value = (user.title ?? "");
-                    cmdUpdate.Parameters.Add("@description", SqlDbType.Text).Value = user.description;
+                    cmdUpdate.Parameters.Add("@description", SqlDbType.Text).Value = (user.description ?? "");
                     cmdUpdate.Parameters.Add("@participants", SqlDbType.NVarChar, 512).Value = (user.participants ?? "");
                     cmdUpdate.Parameters.Add("@attachment1", SqlDbType.NVarChar, 512).Value = (user.attachment1 ?? "");
                     cmdUpdate.Parameters.Add("@attachment2", SqlDbType.NVarChar, 512).Value = (user.attachment2 ?? "");
@@ -565,8 +564,7 @@ namespace QuaviZo.sources
 
                     cmdAdd.Parameters.Add("@StartDate", SqlDbType.DateTime).Value = user.StartDate;
                     cmdAdd.Parameters.Add("@EndDate", SqlDbType.DateTime).Value = user.EndDate;
-                    // The insert stores CreatedDate as UTC, while the update method writes local
-                    // time into the same column.
+                    // The insert stores CreatedDate as UTC; the update keeps it.
                     cmdAdd.Parameters.Add("@CreatedDate", SqlDbType.DateTime).Value = DateTime.UtcNow;
                     cmdAdd.Parameters.Add("@lastModifiedDate", SqlDbType.DateTime).Value = user.lastModifiedDate;
                     cmdAdd.Parameters.Add("@lastModifiedBy", SqlDbType.NVarChar, 512).Value = (user.lastModifiedBy ?? "");
