@@ -76,6 +76,7 @@ namespace TVTools.Tests
                 TVToolsLocalDatabase db = ce.Db;
                 int[] ids = Populate(db, "Acme");
                 int other = Populate(db, "Other")[0];
+                ce.Exec("INSERT INTO RensString(numID, numeroChamp, datas) SELECT compteur, 1, 'x' FROM MediaItems");   // a Rens value for each media item
                 if (mode == 0) Assert.True(db.CompaniesLevelsDelete(ids[0]));
                 else db.CompaniesLevelsClear(ids[0], mode);
                 Assert.Null(db.error);
@@ -92,6 +93,7 @@ namespace TVTools.Tests
                 foreach (string table in new[] { "ScheduleLevels", "ScheduleGroups", "MediaItems", "mainOptions" })
                     Assert.Equal(1, Count(ce, table, other));
                 Assert.Single(db.getTVTUserList(other, false));
+                Assert.Equal(keepsMedia ? 4 : 2, Convert.ToInt32(ce.Scalar("SELECT COUNT(*) FROM RensString")));   // the other company's stay
             }
         }
 

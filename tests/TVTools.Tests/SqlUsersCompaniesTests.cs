@@ -54,12 +54,24 @@ namespace TVTools.Tests
             db.createMediaItems(0, 1, 0, c, "clip", "clip.mp4", 10, 1);
             db.ScheduleLevelsAddSubLevel(c, 0, "lobby", "", 0);
             Func<string, long> count = t => Convert.ToInt64(Scalar("SELECT COUNT(*) FROM " + t));
+            db.CompaniesAddNewCompany("Umbrella", "");
+            int u = Company("Umbrella").compteur;
+            db.createMediaItems(0, 1, 0, u, "spot", "spot.mp4", 10, 1);
+            int[] mids = { Convert.ToInt32(Scalar("SELECT compteur FROM MediaItems WHERE company_ID=" + c)), Convert.ToInt32(Scalar("SELECT compteur FROM MediaItems WHERE company_ID=" + u)) };
+            foreach (int mid in mids)   // a media item's annex rows: a Rens value, a database keyword and link
+            {
+                SqlRun.Exec(sql, "INSERT INTO RensString(numID, numeroChamp, datas) VALUES (" + mid + ", 1, 'x')");
+                db.masterDBKeywordsInsertSQL(new masterDBKeywords { databaseID = mid, dbKeyword = "kw" });
+                db.createTVTMediasDatabasesSQL(mid, mid);
+            }
+            Func<int, long> annex = mid => count("RensString WHERE numID=" + mid) + count("masterDBKeywords WHERE databaseID=" + mid) + count("MediasDatabases WHERE dataBaseId=" + mid);
 
             db.CompaniesLevelsClear(c, 2);   // mode 2: levels only, media kept
             Assert.Equal(0, count("ScheduleLevels WHERE company_ID=" + c));
             Assert.Equal(1, count("MediaItems WHERE company_ID=" + c));
             db.CompaniesLevelsClear(c, 1);   // mode 1: media too, company, users and options kept
             Assert.Equal(0, count("MediaItems WHERE company_ID=" + c));
+            Assert.Equal(new long[] { 0, 3 }, mids.Select(annex));   // another company's annex rows stay
             Assert.Single(db.getTVTUserList(sub, false));
             Assert.Equal(1, count("mainOptions WHERE company_ID=" + c));
 

@@ -401,38 +401,38 @@ namespace QuaviZo.sources
                 myCommand.Dispose();
 
                 // supprime les thesaurus
-                mySql = "DELETE FROM RensDate;";
+                mySql = "DELETE FROM RensDate WHERE numID NOT IN (SELECT compteur FROM MediaItems);";
                 myCommand = new SqlCommand(mySql);
                 myCommand.Connection = myConnection;
                 myCommand.ExecuteNonQuery();
                 myCommand.Dispose();
                 //
-                mySql = "DELETE FROM RensNum;";
+                mySql = "DELETE FROM RensNum WHERE numID NOT IN (SELECT compteur FROM MediaItems);";
                 myCommand = new SqlCommand(mySql);
                 myCommand.Connection = myConnection;
                 myCommand.ExecuteNonQuery();
                 myCommand.Dispose();
                 //
-                mySql = "DELETE FROM RensString;";
+                mySql = "DELETE FROM RensString WHERE numID NOT IN (SELECT compteur FROM MediaItems);";
                 myCommand = new SqlCommand(mySql);
                 myCommand.Connection = myConnection;
                 myCommand.ExecuteNonQuery();
                 myCommand.Dispose();
                 //
-                mySql = "DELETE FROM RensMemo;";
+                mySql = "DELETE FROM RensMemo WHERE numID NOT IN (SELECT compteur FROM MediaItems);";
                 myCommand = new SqlCommand(mySql);
                 myCommand.Connection = myConnection;
                 myCommand.ExecuteNonQuery();
                 myCommand.Dispose();
 
                 // supprime les keywords
-                mySql = "DELETE FROM masterDBKeywords;";
+                mySql = "DELETE FROM masterDBKeywords WHERE databaseID NOT IN (SELECT compteur FROM MediaItems);";
                 myCommand = new SqlCommand(mySql);
                 myCommand.Connection = myConnection;
                 myCommand.ExecuteNonQuery();
                 myCommand.Dispose();
 
-                mySql = "DELETE FROM MediasDatabases;";
+                mySql = "DELETE FROM MediasDatabases WHERE dataBaseId NOT IN (SELECT compteur FROM MediaItems);";
                 myCommand = new SqlCommand(mySql);
                 myCommand.Connection = myConnection;
                 myCommand.ExecuteNonQuery();

@@ -241,27 +241,26 @@ namespace QuaviZo.sources
                 myCommand.Connection = myConnection;
                 myCommand.ExecuteNonQuery();
                 myCommand.Dispose();
-                // These statements have no company filter, so every row in the Rens tables goes
-                // whenever mode is below 2.
-                maRequete = "DELETE FROM RensDate;";
+                // The Rens rows go with the media items just deleted: those whose item is gone.
+                maRequete = "DELETE FROM RensDate WHERE numID NOT IN (SELECT compteur FROM MediaItems);";
 
                 myCommand = new System.Data.SqlServerCe.SqlCeCommand(maRequete);
                 myCommand.Connection = myConnection;
                 myCommand.ExecuteNonQuery();
                 myCommand.Dispose();
-                maRequete = "DELETE FROM RensNum;";
+                maRequete = "DELETE FROM RensNum WHERE numID NOT IN (SELECT compteur FROM MediaItems);";
 
                 myCommand = new System.Data.SqlServerCe.SqlCeCommand(maRequete);
                 myCommand.Connection = myConnection;
                 myCommand.ExecuteNonQuery();
                 myCommand.Dispose();
-                maRequete = "DELETE FROM RensString;";
+                maRequete = "DELETE FROM RensString WHERE numID NOT IN (SELECT compteur FROM MediaItems);";
 
                 myCommand = new System.Data.SqlServerCe.SqlCeCommand(maRequete);
                 myCommand.Connection = myConnection;
                 myCommand.ExecuteNonQuery();
                 myCommand.Dispose();
-                maRequete = "DELETE FROM RensMemo;";
+                maRequete = "DELETE FROM RensMemo WHERE numID NOT IN (SELECT compteur FROM MediaItems);";
 
                 myCommand = new System.Data.SqlServerCe.SqlCeCommand(maRequete);
                 myCommand.Connection = myConnection;
