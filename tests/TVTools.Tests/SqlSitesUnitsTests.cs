@@ -162,7 +162,7 @@ namespace TVTools.Tests
             var past = db.updateOrCreateEveryWhereTechnicienSQL(make(7, 1, Today.AddDays(-20), Today.AddDays(-10)));
             var current = db.updateOrCreateEveryWhereTechnicienSQL(make(7, 2, Today.AddDays(-2), Today));   // ends today: still current
             var later = db.updateOrCreateEveryWhereTechnicienSQL(make(7, 3, Today.AddDays(1), Today.AddDays(5)));
-            var other = db.updateOrCreateEveryWhereTechnicienSQL(make(8, 2, Today, Today));
+            var other = db.updateOrCreateEveryWhereTechnicienSQL(make(8, 2, Today.AddHours(9), Today));   // starts at 9 today: current all day
             Assert.True(past.compteur > 0 && current.compteur > past.compteur);
 
             Assert.Equal(new[] { later.compteur, current.compteur, past.compteur }, db.getEveryWhereTechnicienSQL(7, "", 1).Select(t => t.compteur));

@@ -582,9 +582,9 @@ namespace QuaviZo.sources
                         case 4:
                             // EndDate is treated as inclusive of its whole day. Adding one day and
                             // comparing with "<" lets an assignment ending on day D at midnight
-                            // still match throughout day D. A start on the current day also
-                            // matches, because the comparison is <=.
-                            query = "SELECT * FROM EveryWhereTechniciens WHERE TechnicienId=@id AND StartDate <= @CurrentDate AND @CurrentDate < DATEADD(day, 1, EndDate) ORDER BY StartDate DESC;";
+                            // still match throughout day D. A start at any time of the current
+                            // day also matches, as it is before the next midnight.
+                            query = "SELECT * FROM EveryWhereTechniciens WHERE TechnicienId=@id AND StartDate < DATEADD(day, 1, @CurrentDate) AND @CurrentDate < DATEADD(day, 1, EndDate) ORDER BY StartDate DESC;";
                             break;
                         default: query = "SELECT * FROM EveryWhereTechniciens ORDER BY TechnicienId, StartDate DESC;"; break;
                     }
