@@ -38,8 +38,9 @@ namespace servicecsharp
 					lock (_syncLock) {
 						if (_Instance == null)
 						{
-							_Instance = new TVTDatabaseApplication();
-							_Instance.Init();
+							TVTDatabaseApplication app = new TVTDatabaseApplication();
+							app.Init();
+							_Instance = app;   // published once Init is done: the test outside the lock sees no half-made instance
 						}
 					}
 				}
