@@ -859,7 +859,7 @@ namespace servicecsharp
                             catch
                             {
                             }
-                            Uri myUri = new Uri("http://downloads.example/TVSlide-versions/Latest/TVSlide4Droid2.apk");
+                            Uri myUri = new Uri("https://downloads.example/TVSlide-versions/Latest/TVSlide4Droid2.apk");
                             try
                             {
                                 using (WebClient wc = new WebClient())
@@ -869,7 +869,7 @@ namespace servicecsharp
                             }
                             catch (System.Exception ex)
                             {
-                                retour.error = "cannot load http://downloads.example/TVSlide-versions/Latest/TVSlide4Droid2.apk to "+tmp+" error=" + ex.Message;
+                                retour.error = "cannot load https://downloads.example/TVSlide-versions/Latest/TVSlide4Droid2.apk to "+tmp+" error=" + ex.Message;
                                 AjouteDebug(0,retour.error);
                             }
                             if (File.Exists(tmp))

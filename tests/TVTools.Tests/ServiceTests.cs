@@ -117,7 +117,7 @@ namespace TVTools.Tests
         [Theory]
         [InlineData(99, false, "unknown genericInt command:99")]
         [InlineData(5, true, "database not ready")]
-        [InlineData(26, false, "cannot load http://downloads.example/TVSlide-versions/Latest/TVSlide4Droid2.apk to ")]
+        [InlineData(26, false, "cannot load https://downloads.example/TVSlide-versions/Latest/TVSlide4Droid2.apk to ")]
         public void W17_error_texts(int commande, bool notReady, string error)
         {
             if (notReady) app.Db.ok = 0;
