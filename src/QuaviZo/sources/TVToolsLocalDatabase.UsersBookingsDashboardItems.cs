@@ -577,6 +577,7 @@ namespace QuaviZo.sources
                     if (user.idBElt == 0)
                     {
                         TVTBookingEltUpdateCE(user, company_ID);
+                        if (user.idBElt == 0) return;   // the insert failed: modifs stays set, no buildings under id 0
                         user.modifs = false;
                         if (user.Batiments != null && user.Batiments.Count > 0)
                         {
